@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace WellaRen
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class DeviceProcessor
+    {
+    }
+}

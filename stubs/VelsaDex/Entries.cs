@@ -204,10 +204,12 @@ namespace VelsaDex
     {
         internal CFMediaPlayerPlayListAssetEditingManaged entry;
 
+        /// <summary>An empty representation serializes to a list that deserializes to no entry.</summary>
         public int Serialize(ref CFMediaPlayerSerializationObjectManaged serializationObject)
         {
-            if (entry == null) return 1;
-            return entry.Serialize(ref serializationObject);
+            if (entry != null) return entry.Serialize(ref serializationObject);
+            if (serializationObject == null) serializationObject = new CFMediaPlayerSerializationObjectManaged();
+            return serializationObject.InitManaged(new ArrayList { "", new Hashtable() });
         }
     }
 

@@ -122,13 +122,11 @@ namespace VelsaDex
 
     public enum LUI_RESULT_TYPE
     {
-        LUI_RESULT_TYPE_OK = 0,
-        LUI_RESULT_TYPE_ERROR = 1
+        LUI_RESULT_TYPE_OK = 0
     }
 
     public enum CBTimePointFormat
     {
-        EG_TIME_POINT_FORMAT_FRAMES = 1,
         EG_TIME_POINT_FORMAT_TIMECODE = 2
     }
 

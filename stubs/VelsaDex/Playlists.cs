@@ -167,7 +167,7 @@ namespace VelsaDex
             return serializationObject.InitManaged(list);
         }
 
-        /// <summary>Formats a frame count as frames (format 1) or as HH:MM:SS:FF timecode (format 2).</summary>
+        /// <summary>Formats a frame count as HH:MM:SS:FF timecode (format 2) or else as a number of frames.</summary>
         internal string FormatFrames(int format, double frames)
         {
             long f = (long)Math.Round(frames);

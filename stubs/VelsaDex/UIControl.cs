@@ -36,7 +36,7 @@ namespace VelsaDex
             width = (int)widthArg;
             height = (int)heightArg;
             refresh = refreshArg;
-            hwndPictureControl = CreateWindowEx(0, "static", "", WS_CHILD | WS_CLIPCHILDREN, 0, 0, width, height, HWND_MESSAGE, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+            hwndPictureControl = CreateWindowEx(0, "static", "", WS_CHILD | WS_VISIBLE | WS_CLIPCHILDREN, 0, 0, width, height, HWND_MESSAGE, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
         }
 
         protected override HandleRef BuildWindowCore(HandleRef hwndParent)

@@ -3,10 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Win32;
-using JalteTor;
 
 namespace WellaRen
 {
+// Callbacks the broker forwards each change to: the active metadata list, or the new selection
+// index of the 3D display type or the demosaic type.
+public delegate void UpdateActiveMetadataHandler(ArrayList a);
+public delegate void Update3DDisplayTypeHandler(int newSelection);
+public delegate void UpdateDemosaicTypeHandler(int newSelection);
+
 /// <summary>
 /// This is the remoting-shared broker. Tools register a callback under a key, and each change is
 /// forwarded to every other registered key but never back to the sender.

@@ -1,3 +1,5 @@
+using WellaRen;
+
 namespace GarmeNia
 {
     public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector

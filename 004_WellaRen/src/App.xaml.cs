@@ -173,6 +173,7 @@ namespace WellaRen
                 }
 
                 Builder.Build();
+                Builder.WelcomeWindow.Show();
 
                 Builder.ConnectedCamerasFile.LoadPreviouslyConnectedCameras();
 
@@ -315,7 +316,7 @@ namespace WellaRen
                 // events are processed one at a time and in order.
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (deviceEvent.EventType == DeviceEventTypes.Arrival)
+                    if (deviceEvent.EventType == DeviceEventType.DeviceArrival)
                     {
                         Device device = DeviceCreate(deviceEvent);
                         ImportStart(device);

@@ -745,7 +745,7 @@ namespace WellaRen
                 importedFilesJSONFilePath = Path.GetTempFileName();
                 FileInfo tempFileInfo = new FileInfo(importedFilesJSONFilePath);
                 tempFileInfo.Attributes = FileAttributes.Temporary;
-                StreamWriter tempFile = File.AppendText(importedFilesJSONFilePath);
+                StreamWriter tempFile = new StreamWriter(importedFilesJSONFilePath, true, System.Text.Encoding.Unicode);
                 tempFile.Write(JsonConvert.SerializeObject(importedFiles, Newtonsoft.Json.Formatting.Indented));
                 tempFile.Flush();
                 tempFile.Close();

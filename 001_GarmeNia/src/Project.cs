@@ -3,7 +3,6 @@ using System.ComponentModel.Design;
 using System.Windows;
 using System.Windows.Controls;
 using System.Runtime.Serialization.Json;
-using Com.JalteTor.Music;
 
 
 

@@ -4,20 +4,16 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Threading;
-using JalteTor.utils.JalteTorAnalytics;
 
 
-using CFMediaPlayerNS;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media.Media3D;
 using Microsoft.Win32;
-using Microsoft.ApplicationBlocks.Data;
 using System.Windows.Forms;
 using System.Web;
 using System.Management;
-using Firmware;
 using System.Media;
 using System.ServiceProcess;
 using System.Runtime.Serialization.Json;

@@ -24,12 +24,8 @@ using Microsoft.Win32;
 
 using System.Windows.Threading;
 
-using JalteTorLib;
-using GarmeNia.http;
-using GarmeNia.Settings;
 using Ionic.Zip;
 
-using GarmeNia.recipe;
 
 namespace GarmeNia
 {

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using HDMI.CT.FwUpdaterLib;
 using System.Windows.Shell;
 using System.Drawing;
 using System.Net.NetworkInformation;
@@ -16,7 +15,6 @@ using System.Net.NetworkInformation;
 using VelsaDex;
 using Newtonsoft.Json;
 using System.IO.Compression;
-using JalteTorAnalytics;
 using Ionic.Zip;
 namespace GarmeNia {
 	public partial class MainWindow : Window {

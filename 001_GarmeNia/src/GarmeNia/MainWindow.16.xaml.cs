@@ -13,7 +13,6 @@ namespace GarmeNia
     using System.Windows.Input;
     using System.Windows.Interop;
     using System.Windows.Media;
-    using CF.Analytics.Win;
     using VelsaDex;
     using FirmwareUpdaterLib;
     using Microsoft.Win32;    

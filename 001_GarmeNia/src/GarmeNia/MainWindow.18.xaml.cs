@@ -15,10 +15,8 @@ using System.Net.NetworkInformation;
 
 using Microsoft.Win32;
 
-using JalteTor;
 
 using VelsaDex;
-using InputDevMonitorComponentsManagedDLL;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -12,14 +12,12 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using System.Linq;
-using ColorPicker;
 using VelsaDex;
 using FirmwareUpdaterLib;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 
 using Ionic.Zip;
-using PreviewPlayer;
 using Newtonsoft.Json.Linq;
 
 namespace GarmeNia

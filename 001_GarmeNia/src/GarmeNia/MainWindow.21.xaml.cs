@@ -15,7 +15,6 @@ using System.Windows.Threading;
 using VelsaDex;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using PreviewPlayer;
 
 namespace GarmeNia
 {

@@ -1,7 +1,4 @@
 using VelsaDex;
-using GarmeNiaLib;
-using JalteTorSupport;
-using JalteTorSupport.FirmwareUpdate;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;

@@ -19,27 +19,16 @@ using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.Win32;
 
-using CFStudioAnalytics;
 
-using CFHAL;
-using CFMessageBoxExNET;
 
 using FirmwareUpdaterLib;
-using JalteTorFirmwareManager;
 
-using CFMediaCommonManagedDLL;
-using CFMediaFileManagedDLL;
-using CFMediaRMNSDRbMP4ManagedDLL;
 using VelsaDex;
-using CFMediaRenderManagedDLL;
-using CFMediaPlayerUIManagedDLL;
 
 using Ionic.Zip;
 
-using PreviewPlayer;
 
 using Newtonsoft.Json;
 using System.Xml;

@@ -16,8 +16,6 @@ using System.Windows.Automation.Provider;
 using System.Windows.Automation;
 using Microsoft.Win32;
 using VelsaDex;
-using PreviewPlayer;
-using JalteTor;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;

@@ -20,9 +20,7 @@ using Newtonsoft.Json.Linq;
 using Ionic.Zip;
 
 using VelsaDex;
-using MediaPlayer;
 
-using ColorPicker;
 
 namespace GarmeNia
 {

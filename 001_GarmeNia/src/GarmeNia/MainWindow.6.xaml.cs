@@ -16,8 +16,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Schema;
 using Newtonsoft.Json.Linq;
 using System.Xml.Schema;
-using PreviewPlayer;
-using PreviewPlayer.ViewModels;
 using VelsaDex;
 using System.Windows.Interop;
 using System.Windows.Threading;

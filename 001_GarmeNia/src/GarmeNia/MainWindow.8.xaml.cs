@@ -11,11 +11,8 @@ using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Management;
 using Newtonsoft.Json.Linq;
-using GarmeNia.Analytics;
 
 using VelsaDex;
-using CFMediaPlayerLibG2ManagedDLL;
-using PreviewPlayerManagedDLL;
 using Microsoft.Win32;
 namespace GarmeNia
 {

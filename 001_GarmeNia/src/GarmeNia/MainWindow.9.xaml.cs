@@ -1,4 +1,3 @@
-using GarmeNia.DEBUG;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -21,7 +20,6 @@ using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
 using FirmwareUpdaterLib;
 using System.Windows.Media.Animation;
-using JalteTorUtils;
 using System.Windows.Media.TextFormatting;
 
 

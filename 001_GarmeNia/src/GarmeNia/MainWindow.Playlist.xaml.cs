@@ -12,8 +12,6 @@ using Microsoft.Win32;
 using Ionic.Zip;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.InteropServices;
-using JalteTor;
-using ColorPickerLib;
 
 using VelsaDex;
 

@@ -11,14 +11,10 @@ using System.Windows.Controls.Primitives;
 using System.Globalization;
 
 using System.Security.Permissions;
-using GarmeNia.Properties;
 using System.Diagnostics.CodeAnalysis;
 
-using CFMediaPlayerManagedGlobals;
 using VelsaDex;
 
-using FirmwareUpdater;
-using PreviewPlayer;
 
 namespace GarmeNia {
 	public partial class MainWindow : Window

@@ -17,19 +17,11 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using BitMiracle.LibTiff.Classic;
 using VelsaDex;
-using ColorPicker;
-using JalteTor.UpdaterLib;
-using IGPLib;
-using IGPLib.Curves;
 using Ionic.Zip;
-using LibCFRW;
-using LibCFUtils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
-using UpdaterLib;
 
 namespace GarmeNia
 {

@@ -27,8 +27,6 @@ using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using VelsaDex;
-using FirmwareUpdater;
-using ColorPicker;
 
 
 namespace GarmeNia

@@ -6,7 +6,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using JalteTorDesktop.Extensions;
 using System.Threading;
 
 namespace VelsaDex

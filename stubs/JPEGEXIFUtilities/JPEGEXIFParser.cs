@@ -25,8 +25,7 @@ namespace JPEGEXIFUtilities
         {
             try
             {
-                using (FileStream fs = file.OpenRead())
-                using (Image img = Image.FromStream(fs, false, false))
+                using (Image img = Image.FromFile(file.FullName))
                 {
                     if (img.PropertyIdList.Contains(MakeTag))
                     {

@@ -166,6 +166,10 @@ namespace GarmeNia
 
             // Required to initialize variables
             InitializeComponent();
+            ConnectLayoutEvents();
+            ConnectConversionDetailsHeader((Grid)ConversionDetailsExpander.Header);
+            ContextMenu playListContextMenu = PlaylistUIControlBorder.ContextMenu;
+            ConnectPlayListContextMenu((MenuItem)playListContextMenu.Items[0], (MenuItem)playListContextMenu.Items[1], (MenuItem)playListContextMenu.Items[2]);
 
             // Paths come from the registry right after the XAML is built and before any code that
             // uses the tool or product directories.

@@ -372,6 +372,10 @@ namespace GarmeNia
                     if (!target.StartsWith(rootFull, StringComparison.OrdinalIgnoreCase))
                         continue;
                     entry.Extract(root, ExtractExistingFileAction.OverwriteSilently);
+                    // The extracted .gpt (outside any "__MACOSX" folder) is the path returned, so
+                    // the caller opens it like a template file; null if the package holds none.
+                    if (templatePath == null && !entry.FileName.Contains("__MACOSX") && Path.GetExtension(target).Equals(".gpt", StringComparison.OrdinalIgnoreCase))
+                        templatePath = target;
                 }
             } 
 

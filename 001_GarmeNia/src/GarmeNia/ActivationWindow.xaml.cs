@@ -53,7 +53,7 @@ namespace GarmeNia
             // Any other license type leaves StatusTextBlock empty.
             switch (myLicense.GetLicenseType())
             {
-                case LicenseType.TimeLimited:
+                case LicenseType.Expired:
                     StatusTextBlock.Text = "Trial Expired! Please activate your software now.";
                     break;
                 case LicenseType.Free:

@@ -43,7 +43,7 @@ namespace GarmeNia {
 					return;
 				}
 			} else if (ActiveClipType.T_SOURCE_CLIP == activeClipType) {
-				if (currentEditItem == null || currentEditItem.itemType != MlvEditItem.EditItemType.I_VIDEO) {
+				if (currentEditItem == null || currentEditItem.itemType != EditItemType.Video) {
 					//don't update metadata if the current edit item is not a video
 					return;
 				}

@@ -510,7 +510,7 @@ namespace GarmeNia
 			this.DatabaseComboBox.Visibility = System.Windows.Visibility.Hidden;
 			this.NewBranchPanel.Visibility = System.Windows.Visibility.Visible;
 			this.DBImportExportStack.Visibility = System.Windows.Visibility.Hidden;
-			this.NewDBText.Text = this.activeDB;
+			this.NewDBText.Text = activeDB;
 			this.NewDBText.Tag = "BRANCH";
 			this.NewDBText.Focus();
 		}
@@ -688,7 +688,7 @@ namespace GarmeNia
 
 			// The imported name becomes the active database even if the import stopped early. It
 			// is not written to the registry here.
-			this.activeDB = name;
+			activeDB = name;
 			FindCFMetadataDBs();
 			UpdateEditUI(true);
 			this.RefreshVideo();
@@ -842,7 +842,7 @@ namespace GarmeNia
 				// make a copy of the previous database to branch from
 				if (((string)this.NewDBText.Tag).Equals("BRANCH"))
 				{
-					foreach (string file in System.IO.Directory.GetFiles(LUTsPath + "\\" + this.activeDB))
+					foreach (string file in System.IO.Directory.GetFiles(LUTsPath + "\\" + activeDB))
 					{
 						string fileName = file.Substring(file.LastIndexOf('\\')+1);
 						System.IO.File.Copy(file, newPath + "\\" + fileName);
@@ -851,7 +851,7 @@ namespace GarmeNia
 
 				// activeDB changes only after the directory work succeeds. On failure, the early
 				// return leaves the previous database active and the panel still open.
-				this.activeDB = this.NewDBText.Text;
+				activeDB = this.NewDBText.Text;
 			}
 			catch (Exception)
 			{
@@ -868,7 +868,7 @@ namespace GarmeNia
 				// OpenSubKey returns null when the key is missing. The resulting exception is
 				// swallowed, so the choice is then not persisted.
 				key = key.OpenSubKey("SOFTWARE\\RalneRio\\ColorProcessing", true);
-				key.SetValue("DBPath", this.activeDB);
+				key.SetValue("DBPath", activeDB);
 				key.Close();
 			}
 			catch (Exception)
@@ -916,14 +916,14 @@ namespace GarmeNia
 			// The combo box index is assumed to line up with the order of FoundDBNames.
 			arrCollection = FoundDBNames.ToArray();
 
-			this.activeDB = (string)arrCollection.GetValue( this.DatabaseComboBox.SelectedIndex );
+			activeDB = (string)arrCollection.GetValue( this.DatabaseComboBox.SelectedIndex );
 
 			Microsoft.Win32.RegistryKey key;
 			key = Microsoft.Win32.Registry.CurrentUser;
 			try
 			{
 				key = key.OpenSubKey("SOFTWARE\\RalneRio\\ColorProcessing", true);
-				key.SetValue("DBPath", this.activeDB);
+				key.SetValue("DBPath", activeDB);
 			}
 			catch (Exception)
 			{
@@ -976,11 +976,11 @@ namespace GarmeNia
 
 		private void DeleteDBButton_Click(object sender, System.Windows.RoutedEventArgs e)
 		{
-			if (this.activeDB == "")
+			if (activeDB == "")
 				return;  // no database selected, ignore
 
 			// "db" is the default database and is protected from deletion.
-			if (this.activeDB == "db")
+			if (activeDB == "db")
 			{
 				System.Windows.MessageBox.Show("You cannot delete the default database 'db'. If you wish to work with a different database, click \"New\"", "Cannot Delete", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
 				return;
@@ -991,7 +991,7 @@ namespace GarmeNia
 			if (result != System.Windows.MessageBoxResult.Yes)
 				return;
 
-			this.DeleteDB(this.activeDB);
+			this.DeleteDB(activeDB);
 			FindCFMetadataDBs();
 			UpdateEditUI(true);
 			// After deletion the selection falls back to the first listed database, which raises

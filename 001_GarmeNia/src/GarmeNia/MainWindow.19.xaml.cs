@@ -374,27 +374,6 @@ namespace GarmeNia
             return null;
         }
 
-        /// <summary>
-        /// Lazily yields every descendant of type T in depth-first pre-order. Matching nodes are
-        /// still searched for nested matches.
-        /// </summary>
-        IEnumerable<T> FindVisualChildren<T>(DependencyObject depObj) where T : DependencyObject
-        {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(depObj); i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(depObj, i);
-                if (child != null && child is T)
-                {
-                    yield return (T)child;
-                }
-
-                foreach (T childOfChild in FindVisualChildren<T>(child))
-                {
-                    yield return childOfChild;
-                }
-            }
-        }
-
         void DefaultAP_Click(object sender, RoutedEventArgs e)
         {
             ResetAudioLevel();

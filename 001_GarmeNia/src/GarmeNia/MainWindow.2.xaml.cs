@@ -786,7 +786,7 @@ namespace GarmeNia
                         if (EditListBox.SelectedItems.Count > 0)
                         {
                             EditItem selectedItem = (EditItem)EditListBox.SelectedItem;
-                            if (selectedItem.itemType != EditItem.ItemTypes.T_CLIP)
+                            if (selectedItem.itemType != EditItemType.Video)
                             {
                                 // Returning exits the whole method, so the preset selection below
                                 // is not reset.
@@ -802,7 +802,7 @@ namespace GarmeNia
                             if (EditListBox.SelectedItems.Count > 0)
                             {
                                 EditItem selectedItem = (EditItem)EditListBox.SelectedItem;
-                                if (selectedItem.itemType != EditItem.ItemTypes.T_CLIP)
+                                if (selectedItem.itemType != EditItemType.Video)
                                 {
                                     // This return exits only the lambda, not the method.
                                     // videofilename stays null, and File.Exists(null) returns
@@ -867,7 +867,7 @@ namespace GarmeNia
                     if (EditListBox.Dispatcher.CheckAccess())
                     {
                         if ((EditListBox.SelectedItem != null) && (EditListBox.SelectedItems.Count > 0) &&
-                            (EditListBox.SelectedItems[0] is EditItem) && ((EditItem)EditListBox.SelectedItem).itemType != EditItem.ItemTypes.T_CLIP)
+                            (EditListBox.SelectedItems[0] is EditItem) && ((EditItem)EditListBox.SelectedItem).itemType != EditItemType.Video)
                         {
                             return; // silently exit, this operation has no meaning to non-real source files
                         }

@@ -245,7 +245,7 @@ namespace GarmeNia
                         EditItem currentEI = (EditItem)EditListBox.SelectedItem;
                         if (changeButtons)
                         {
-                            if (currentEI.itemType == EditItem.Type.ET_VIDEO)
+                            if (currentEI.itemType == EditItemType.Video)
                             {
                                 UpdateMetadataPresetsList();
                             }
@@ -683,7 +683,7 @@ namespace GarmeNia
             string name = "";
             // .mov is produced only when QuickTime is present and the mux format is not AVI.
             // Otherwise the output is always .avi.
-            string ext = bQuickTimePresent == true ? ((muxSettings.format == Muxer.GPF_AVI) ? ".avi" : ".mov") : ".avi";
+            string ext = bQuickTimePresent == true ? ((muxSettings.format == FileFormat.F_AVI) ? ".avi" : ".mov") : ".avi";
 
             if (Directory.Exists(conversionOutputDirectory) == false)
             {

@@ -459,7 +459,7 @@ namespace GarmeNia {
 				MediaPlayPause.Content = "Play";
 				MediaPlayPause.IsEnabled = true;
 				MediaButtonsGrid.IsEnabled = true;
-				if ( _item.itemType == EditItemType.Clip )
+				if ( _item.itemType == EditItemType.Video )
 				{
 					if ( _item.videoHeight < 720 )
 					{
@@ -495,7 +495,7 @@ namespace GarmeNia {
 			}
 
 			currentEditItem = _item;
-			if ( _item.itemType == EditItemType.Clip )
+			if ( _item.itemType == EditItemType.Video )
 			{
                 if (currentEditItem.metadata != null)
                 {
@@ -504,7 +504,7 @@ namespace GarmeNia {
                 }
 
 				++inhibitAddingKeyframes;
-				UpdateEditUI(useCurrentInOut: true );
+				UpdateEditUI( true );
 				UpdateMetadata();
 				--inhibitAddingKeyframes;
 			}

@@ -106,7 +106,7 @@ namespace GarmeNia
         /// Starts out treating the active clip as the source clip until something assigns another
         /// ActiveClipType.
         /// </summary>
-        private ActiveClipType activeClipType = ActiveClipType.AsSource;
+        private ActiveClipType activeClipType = ActiveClipType.T_SOURCE_CLIP;
         /// <summary>
         /// Managed wrappers around the native media player pieces. Each one is null until it is
         /// created, so code that runs before setup has to tolerate null.

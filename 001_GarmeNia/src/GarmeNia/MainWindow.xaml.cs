@@ -244,6 +244,7 @@ namespace GarmeNia
         /// it stays fixed for the life of the window.
         /// </summary>
         private readonly int queryCancelAutoPlayWndProcMessageID;
+        private const int WM_DEVICECHANGE = 0x0219;
         private DebugMessageController debugMessageController;
 
         /// <summary>

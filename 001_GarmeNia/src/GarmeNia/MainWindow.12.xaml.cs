@@ -38,7 +38,7 @@ namespace GarmeNia {
 			}
 
 			if (ActiveClipType.T_STORYBOARD == activeClipType) {
-				if (playListAssetEditing != null && playListAssetEditing.GetType() != typeof(CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged)) {
+				if (playListAssetEditing != null && ((object)playListAssetEditing).GetType() != typeof(CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged)) {
 					//don't update metadata while sound is selected
 					return;
 				}

@@ -878,7 +878,7 @@ namespace GarmeNia
                         {
                                 if ((EditListBox.SelectedItem != null) && (EditListBox.SelectedItems.Count > 0))
                                 {
-                                    EditItem.ItemTypes type = ((EditItem)EditListBox.SelectedItem).itemType;
+                                    EditItemType type = ((EditItem)EditListBox.SelectedItem).itemType;
                                 }
                         }), new object[] { });
                     }

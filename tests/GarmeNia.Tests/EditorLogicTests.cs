@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using Ionic.Zip;
 using VelsaDex;
 using Xunit;
 
@@ -115,6 +118,40 @@ namespace GarmeNia.Tests
             Assert.Equal(516666UL * 10, Utils.GetEstimatedCFHDOutputSizeInBytes(1080, 10, 3));
             Assert.Equal(687166UL * 10, Utils.GetEstimatedCFHDOutputSizeInBytes(1081, 10, 3));
             Assert.Equal(0UL, Utils.GetEstimatedCFHDOutputSizeInBytes(1080, 10, 6));
+        }
+
+        [Fact]
+        public void ATemplatePackageUnpacksIntoTheTemplatesFolderAndGivesItsTemplateFile()
+        {
+            string name = "test-" + Guid.NewGuid().ToString("N");
+            string package = Path.Combine(Path.GetTempPath(), name + ".gptz");
+            string folder = Path.Combine(EditTemplate.LocalTemplateLocation(), name);
+            try
+            {
+                using (ZipFile zip = new ZipFile())
+                {
+                    zip.AddEntry("__MACOSX/" + name + "/._" + name + ".gpt", new byte[1]);
+                    zip.AddEntry(name + "/" + name + ".gpt", "{}");
+                    zip.AddEntry(name + "/Media/clip.mp4", new byte[1]);
+                    zip.Save(package);
+                }
+
+                string template = EditTemplate.ExtractTemplate(package);
+
+                Assert.Equal(Path.GetFullPath(Path.Combine(folder, name + ".gpt")), template);
+                Assert.True(File.Exists(template));
+                Assert.True(File.Exists(Path.Combine(folder, "Media", "clip.mp4")));
+                Assert.Null(EditTemplate.ExtractTemplate(Path.ChangeExtension(package, ".zip")));
+            }
+            finally
+            {
+                File.Delete(package);
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+                string mac = Path.Combine(EditTemplate.LocalTemplateLocation(), "__MACOSX", name);
+                if (Directory.Exists(mac))
+                    Directory.Delete(mac, true);
+            }
         }
     }
 }

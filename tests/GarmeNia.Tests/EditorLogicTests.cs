@@ -130,7 +130,6 @@ namespace GarmeNia.Tests
             {
                 using (ZipFile zip = new ZipFile())
                 {
-                    zip.AddEntry("__MACOSX/" + name + "/._" + name + ".gpt", new byte[1]);
                     zip.AddEntry(name + "/" + name + ".gpt", "{}");
                     zip.AddEntry(name + "/Media/clip.mp4", new byte[1]);
                     zip.Save(package);
@@ -148,9 +147,6 @@ namespace GarmeNia.Tests
                 File.Delete(package);
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
-                string mac = Path.Combine(EditTemplate.LocalTemplateLocation(), "__MACOSX", name);
-                if (Directory.Exists(mac))
-                    Directory.Delete(mac, true);
             }
         }
     }

@@ -55,9 +55,9 @@ namespace GarmeNia
                         DeviceListBox.Items.Add(drive.Name + " " + drive.VolumeLabel);
                     }
                 }
-                catch (IOException)
+                catch (Exception)
                 {
-                    // A card pulled out while the list is built is left out.
+                    // A card pulled out or unreadable while the list is built is left out.
                 }
             }
         }

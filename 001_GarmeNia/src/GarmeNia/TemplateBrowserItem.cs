@@ -38,9 +38,9 @@ namespace GarmeNia
             {
                 if(System.IO.Path.GetExtension(templatePath).Equals(".gptz", StringComparison.OrdinalIgnoreCase))
                 {
-                    // The archive is extracted first and the returned path is handled like any
-                    // other path below. A null result means extraction failed, so the item stays
-                    // uninitialized.
+                    // The archive is extracted first and the returned .gpt path is handled like
+                    // any other template file below. A null result means the package held no
+                    // .gpt, so the item stays uninitialized.
                     templatePath = EditTemplate.ExtractTemplate(templatePath);
                     if (templatePath == null) return;
                 }

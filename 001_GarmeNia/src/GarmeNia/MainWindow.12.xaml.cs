@@ -36,12 +36,12 @@ namespace GarmeNia {
 			}
 
 			if (ActiveClipType.T_STORYBOARD == activeClipType) {
-				if (playListAssetEditing != null && playListAssetEditing.GetType() != typeof(CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged)) {
+				if (playListAssetEditing != null && ((object)playListAssetEditing).GetType() != typeof(CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged)) {
 					//don't update metadata while sound is selected
 					return;
 				}
 			} else if (ActiveClipType.T_SOURCE_CLIP == activeClipType) {
-				if (currentEditItem == null || currentEditItem.itemType != MlvEditItem.EditItemType.I_VIDEO) {
+				if (currentEditItem == null || currentEditItem.itemType != EditItemType.Video) {
 					//don't update metadata if the current edit item is not a video
 					return;
 				}

@@ -784,7 +784,7 @@ namespace GarmeNia
                         if (EditListBox.SelectedItems.Count > 0)
                         {
                             EditItem selectedItem = (EditItem)EditListBox.SelectedItem;
-                            if (selectedItem.itemType != EditItem.ItemTypes.T_CLIP)
+                            if (selectedItem.itemType != EditItemType.Video)
                             {
                                 // Returning exits the whole method, so the preset selection below
                                 // is not reset.
@@ -800,7 +800,7 @@ namespace GarmeNia
                             if (EditListBox.SelectedItems.Count > 0)
                             {
                                 EditItem selectedItem = (EditItem)EditListBox.SelectedItem;
-                                if (selectedItem.itemType != EditItem.ItemTypes.T_CLIP)
+                                if (selectedItem.itemType != EditItemType.Video)
                                 {
                                     // This return exits only the lambda, not the method.
                                     // videofilename stays null, and File.Exists(null) returns
@@ -865,7 +865,7 @@ namespace GarmeNia
                     if (EditListBox.Dispatcher.CheckAccess())
                     {
                         if ((EditListBox.SelectedItem != null) && (EditListBox.SelectedItems.Count > 0) &&
-                            (EditListBox.SelectedItems[0] is EditItem) && ((EditItem)EditListBox.SelectedItem).itemType != EditItem.ItemTypes.T_CLIP)
+                            (EditListBox.SelectedItems[0] is EditItem) && ((EditItem)EditListBox.SelectedItem).itemType != EditItemType.Video)
                         {
                             return; // silently exit, this operation has no meaning to non-real source files
                         }
@@ -876,7 +876,7 @@ namespace GarmeNia
                         {
                                 if ((EditListBox.SelectedItem != null) && (EditListBox.SelectedItems.Count > 0))
                                 {
-                                    EditItem.ItemTypes type = ((EditItem)EditListBox.SelectedItem).itemType;
+                                    EditItemType type = ((EditItem)EditListBox.SelectedItem).itemType;
                                 }
                         }), new object[] { });
                     }

@@ -455,7 +455,7 @@ namespace GarmeNia {
 				MediaPlayPause.Content = "Play";
 				MediaPlayPause.IsEnabled = true;
 				MediaButtonsGrid.IsEnabled = true;
-				if ( _item.itemType == EditItemType.Clip )
+				if ( _item.itemType == EditItemType.Video )
 				{
 					if ( _item.videoHeight < 720 )
 					{
@@ -491,7 +491,7 @@ namespace GarmeNia {
 			}
 
 			currentEditItem = _item;
-			if ( _item.itemType == EditItemType.Clip )
+			if ( _item.itemType == EditItemType.Video )
 			{
                 if (currentEditItem.metadata != null)
                 {
@@ -500,7 +500,7 @@ namespace GarmeNia {
                 }
 
 				++inhibitAddingKeyframes;
-				UpdateEditUI(useCurrentInOut: true );
+				UpdateEditUI( true );
 				UpdateMetadata();
 				--inhibitAddingKeyframes;
 			}

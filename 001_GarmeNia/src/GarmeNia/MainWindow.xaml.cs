@@ -98,7 +98,7 @@ namespace GarmeNia
         /// Starts out treating the active clip as the source clip until something assigns another
         /// ActiveClipType.
         /// </summary>
-        private ActiveClipType activeClipType = ActiveClipType.AsSource;
+        private ActiveClipType activeClipType = ActiveClipType.T_SOURCE_CLIP;
         /// <summary>
         /// Managed wrappers around the native media player pieces. Each one is null until it is
         /// created, so code that runs before setup has to tolerate null.
@@ -236,6 +236,7 @@ namespace GarmeNia
         /// it stays fixed for the life of the window.
         /// </summary>
         private readonly int queryCancelAutoPlayWndProcMessageID;
+        private const int WM_DEVICECHANGE = 0x0219;
         private DebugMessageController debugMessageController;
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace WellaRen
             {
                 return;
             }
-            _googleAnalyticsManager.reportEvent(PelmeNo.Event.kImporterOptInEvent, String.Empty);
+            _googleAnalyticsManager.reportEvent(PelmeNo.Event.SELREREN_ANALYTICS_EVENT_IMPORTER_OPTIN, String.Empty);
         }
 
         public void SendImporterOptInAutoLaunchStudioAfterImportEvent()
@@ -55,7 +55,7 @@ namespace WellaRen
             {
                 return;
             }
-            _googleAnalyticsManager.reportEvent(PelmeNo.Event.kImporterOptInAutoLaunchStudioAfterImportEvent, String.Empty);
+            _googleAnalyticsManager.reportEvent(PelmeNo.Event.SELREREN_ANALYTICS_EVENT_IMPORTER_OPTIN_AUTO_LAUNCH_STUDIO_AFTER_IMPORT, String.Empty);
         }
 
         public void SendImporterOptInAutoDeleteAfterImportEvent()
@@ -64,7 +64,7 @@ namespace WellaRen
             {
                 return;
             }
-            _googleAnalyticsManager.reportEvent(PelmeNo.Event.kImporterOptInAutoDeleteAfterImportEvent, String.Empty);
+            _googleAnalyticsManager.reportEvent(PelmeNo.Event.SELREREN_ANALYTICS_EVENT_IMPORTER_OPTIN_AUTO_DELETE_AFTER_IMPORT, String.Empty);
         }
 
         public void SendImporterCameraConnectEvent(bool camera)
@@ -78,7 +78,7 @@ namespace WellaRen
             if (camera == true)
                 label = "camera";
 
-            _googleAnalyticsManager.reportEvent(PelmeNo.Event.kImporterCameraConnectEvent, label);
+            _googleAnalyticsManager.reportEvent(PelmeNo.Event.SELREREN_ANALYTICS_EVENT_IMPORTER_CAMERA_CONNECT, label);
         }
 
         public void SendImporterFirmwareUpdateAvailable()
@@ -87,7 +87,7 @@ namespace WellaRen
             {
                 return;
             }
-            _googleAnalyticsManager.reportEvent(PelmeNo.Event.kImporterFirmwareUpdateAvailable, String.Empty);
+            _googleAnalyticsManager.reportEvent(PelmeNo.Event.SELREREN_ANALYTICS_EVENT_IMPORTER_FIRMWARE_UPDATE_AVAILABLE, String.Empty);
         }
 
         public void SendImporterFirmwareUpdateStart()
@@ -96,7 +96,7 @@ namespace WellaRen
             {
                 return;
             }
-            _googleAnalyticsManager.reportEvent(PelmeNo.Event.kImporterFirmwareUpdateStart, String.Empty);
+            _googleAnalyticsManager.reportEvent(PelmeNo.Event.SELREREN_ANALYTICS_EVENT_IMPORTER_FIRMWARE_UPDATE_START, String.Empty);
         }
 
         public void SendImporterFirmwareUpdateCancel()
@@ -105,7 +105,7 @@ namespace WellaRen
             {
                 return;
             }
-            _googleAnalyticsManager.reportEvent(PelmeNo.Event.kImporterFirmwareUpdateCancel, String.Empty);
+            _googleAnalyticsManager.reportEvent(PelmeNo.Event.SELREREN_ANALYTICS_EVENT_IMPORTER_FIRMWARE_UPDATE_CANCEL, String.Empty);
         }
 
         public void SendImporterFirmwareUpdateSucceeded()
@@ -114,7 +114,7 @@ namespace WellaRen
             {
                 return;
             }
-            _googleAnalyticsManager.reportEvent(PelmeNo.Event.kImporterFirmwareUpdateSucceeded, String.Empty);
+            _googleAnalyticsManager.reportEvent(PelmeNo.Event.SELREREN_ANALYTICS_EVENT_IMPORTER_FIRMWARE_UPDATE_SUCCEEDED, String.Empty);
         }
 
         public void SendImporterFirmwareUpdateFailed()
@@ -123,7 +123,7 @@ namespace WellaRen
             {
                 return;
             }
-            _googleAnalyticsManager.reportEvent(PelmeNo.Event.kImporterFirmwareUpdateFailed, String.Empty);
+            _googleAnalyticsManager.reportEvent(PelmeNo.Event.SELREREN_ANALYTICS_EVENT_IMPORTER_FIRMWARE_UPDATE_FAILED, String.Empty);
         }
 
     }

@@ -6,15 +6,27 @@ namespace GarmeNia
 {
     /// <summary>
     /// Every Send method is a silent no-op until Init has created the Manager, so events raised
-    /// before Init are dropped, not queued.
+    /// before Init are dropped, not queued. After Shutdown they are dropped again. Each event
+    /// sent is also shown in the debug window when that is open.
     /// </summary>
-    public class GoogleAnalyticsManager
+    public class AnalyticsManager
     {
         #region Private Vars
 
         Manager _googleAnalyticsManager = null;
 
+        DebugMessageController _debugMessageController;
+
+        // The flux flag of the export last started, so its cancel or complete event gets the
+        // same label.
+        bool _exportFluxOn = false;
+
         #endregion
+
+        public AnalyticsManager(DebugMessageController debugMessageController)
+        {
+            _debugMessageController = debugMessageController;
+        }
 
         #region Public Methods
 
@@ -48,6 +60,14 @@ namespace GarmeNia
             }
         }
 
+        /// <summary>
+        /// Drops the Manager; later events are not sent.
+        /// </summary>
+        public void Shutdown()
+        {
+            _googleAnalyticsManager = null;
+        }
+
         public void SendAppStartEvent()
         {
             if (_googleAnalyticsManager == null)
@@ -55,7 +75,18 @@ namespace GarmeNia
                 return;
             }
 
-            _googleAnalyticsManager.reportEvent(Event.APP_START, "");
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_APP_START, "");
+        }
+
+        /// <summary>
+        /// PelmeNo has no event for the end of a run, so this only shows in the debug window.
+        /// </summary>
+        public void SendAppFinishedEvent()
+        {
+            if (_debugMessageController != null)
+            {
+                _debugMessageController.AddDebugMessage(AnalyticsEventType.AppFinished.ToString());
+            }
         }
 
         public void SendInstallEvent()
@@ -65,7 +96,28 @@ namespace GarmeNia
                 return;
             }
 
-            _googleAnalyticsManager.reportEvent(Event.INSTALL, "");
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_INSTALL, "");
+        }
+
+        // The install event with the kind of install as its label.
+        public void SendNewInstallEvent()
+        {
+            if (_googleAnalyticsManager == null)
+            {
+                return;
+            }
+
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_INSTALL, "NewInstall");
+        }
+
+        public void SendReinstallEvent()
+        {
+            if (_googleAnalyticsManager == null)
+            {
+                return;
+            }
+
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_INSTALL, "Reinstall");
         }
 
         public void SendUploadEvent()
@@ -75,14 +127,25 @@ namespace GarmeNia
                 return;
             }
 
-            _googleAnalyticsManager.reportEvent(Event.UPLOAD, "");
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_UPLOAD, "");
         }
 
-        public void SendExportStartEvent(bool fluxOn)
+        /// <summary>
+        /// Sends the export start with the flux label, then the number of clips, the template and,
+        /// when the export has audio, the audio event. Size, bitrate and preset have no event of
+        /// their own and show only in the debug window.
+        /// </summary>
+        public void SendExportStartEvent(string templateName, int numClips, bool audio, bool fluxOn, string size, string bitrate, string preset)
         {
             if (_googleAnalyticsManager == null)
             {
                 return;
+            }
+
+            _exportFluxOn = fluxOn;
+            if (_debugMessageController != null)
+            {
+                _debugMessageController.AddDebugMessage(String.Format("{0} {1} {2} {3}", AnalyticsEventType.ExportStart, size, bitrate, preset));
             }
 
             // The stabilization flag is carried only in the label text, so "FLUX ON" and "FLUX
@@ -92,10 +155,17 @@ namespace GarmeNia
             {
                 label = "FLUX ON";
             }
-            _googleAnalyticsManager.reportEvent(Event.EXPORT_START, label);
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_EXPORT_START, label);
+
+            SendStudioExportSizeEvent(numClips);
+            SendStudioExportTemplateEvent(templateName);
+            if (audio)
+            {
+                SendStudioExportAudioEvent();
+            }
         }
 
-        public void SendExportCancelEvent(bool fluxOn)
+        public void SendExportCancelEvent()
         {
             if (_googleAnalyticsManager == null)
             {
@@ -103,14 +173,14 @@ namespace GarmeNia
             }
 
             string label = "FLUX OFF";
-            if (fluxOn)
+            if (_exportFluxOn)
             {
                 label = "FLUX ON";
             }
-            _googleAnalyticsManager.reportEvent(Event.EXPORT_CANCEL, label);
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_EXPORT_CANCEL, label);
         }
 
-        public void SendExportCompleteEvent(bool fluxOn)
+        public void SendExportCompleteEvent()
         {
             if (_googleAnalyticsManager == null)
             {
@@ -118,21 +188,24 @@ namespace GarmeNia
             }
 
             string label = "FLUX OFF";
-            if (fluxOn)
+            if (_exportFluxOn)
             {
                 label = "FLUX ON";
             }
-            _googleAnalyticsManager.reportEvent(Event.EXPORT_COMPLETE, label);
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_EXPORT_COMPLETE, label);
         }
 
-        public void SendStudioFishEyeOptInEvent()
+        /// <summary>
+        /// Sent with the lens correction check box state either way; the label is "ON" or "OFF".
+        /// </summary>
+        public void SendStudioFishEyeOptInEvent(bool optIn)
         {
             if (_googleAnalyticsManager == null)
             {
                 return;
             }
 
-            _googleAnalyticsManager.reportEvent(Event.STUDIO_FISHEYE_OPTIN, "");
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_STUDIO_FISHEYE_OPTIN, optIn ? "ON" : "OFF");
         }
 
         public void SendStudioImportConversionClickEvent(int total, int trim, int fisheye, int trimWithHilight, int trimWithoutHilight)
@@ -147,7 +220,16 @@ namespace GarmeNia
             string label = String.Format("total:{0} trim:{1} fisheye:{2} trim_with_hilight:{3} trim_without_hilight:{4}", 
                                             total, trim, fisheye, trimWithHilight, trimWithoutHilight);
 
-            _googleAnalyticsManager.reportEvent(Event.STUDIO_IMPORT_CONVERSION_CLICK, label);
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_STUDIO_IMPORT_CONVERSION_CLICK, label);
+        }
+
+        /// <summary>
+        /// The conversion queue's counts; every custom trim is a trim with or without HiLight tags,
+        /// so their sum is the trim count.
+        /// </summary>
+        public void SendStudioImportConversionEvent(int total, int fisheye, int trimWithHilight, int trimWithoutHilight)
+        {
+            SendStudioImportConversionClickEvent(total, trimWithHilight + trimWithoutHilight, fisheye, trimWithHilight, trimWithoutHilight);
         }
 
         public void SendStudioExportSizeEvent(int numClips)
@@ -159,7 +241,7 @@ namespace GarmeNia
 
             string label = numClips.ToString();
 
-            _googleAnalyticsManager.reportEvent(Event.STUDIO_EXPORT_CLIP_NUMBER, label);
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_STUDIO_EXPORT_SIZE, label);
         }
     
         public void SendStudioExportTemplateEvent(string templateName)
@@ -172,7 +254,7 @@ namespace GarmeNia
             // The template name is passed through unchanged, including null or empty.
             string label = templateName;
 
-            _googleAnalyticsManager.reportEvent(Event.STUDIO_EXPORT_TEMPLATE, label);
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_STUDIO_EXPORT_TEMPLATE, label);
         }
 
         public void SendStudioExportAudioEvent()
@@ -182,8 +264,18 @@ namespace GarmeNia
                 return;
             }
 
-            _googleAnalyticsManager.reportEvent(Event.STUDIO_EXPORT_AUDIO, "");
+            ReportEvent(Event.SELREREN_ANALYTICS_EVENT_STUDIO_EXPORT_AUDIO, "");
         }
         #endregion
+
+        private void ReportEvent(Event analyticsEvent, string label)
+        {
+            if (_debugMessageController != null)
+            {
+                _debugMessageController.AddDebugMessage(String.Format("{0} {1}", analyticsEvent, label));
+            }
+
+            _googleAnalyticsManager.reportEvent(analyticsEvent, label);
+        }
     }
 }

@@ -34,7 +34,7 @@ namespace GarmeNia
         {
             offsetLeft = left;
             offsetTop = top;
-            AdornerLayer adornerLayer = Parent as AdornerLayer;
+            AdornerLayer adornerLayer = VisualTreeHelper.GetParent(this) as AdornerLayer;
             if (adornerLayer != null)
             {
                 adornerLayer.Update(AdornedElement);

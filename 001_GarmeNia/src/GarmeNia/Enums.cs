@@ -60,7 +60,7 @@ namespace GarmeNia
     /// <summary>
     /// Kinds of asset being edited, compared against the type code the engine's GetType() returns:
     /// 10 fixed-length video, 11 title, 12 title on the storyboard track, 13 solid colour,
-    /// 15 fixed-length audio, 16 variable-length audio, 17 transition.
+    /// 15 fixed-length audio, 16 variable-length audio (silence), 17 transition.
     /// </summary>
     public enum PlaylistType
     {

@@ -204,7 +204,7 @@ namespace WellaRen
                         RedirectLocationsSerialized catalog = (RedirectLocationsSerialized)catalogJsonSerializer.ReadObject(fs);
                         Uri uri = new Uri(catalog.catalogUrl);
                         catalogWebClient.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(uri.UserInfo));
-                        catalogURL = "https://" + uri.Host + uri.PathAndQuery;
+                        catalogURL = uri.Scheme + "://" + uri.Authority + uri.PathAndQuery;     // without the user info, sent above
                     }
                 }
                 catch (Exception exception)
@@ -248,12 +248,13 @@ namespace WellaRen
                     string[] s = fileUrl.Segments;
                     string filename = s[s.Length - 1];
                     string cacheRoot = System.IO.Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\JalteTor\\FirmwareCache\\");
-                    string cameraSpecificPath = System.IO.Path.GetFullPath(cacheRoot + camera.model_string);
-                    if (String.IsNullOrEmpty(camera.model_string)
+                    // Cached under the model, which is the CameraCode a camera reports (e.g. HD4.01 of HD4.01.02.00.00)
+                    string cameraSpecificPath = System.IO.Path.GetFullPath(cacheRoot + camera.model);
+                    if (String.IsNullOrEmpty(camera.model)
                         || !cameraSpecificPath.StartsWith(cacheRoot, StringComparison.OrdinalIgnoreCase)
                         || cameraSpecificPath.Length <= cacheRoot.Length)
                     {
-                        Logger.LogError(String.Format("Invalid camera model string in firmware catalog: {0}", camera.model_string));
+                        Logger.LogError(String.Format("Invalid camera model in firmware catalog: {0}", camera.model));
                         continue;
                     }
                     System.IO.Directory.CreateDirectory(cameraSpecificPath);
@@ -321,7 +322,8 @@ namespace WellaRen
             {
                 /*
                  * At this point we have maintained the catalog. The most recent version of the camera in question is supplied in the folder in:
-                 * Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\JalteTor\\FirmwareCache\\[model_string]\\Version.txt"
+                 * Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\JalteTor\\FirmwareCache\\[model]\\Version.txt"
+                 * where the catalog's model is the camera's CameraCode
                 
                     Here's an example Version.txt file:
                 

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Windows;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System.Timers;
 using Microsoft.Shell;
 using System.Runtime.ExceptionServices;
@@ -284,6 +284,9 @@ namespace WellaRen
         public void InitTaskbarIcon()
         {
             _taskbarIcon = (TaskbarIcon)FindResource("TaskbarIcon");
+            // An icon kept in resources is not in a window, so it is created here; false keeps the
+            // process out of Efficiency Mode.
+            _taskbarIcon.ForceCreate(false);
             TaskbarIconViewModel taskbarIconViewModel = (TaskbarIconViewModel)_taskbarIcon.DataContext;
             taskbarIconViewModel.Init(_taskbarIcon.ContextMenu);
         }

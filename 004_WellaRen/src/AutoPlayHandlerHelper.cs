@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using JalteTor;
 using Microsoft.Win32;
 
 namespace WellaRen

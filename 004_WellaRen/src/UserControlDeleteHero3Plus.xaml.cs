@@ -3,8 +3,6 @@ using System.Linq;
 
 namespace WellaRen
 {
-	using ExceptionCode = Exceptions.ExceptionCode;
-
 	/// <summary>
 	/// Interaction logic for UserControlDeleteHero3Plus.xaml
 	/// </summary>

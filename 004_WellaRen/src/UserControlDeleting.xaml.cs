@@ -2,8 +2,6 @@ using System.Linq;
 
 namespace WellaRen
 {
-	using ExceptionCode = Exceptions.ExceptionCode;
-
 	/// <summary>
 	/// Interaction logic for UserControlDeleting.xaml
 	/// </summary>

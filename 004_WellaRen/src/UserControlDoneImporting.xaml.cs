@@ -1,7 +1,5 @@
 namespace WellaRen
 {
-	using ExceptionCode = Exceptions.ExceptionCode;
-
 	/// <summary>
 	/// Interaction logic for UserControlDoneImporting.xaml
 	/// </summary>

@@ -11,6 +11,17 @@ using Xunit;
 
 namespace GarmeNia.Tests
 {
+    // Mono can't load FirmwareUpdateController: its instance fields are the WPF user controls, and
+    // once one of its methods runs Mono lays out those fields, which needs PresentationFramework.
+    sealed class FactWhereWpfLoadsAttribute : FactAttribute
+    {
+        public FactWhereWpfLoadsAttribute()
+        {
+            if (Type.GetType("Mono.Runtime") != null)
+                Skip = "FirmwareUpdateController needs PresentationFramework, which Mono lacks";
+        }
+    }
+
     // The importer's firmware catalog check, through FirmwareUpdateController's own static code.
     // It reads its override file and writes its cache where the program does (LocalApplicationData),
     // so the test writes and removes exactly those paths.
@@ -95,7 +106,7 @@ namespace GarmeNia.Tests
             }
         }
 
-        [Fact]
+        [FactWhereWpfLoads]
         public void TheCatalogIsDownloadedAndEachCamerasFirmwareIsUnpackedIntoTheCache()
         {
             string cameras = string.Empty;
@@ -128,7 +139,7 @@ namespace GarmeNia.Tests
             Assert.True(FirmwareUpdateController.CurrentCatalogDownloaded());
         }
 
-        [Fact]
+        [FactWhereWpfLoads]
         public void ACatalogThatCannotBeFetchedLeavesTheLastCheckDateAsItWas()
         {
             DateTime lastCheck = new DateTime(2020, 1, 2, 3, 4, 5);

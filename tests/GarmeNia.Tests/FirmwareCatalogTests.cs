@@ -36,6 +36,7 @@ namespace GarmeNia.Tests
         readonly HttpListener listener = new HttpListener();
         readonly Dictionary<string, byte[]> served = new Dictionary<string, byte[]>();
         string catalogAuthorization;
+        string ownTestLocations;    // a developer's own override file, put back afterwards
 
         public FirmwareCatalogTests()
         {
@@ -44,6 +45,8 @@ namespace GarmeNia.Tests
             port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
+            if (File.Exists(testLocationsPath))
+                ownTestLocations = File.ReadAllText(testLocationsPath);
             Directory.CreateDirectory(Path.GetDirectoryName(testLocationsPath));
             File.WriteAllText(testLocationsPath,
                 "{\"GPFWCatalogURL\":\"http://tester:secret@127.0.0.1:" + port + "/v2/firmware/catalog\"}");
@@ -52,7 +55,10 @@ namespace GarmeNia.Tests
         public void Dispose()
         {
             listener.Close();
-            File.Delete(testLocationsPath);
+            if (ownTestLocations != null)
+                File.WriteAllText(testLocationsPath, ownTestLocations);
+            else
+                File.Delete(testLocationsPath);
             foreach (string model in models)
             {
                 string cameraPath = Path.GetFullPath(cacheRoot + model);

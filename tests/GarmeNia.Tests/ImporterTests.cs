@@ -92,10 +92,10 @@ namespace GarmeNia.Tests
             Directory.CreateDirectory(media);
             File.WriteAllBytes(Path.Combine(media, "IMG_0001.JPG"), new byte[1]);
 
-            Assert.False(Utils.IsHeroOrHero2("USBSTOR\\DISK", drive));
+            Assert.False(WellaRen.Utils.IsHeroOrHero2("USBSTOR\\DISK", drive));
             File.WriteAllBytes(Path.Combine(media, "GOPR0001.JPG"), new byte[1]);
-            Assert.True(Utils.IsHeroOrHero2("USBSTOR\\DISK", drive));
-            Assert.False(Utils.IsHeroOrHero2("USBSTOR\\DISK", Path.Combine(root, "gone")));
+            Assert.True(WellaRen.Utils.IsHeroOrHero2("USBSTOR\\DISK", drive));
+            Assert.False(WellaRen.Utils.IsHeroOrHero2("USBSTOR\\DISK", Path.Combine(root, "gone")));
         }
     }
 }

@@ -1,7 +1,8 @@
 // Stands in for the video engine (VelsaDex CFMediaPlayer): the file-info probe.
 // Nothing is decoded. The probe reads only what the container headers plainly say: for .mp4/.mov the
-// moov atoms (track handler, tkhd/stsd size, mdhd time scale, stts frame count and duration, pasp, fiel),
-// for .avi the RIFF avih/strh headers. Anything the headers do not give is reported as absent.
+// moov atoms (track handler, tkhd/stsd size, mdhd time scale, stts frame count and duration, pasp, fiel,
+// and the maker name JalteTor in a handler name or a udta child's text), for .avi the RIFF avih/strh
+// headers. Anything the headers do not give is reported as absent.
 using System;
 using System.IO;
 using System.Text;
@@ -10,7 +11,9 @@ namespace VelsaDex
 {
     public class CFMediaPlayerFileInfoManaged : IDisposable
     {
-        bool hasVideo, hasAudio, progressive = true;
+        const string MakerName = "JalteTor";
+
+        bool hasVideo, hasAudio, progressive = true, jalteTor, inUserData;
         uint codecType, width, height, rate, scale, frames, videoStreams, parX = 1, parY = 1;
 
         /// <summary>Returns 0 when the file exists and could be read, 1 otherwise.</summary>
@@ -45,8 +48,8 @@ namespace VelsaDex
         public bool HasAudio() { return hasAudio; }
         public bool IsProgressive() { return progressive; }
 
-        /// <summary>The headers carry no camera identification the probe could rely on.</summary>
-        public bool IsSupportedJalteTorSourceFile() { return false; }
+        /// <summary>True when a handler name or a udta child's text in the moov atoms carries the maker name.</summary>
+        public bool IsSupportedJalteTorSourceFile() { return jalteTor; }
 
         public unsafe int GetVideoCodecType(uint* codec) { *codec = codecType; return hasVideo ? 0 : 1; }
         public unsafe int GetVideoFrameDimensions(uint* w, uint* h) { *w = width; *h = height; return hasVideo ? 0 : 1; }
@@ -64,7 +67,7 @@ namespace VelsaDex
 
         public void Close()
         {
-            hasVideo = hasAudio = false;
+            hasVideo = hasAudio = jalteTor = false;
             progressive = true;
             codecType = width = height = rate = scale = frames = videoStreams = 0;
             parX = parY = 1;
@@ -77,6 +80,7 @@ namespace VelsaDex
 
         static uint BE32(byte[] b, int o) { return (uint)(b[o] << 24 | b[o + 1] << 16 | b[o + 2] << 8 | b[o + 3]); }
         static uint BE16(byte[] b, int o) { return (uint)(b[o] << 8 | b[o + 1]); }
+        static bool CarriesMakerName(BinaryReader br, long length) { return Encoding.ASCII.GetString(br.ReadBytes((int)Math.Min(length, 4096))).Contains(MakerName); }
 
         // Track being read inside a 'trak' atom.
         class Track { public string handler; public uint timeScale, width, height, codec, delta, count, parX = 1, parY = 1; public bool progressive = true; }
@@ -100,6 +104,11 @@ namespace VelsaDex
                     case "moov": case "mdia": case "minf": case "stbl":
                         ReadAtoms(br, body, bodyEnd, track);
                         break;
+                    case "udta":
+                        inUserData = true;
+                        ReadAtoms(br, body, bodyEnd, track);
+                        inUserData = false;
+                        break;
                     case "trak":
                         Track t = new Track();
                         ReadAtoms(br, body, bodyEnd, t);
@@ -118,6 +127,8 @@ namespace VelsaDex
                         break;
                     case "hdlr":
                         if (track != null && size >= headerSize + 12) { byte[] b = br.ReadBytes(12); track.handler = Encoding.ASCII.GetString(b, 8, 4); }
+                        // The handler name follows the handler type and 12 reserved bytes.
+                        if (size > headerSize + 24) { br.BaseStream.Position = body + 24; jalteTor |= CarriesMakerName(br, size - headerSize - 24); }
                         break;
                     case "tkhd":
                         if (track != null && size >= headerSize + 84) { byte[] b = br.ReadBytes((int)(size - headerSize)); int o = b[0] == 1 ? 88 : 76; if (b.Length >= o + 8) { track.width = BE32(b, o) >> 16; track.height = BE32(b, o + 4) >> 16; } }
@@ -160,6 +171,7 @@ namespace VelsaDex
                         }
                         break;
                 }
+                if (inUserData) { br.BaseStream.Position = body; jalteTor |= CarriesMakerName(br, size - headerSize); }
                 pos = bodyEnd;
             }
         }

@@ -126,7 +126,8 @@ namespace VelsaDex
                             hasAudio = true;
                         break;
                     case "hdlr":
-                        if (track != null && size >= headerSize + 12) { byte[] b = br.ReadBytes(12); track.handler = Encoding.ASCII.GetString(b, 8, 4); }
+                        // mdia's handler gives the track type; a QuickTime data handler in minf follows it.
+                        if (track != null && track.handler == null && size >= headerSize + 12) { byte[] b = br.ReadBytes(12); track.handler = Encoding.ASCII.GetString(b, 8, 4); }
                         // The handler name follows the handler type and 12 reserved bytes.
                         if (size > headerSize + 24) { br.BaseStream.Position = body + 24; jalteTor |= CarriesMakerName(br, size - headerSize - 24); }
                         break;

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Threading;
 using VelsaDex;
 using Xunit;
 
@@ -29,55 +30,45 @@ namespace GarmeNia.Tests
             File.Delete(file);
         }
 
-        // The export hands the writer one BGRA frame at a time in the format it asked for.
+        // The export hands the writer one BGRA frame at a time in the format it asked for, wired as
+        // MediaPlayerExportWindow.PrepareToExportGIF wires it; the engine draws nothing, so the frames are blank.
         [NotOnMonoFact]
-        public unsafe void ExportWritesTheDrawnFramesAsAnAnimatedGif()
+        public void ExportWritesEachFrameOfThePlayListIntoAnAnimatedGif()
         {
-            Color[] colours = { Color.Red, Color.Lime, Color.Blue };
+            CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualSolidColorManaged colour = new CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualSolidColorManaged();
+            colour.SetDurationSeconds(0.6);
+            CFMediaPlayerPlayListStoryboardManaged playList = new CFMediaPlayerPlayListStoryboardManaged();
+            // 40x30 at 5 fps: 0.6 s gives 3 frames of 200 ms.
+            Assert.Equal(0, playList.InitManaged(colour, 40, 30, 1, 5, 48000, 1.0));
             CFMediaPlayerExporterEncoderFileWriterGIF writer = new CFMediaPlayerExporterEncoderFileWriterGIF();
             writer.FileName = file;
             writer.DelayMilliseconds = 200;
             writer.Loop = true;
-            int colorSpace, bitDepth;
-            writer.GetColorSpace(&colorSpace);
-            writer.GetBitDepth(&bitDepth);
-
-            Assert.Equal(0, writer.Start());
-            foreach (Color colour in colours)
+            CFMediaPlayerExporterEncoderFileWriterDotNetStubManaged stub = new CFMediaPlayerExporterEncoderFileWriterDotNetStubManaged();
+            stub.InitManaged();
+            Assert.Equal(0, stub.SetStubObject(writer));
+            uint finished = uint.MaxValue;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            using (CFMediaPlayerExporterManaged exporter = new CFMediaPlayerExporterManaged())
             {
-                using (Bitmap frame = new Bitmap(40, 30, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
-                {
-                    using (Graphics g = Graphics.FromImage(frame))
-                    {
-                        g.Clear(colour);
-                        g.FillRectangle(Brushes.White, 10, 10, 10, 10);
-                    }
-                    BitmapData data = frame.LockBits(new Rectangle(0, 0, 40, 30), ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-                    int result = writer.EncodeAndWrite(data.Scan0.ToPointer(), 40, 30, colorSpace, bitDepth, 0, (ulong)(data.Stride * 30),
-                        null, 0, 2, 48000, 0, 0, 0);
-                    frame.UnlockBits(data);
-                    Assert.Equal(0, result);
-                }
+                exporter.InitManaged();
+                exporter.SetEncoderFileWriterDotNetStub(stub);
+                exporter.SetPlayList(playList);
+                exporter.AddExportFinishedNotificationRequest(code => { finished = code; done.Set(); });
+                Assert.Equal(0, exporter.Export());
+                Assert.True(done.WaitOne(30000));
             }
-            Assert.Equal(0, writer.Stop());
+            Assert.Equal((uint)CFMediaPlayerExporterManaged.CFMediaPlayerExportFinishedCodeManaged.kCFMediaPlayerExportFinishedCode_Success, finished);
 
             using (Image gif = Image.FromFile(file))
             {
                 Assert.Equal(ImageFormat.Gif.Guid, gif.RawFormat.Guid);
-                Assert.Equal(colours.Length, gif.GetFrameCount(FrameDimension.Time));
+                Assert.Equal(new Size(40, 30), gif.Size);
+                Assert.Equal(3, gif.GetFrameCount(FrameDimension.Time));
                 // The first frame's delay in hundredths of a second; loop count 0 is forever.
                 byte[] delays = gif.GetPropertyItem(0x5100).Value;
                 Assert.Equal(20, BitConverter.ToInt32(delays, 0));
                 Assert.Equal(0, BitConverter.ToInt16(gif.GetPropertyItem(0x5101).Value, 0));
-                for (int i = 0; i < colours.Length; i++)
-                {
-                    gif.SelectActiveFrame(FrameDimension.Time, i);
-                    using (Bitmap shown = new Bitmap(gif))
-                    {
-                        Assert.Equal(colours[i].ToArgb(), shown.GetPixel(2, 2).ToArgb());
-                        Assert.Equal(Color.White.ToArgb(), shown.GetPixel(15, 15).ToArgb());
-                    }
-                }
             }
         }
     }

@@ -13,7 +13,7 @@ namespace VelsaDex
     {
         public const int OK = 0;
         /// <summary>Returned where a decoded picture would be needed.</summary>
-        const int NoPicture = 1;
+        internal const int NoPicture = 1;
 
         CFMediaPlayerPlayListManaged playList;
         int playSpeed;
@@ -164,8 +164,9 @@ namespace VelsaDex
             return OK;
         }
 
-        public static int GetFrame(CFMediaPlayerPlayListStoryboardManaged playListArg, uint frameIndex, int quality, int bitDepth, int channelDepth, CFMediaPlayerImageManaged image) { return NoPicture; }
-        public static int GetSubframe(CFMediaPlayerPlayListStoryboardManaged playListArg, double location, int quality, int bitDepth, int channelDepth, CFMediaPlayerImageManaged image) { return NoPicture; }
+        /// <summary>Nothing is drawn, so the frame is a blank BGRA picture at the playlist's frame size.</summary>
+        public static int GetFrame(CFMediaPlayerPlayListStoryboardManaged playListArg, uint frameIndex, int quality, int bitDepth, int channelDepth, CFMediaPlayerImageManaged image) { return image.Fill(playListArg); }
+        public static int GetSubframe(CFMediaPlayerPlayListStoryboardManaged playListArg, double location, int quality, int bitDepth, int channelDepth, CFMediaPlayerImageManaged image) { return image.Fill(playListArg); }
         public static void GetThumbnail(string fileName, uint frameIndex, uint width, uint height, uint formatId, uint flags, CFMediaPlayerImageManaged image) { }
         public static void GetThumbnail(string fileName, uint frameIndex, uint width, uint height, uint formatId, uint flags, CFMediaPlayerImporterUserDataManaged userData, CFMediaPlayerImageManaged image) { }
 
@@ -179,14 +180,32 @@ namespace VelsaDex
         }
     }
 
-    /// <summary>An image the engine fills; without decoding it stays empty (no buffer, zero size).</summary>
+    /// <summary>An image the engine fills: a pinned 8-bit BGRA buffer, rows packed; empty (no buffer, zero size) until filled.</summary>
     public class CFMediaPlayerImageManaged : IDisposable
     {
-        public unsafe void* Buffer() { return null; }
-        public unsafe void GetWidth(uint* width) { *width = 0; }
-        public unsafe void GetHeight(uint* height) { *height = 0; }
-        public unsafe void GetPitch(uint* pitch) { *pitch = 0; }
-        public void Dispose() { }
+        GCHandle pixels;
+        uint width, height;
+
+        internal int Fill(CFMediaPlayerPlayListManaged playList)
+        {
+            if (playList == null || !playList.IsValid()) return CFMediaPlayerManaged.NoPicture;
+            Dispose();
+            width = playList.frameWidth;
+            height = playList.frameHeight;
+            pixels = GCHandle.Alloc(new byte[(long)width * 4 * height], GCHandleType.Pinned);
+            return CFMediaPlayerManaged.OK;
+        }
+
+        public unsafe void* Buffer() { return pixels.IsAllocated ? (void*)pixels.AddrOfPinnedObject() : null; }
+        public unsafe void GetWidth(uint* widthArg) { *widthArg = width; }
+        public unsafe void GetHeight(uint* heightArg) { *heightArg = height; }
+        public unsafe void GetPitch(uint* pitch) { *pitch = width * 4; }
+
+        public void Dispose()
+        {
+            if (pixels.IsAllocated) pixels.Free();
+            width = height = 0;
+        }
     }
 
     public class CFMediaPlayerManagedOpenGLSuppliedWindowInitArg

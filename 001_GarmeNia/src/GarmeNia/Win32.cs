@@ -4,7 +4,8 @@ using System.Runtime.InteropServices;
 namespace GarmeNia
 {
     /// <summary>
-    /// The kernel32 calls SharedExporter uses for its named shared memory block.
+    /// The kernel32 calls that SharedExporter, SharedConverter and SharedTemplateConverter use for
+    /// their named shared memory blocks.
     /// </summary>
     public static class Win32
     {

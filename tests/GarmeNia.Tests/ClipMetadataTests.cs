@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using GarmeNia;
+using WellaRen;
 using Xunit;
 
 namespace GarmeNia.Tests
@@ -74,6 +76,25 @@ namespace GarmeNia.Tests
             Assert.Equal(20.0, read.keyframesIM[1].parameters[12]);
         }
 
+        // new ClipMetadata(file) takes clipIsLoaded from ClipGuid before it looks for the .colr under
+        // MainWindow.LUTsPath, so the clip check is followed through ClipGuid.
+        [Fact]
+        public void AClipCarryingItsGuidEntryPassesTheClipCheckAndOneWithoutDoesNot()
+        {
+            Directory.CreateDirectory(root);
+            Guid guid = Guid.NewGuid();
+            string clip = Path.Combine(root, "clip.mov"), other = Path.Combine(root, "other.mov");
+            byte[] entry = { (byte)'G', (byte)'U', (byte)'I', (byte)'D', 16, 0, 0, (byte)MetadataType.GUID };
+            File.WriteAllBytes(clip, new byte[40].Concat(entry).Concat(guid.ToByteArray()).Concat(new byte[8]).ToArray());
+            File.WriteAllBytes(other, new byte[64]);
+
+            int loaded;
+            Assert.Equal(guid, ClipMetadata.ClipGuid(clip, out loaded));
+            Assert.Equal(1, loaded);
+            ClipMetadata.ClipGuid(other, out loaded);
+            Assert.Equal(0, loaded);
+        }
+
         [Fact]
         public void KeyframesInterpolateBetweenAndHoldOutside()
         {
@@ -122,6 +143,8 @@ namespace GarmeNia.Tests
             Assert.Equal(0.1, target.primaries[0, 6]);
             Assert.Equal(1.2, target.wbB[0]);
             Assert.Equal(1, target.kelvinTintOrRGB[0]);
+            // The Kelvin slider follows the gains: more blue balances warmer light.
+            Assert.True(target.kelvin[0] < 6500.0);
             Assert.Equal("Teal", target.lookName);
             Assert.Equal(0x1234u, target.lookCRC);
             // 3D was off on the clip, so the preset leaves the target's alignment alone.

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 namespace VelsaDex
@@ -149,14 +150,17 @@ namespace VelsaDex
         public byte[] Data() { return (byte[])data.Clone(); }
     }
 
-    /// <summary>A serialized playlist: the playlist's class name followed by its kept state, all serializable.</summary>
+    /// <summary>
+    /// A serialized playlist: the playlist's class name followed by its kept state as nested lists of plain
+    /// values, which come through the editor's JSON and BinaryFormatter round trips; an empty storyboard is an empty list.
+    /// </summary>
     public class CFMediaPlayerSerializationObjectManaged
     {
         internal ArrayList list;
 
         public int InitManaged(ArrayList arrayList)
         {
-            if (arrayList == null || arrayList.Count < 2 || !(arrayList[0] is string) || !(arrayList[1] is Hashtable)) return 1;
+            if (arrayList == null || (arrayList.Count > 0 && (arrayList.Count < 2 || !(arrayList[0] is string) || !(arrayList[1] is ArrayList)))) return 1;
             list = arrayList;
             return 0;
         }
@@ -168,7 +172,39 @@ namespace VelsaDex
             return 0;
         }
 
-        public Type GetSerializedType() { return list == null ? null : typeof(CFMediaPlayerPlayListManaged).Assembly.GetType((string)list[0]); }
+        public Type GetSerializedType() { return list == null || list.Count == 0 ? null : typeof(CFMediaPlayerPlayListManaged).Assembly.GetType((string)list[0]); }
+
+        /// <summary>
+        /// A kept value in plain form: a string or null as it is, anything else a list of its type name
+        /// followed by its value, its items (arrays; lists, whose items are already plain) or its keys and values.
+        /// </summary>
+        internal static object Plain(object value)
+        {
+            if (value == null || value is string) return value;
+            ArrayList plain = new ArrayList { value.GetType().FullName };
+            if (value is Hashtable) foreach (DictionaryEntry e in (Hashtable)value) { plain.Add(Plain(e.Key)); plain.Add(Plain(e.Value)); }
+            else if (value is ICollection) plain.AddRange((ICollection)value);
+            else plain.Add(value);
+            return plain;
+        }
+
+        internal static object FromPlain(object plain)
+        {
+            ArrayList items = plain as ArrayList;
+            if (items == null) return plain;
+            Type type = Type.GetType((string)items[0], true);
+            if (type == typeof(ArrayList)) return items.GetRange(1, items.Count - 1);
+            if (type == typeof(Hashtable))
+            {
+                Hashtable h = new Hashtable();
+                for (int i = 1; i + 1 < items.Count; i += 2) h[FromPlain(items[i])] = FromPlain(items[i + 1]);
+                return h;
+            }
+            if (!type.IsArray) return Convert.ChangeType(items[1], type, CultureInfo.InvariantCulture);
+            Array a = Array.CreateInstance(type.GetElementType(), items.Count - 1);
+            for (int i = 1; i < items.Count; i++) a.SetValue(Convert.ChangeType(items[i], type.GetElementType(), CultureInfo.InvariantCulture), i - 1);
+            return a;
+        }
     }
 
     public class CFMediaPlayerPlayListDeserializerManaged
@@ -188,7 +224,7 @@ namespace VelsaDex
             CFMediaPlayerPlayListManaged playList = (CFMediaPlayerPlayListManaged)Activator.CreateInstance(type);
             try
             {
-                playList.RestoreState((Hashtable)list[1], fileNameQuery, fontPropertiesQuery);
+                playList.RestoreState((Hashtable)CFMediaPlayerSerializationObjectManaged.FromPlain(list[1]), fileNameQuery, fontPropertiesQuery);
             }
             catch (Exception)
             {
@@ -209,7 +245,7 @@ namespace VelsaDex
         {
             if (entry != null) return entry.Serialize(ref serializationObject);
             if (serializationObject == null) serializationObject = new CFMediaPlayerSerializationObjectManaged();
-            return serializationObject.InitManaged(new ArrayList { "", new Hashtable() });
+            return serializationObject.InitManaged(new ArrayList());
         }
     }
 

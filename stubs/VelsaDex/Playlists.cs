@@ -160,8 +160,11 @@ namespace VelsaDex
         public int Serialize(ref CFMediaPlayerSerializationObjectManaged serializationObject)
         {
             ArrayList list = new ArrayList();
-            list.Add(((object)this).GetType().FullName);
-            list.Add(SaveState());
+            if (!(this is CFMediaPlayerPlayListStoryboardManaged && ((CFMediaPlayerPlayListStoryboardManaged)this).IsEmpty()))
+            {
+                list.Add(((object)this).GetType().FullName);
+                list.Add(CFMediaPlayerSerializationObjectManaged.Plain(SaveState()));
+            }
             if (serializationObject == null)
                 serializationObject = new CFMediaPlayerSerializationObjectManaged();
             return serializationObject.InitManaged(list);

@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.IO;
 using Ionic.Zip;
+using Newtonsoft.Json;
 using VelsaDex;
 using Xunit;
 
@@ -54,6 +56,45 @@ namespace GarmeNia.Tests
             Assert.Null(undo.RetrieveUndoState());
             Assert.False(undo.CanUndo());
             Assert.Equal("3", undo.RetrieveRedoState().State());
+        }
+
+        // As CompileCurrentProject and SaveProjectFilesJSON write the storyboard and LoadProjectFilesJSON reads it.
+        static Project SaveAndOpen(CFMediaPlayerPlayListStoryboardManaged storyboard)
+        {
+            CFMediaPlayerSerializationObjectManaged serialized = new CFMediaPlayerSerializationObjectManaged();
+            storyboard.Serialize(ref serialized);
+            ArrayList list = new ArrayList();
+            Assert.Equal(0, serialized.GetArrayList(ref list));
+            Project project = new Project();
+            project.PlayListObjectArray = list.ToArray();
+            return JsonConvert.DeserializeObject<Project>(JsonConvert.SerializeObject(project, Formatting.Indented));
+        }
+
+        [Fact]
+        public void ASavedStoryboardReopensWithItsEntriesAndAnEmptyOneSavesNone()
+        {
+            CFMediaPlayerStringAttributeManaged font = new CFMediaPlayerStringAttributeManaged();
+            font.InitManaged("title.ttf", 1f, 1f, 1f, 1f, 72f, 0f, 0f, 0f, 1f, 2f);
+            CFMediaPlayerPlayListEntryVisualTitleManaged entry = new CFMediaPlayerPlayListEntryVisualTitleManaged();
+            entry.InitManaged("Day one", font);
+            CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualTitleManaged title = new CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualTitleManaged();
+            title.InitManagedWithSourceBinAsset(entry, 1920, 1080);
+            title.SetDurationSeconds(2.5);
+            CFMediaPlayerPlayListStoryboardManaged storyboard = new CFMediaPlayerPlayListStoryboardManaged();
+            storyboard.InitManaged(title, 1280, 720, 1001, 30000, 48000, 1.0);
+
+            CFMediaPlayerSerializationObjectManaged opened = new CFMediaPlayerSerializationObjectManaged();
+            Assert.Equal(0, opened.InitManaged(Utils.DeserializeJArrayToArrayList(SaveAndOpen(storyboard).PlayListObjectArray)));
+            Assert.Equal(typeof(CFMediaPlayerPlayListStoryboardManaged), opened.GetSerializedType());
+            CFMediaPlayerPlayListStoryboardManaged reopened = new CFMediaPlayerPlayListDeserializerManaged().DeserializePlayList(opened, null, null) as CFMediaPlayerPlayListStoryboardManaged;
+
+            uint entries, frames, width, height;
+            reopened.GetNumberOfEntriesInPlayListTrackVisual(0, out entries);
+            reopened.GetTotalNumPlayableFrames(out frames);
+            reopened.GetFrameDimensions(out width, out height);
+            Assert.Equal(new uint[] { 1, 75, 1280, 720 }, new[] { entries, frames, width, height });
+
+            Assert.Empty(SaveAndOpen(new CFMediaPlayerPlayListStoryboardManaged()).PlayListObjectArray);
         }
 
         [Fact]

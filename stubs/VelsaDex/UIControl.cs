@@ -207,21 +207,14 @@ namespace VelsaDex
             if (selected < 0) return Failure;
             CFMediaPlayerSerializationObjectManaged so = null;
             storyboard.entries[selected].Serialize(ref so);
-            ArrayList list = new ArrayList();
-            list.Add(so.list);
-            clipboard = list;
+            clipboard.Add(so.list);
             return NoError;
         }
 
         public void DragEntered(float x, float y, ArrayList clipboard) { draggedClips = clipboard; }
         public void DragContinued(float x, float y) { }
         public void DragExited() { draggedClips = null; }
-        public void DragCompleted()
-        {
-            ArrayList clips = draggedClips;
-            draggedClips = null;
-            if (clips != null) SetClipboardArrayList(clips);
-        }
+        public void DragCompleted() { draggedClips = null; }
 
         public bool CurrentMouseDownSelectedDeletables() { return selected >= 0; }
         public void RenderSelectedItemsAsPendingDeletion(bool pending) { }

@@ -17,14 +17,20 @@ namespace VelsaDex
         // Everything a playlist keeps; it is also what serialization writes.
         internal Hashtable state = new Hashtable();
         internal uint frameWidth = 1920, frameHeight = 1080, playRate = 1001, playScale = 30000, audioRate = 48000, videoStreams = 1, sourceFrames;
-        internal double pixelAspectRatio = 1.0, pointIn = 0.0, pointOut = 1.0, playHead = 0.0;
-        internal bool valid, propertiesHaveChanged, templateLocked;
+        internal double pixelAspectRatio = 1.0, pointIn = 0.0, pointOut = 1.0, head = 0.0;
+        internal bool valid, changed, templateLocked;
         internal int templateRestriction;
 
-        readonly List<CFMediaPlayer_uint32_t_ProcedureDelegate> frameIndexPlayHeadRequests = new List<CFMediaPlayer_uint32_t_ProcedureDelegate>();
-        readonly List<CFMediaPlayer_double_ProcedureDelegate> normalizedPlayHeadRequests = new List<CFMediaPlayer_double_ProcedureDelegate>();
-        readonly List<CFMediaPlayer_uint32_t_ProcedureDelegate> playHeadStateRequests = new List<CFMediaPlayer_uint32_t_ProcedureDelegate>();
-        readonly List<CFMediaPlayerProcedureDelegate> propertiesChangedRequests = new List<CFMediaPlayerProcedureDelegate>();
+        // A wrapper of another playlist (a storyboard made from the control's handle) keeps its play head,
+        // changed flag and notifications there, as the engine's wrappers share one native playlist.
+        internal CFMediaPlayerPlayListManaged live;
+        internal double playHead { get { return (live ?? this).head; } set { (live ?? this).head = value; } }
+        internal bool propertiesHaveChanged { get { return (live ?? this).changed; } set { (live ?? this).changed = value; } }
+
+        internal List<CFMediaPlayer_uint32_t_ProcedureDelegate> frameIndexPlayHeadRequests = new List<CFMediaPlayer_uint32_t_ProcedureDelegate>();
+        internal List<CFMediaPlayer_double_ProcedureDelegate> normalizedPlayHeadRequests = new List<CFMediaPlayer_double_ProcedureDelegate>();
+        internal List<CFMediaPlayer_uint32_t_ProcedureDelegate> playHeadStateRequests = new List<CFMediaPlayer_uint32_t_ProcedureDelegate>();
+        internal List<CFMediaPlayerProcedureDelegate> propertiesChangedRequests = new List<CFMediaPlayerProcedureDelegate>();
 
         internal virtual int TypeCode { get { return 0; } }
 
@@ -69,7 +75,7 @@ namespace VelsaDex
 
         internal string StateString(string key) { return state[key] as string; }
         internal double StateDouble(string key, double otherwise) { return state[key] is double ? (double)state[key] : otherwise; }
-        internal void Changed() { propertiesHaveChanged = true; foreach (CFMediaPlayerProcedureDelegate d in propertiesChangedRequests.ToArray()) d(); }
+        internal virtual void Changed() { propertiesHaveChanged = true; foreach (CFMediaPlayerProcedureDelegate d in propertiesChangedRequests.ToArray()) d(); }
 
         public bool IsValid() { return valid; }
 
@@ -128,12 +134,12 @@ namespace VelsaDex
             foreach (CFMediaPlayer_uint32_t_ProcedureDelegate d in playHeadStateRequests.ToArray()) d(playing);
         }
 
-        public void AddFrameIndexPlayHeadLocationNotificationRequest(CFMediaPlayer_uint32_t_ProcedureDelegate request) { if (request != null) frameIndexPlayHeadRequests.Add(request); }
+        public void AddFrameIndexPlayHeadLocationNotificationRequest(CFMediaPlayer_uint32_t_ProcedureDelegate request) { if (request != null && !frameIndexPlayHeadRequests.Contains(request)) frameIndexPlayHeadRequests.Add(request); }
         public void AddNormalizedPlayHeadLocationNotificationRequest(CFMediaPlayer_double_ProcedureDelegate request) { if (request != null) normalizedPlayHeadRequests.Add(request); }
         public void RemoveNormalizedPlayHeadLocationNotificationRequest(CFMediaPlayer_double_ProcedureDelegate request) { normalizedPlayHeadRequests.Remove(request); }
         public void AddPlayHeadStateChangeNotificationRequest(CFMediaPlayer_uint32_t_ProcedureDelegate request) { if (request != null) playHeadStateRequests.Add(request); }
         public void RemovePlayHeadStateChangeNotificationRequest(CFMediaPlayer_uint32_t_ProcedureDelegate request) { playHeadStateRequests.Remove(request); }
-        public void AddPlayListPropertiesChangedNotificationRequest(CFMediaPlayerProcedureDelegate request) { if (request != null) propertiesChangedRequests.Add(request); }
+        public void AddPlayListPropertiesChangedNotificationRequest(CFMediaPlayerProcedureDelegate request) { if (request != null && !propertiesChangedRequests.Contains(request)) propertiesChangedRequests.Add(request); }
 
         public bool PropertiesHaveChanged() { return propertiesHaveChanged; }
         public void ClearPropertiesHaveChanged() { propertiesHaveChanged = false; }
@@ -195,6 +201,16 @@ namespace VelsaDex
     {
         internal bool representsSourceBinAsset, ignoresSpeedRamp;
         internal CFMediaPlayerPlayListAssetEditingManaged extractedFrom;
+        internal CFMediaPlayerPlayListStoryboardManaged extractedFromStoryboard;
+
+        /// <summary>An extracted playlist's edits go into its entry at once and mark its storyboard changed.</summary>
+        internal override void Changed()
+        {
+            base.Changed();
+            if (extractedFrom == null) return;
+            extractedFrom.CopyFrom(this);
+            extractedFromStoryboard.Changed();
+        }
 
         public bool IsEditingEntryExtractedFromTemplateLockedPlayList() { return templateLocked; }
         public bool RepresentsSourceBinAsset() { return representsSourceBinAsset; }
@@ -638,6 +654,9 @@ namespace VelsaDex
             // The handle names the control's own storyboard, so this playlist shares its entries, as
             // the engine's wrappers share one native playlist; extracted entries then come from both.
             entries = storyboard.entries;
+            live = storyboard.live ?? storyboard;
+            frameIndexPlayHeadRequests = storyboard.frameIndexPlayHeadRequests; normalizedPlayHeadRequests = storyboard.normalizedPlayHeadRequests;
+            playHeadStateRequests = storyboard.playHeadStateRequests; propertiesChangedRequests = storyboard.propertiesChangedRequests;
             return NoError;
         }
 
@@ -656,7 +675,7 @@ namespace VelsaDex
             return c;
         }
 
-        /// <summary>Loads the entry at the address into the editing playlist; edits go back with ReleaseAssetEditingPlayList.</summary>
+        /// <summary>Loads the entry at the address into the editing playlist; its edits go into the entry until ReleaseAssetEditingPlayList.</summary>
         public int ExtractAssetEditingPlayList(IntPtr primaryEntryAddress, int playListType, CFMediaPlayerPlayListAssetEditingStoryboardManaged assetEditing)
         {
             CFMediaPlayerPlayListAssetEditingManaged entry = CFMediaPlayerHandles.Get(primaryEntryAddress) as CFMediaPlayerPlayListAssetEditingManaged;
@@ -664,6 +683,7 @@ namespace VelsaDex
                 return Failure;
             assetEditing.CopyFrom(entry);
             assetEditing.extractedFrom = entry;
+            assetEditing.extractedFromStoryboard = this;
             return NoError;
         }
 
@@ -671,10 +691,7 @@ namespace VelsaDex
         {
             if (assetEditing == null || assetEditing.extractedFrom == null) return;
             if (entries.Contains(assetEditing.extractedFrom))
-            {
                 assetEditing.extractedFrom.CopyFrom(assetEditing);
-                if (assetEditing.PropertiesHaveChanged()) Changed();
-            }
             assetEditing.extractedFrom = null;
         }
 

@@ -112,11 +112,12 @@ namespace VelsaDex
             foreach (CFMediaPlayerProcedureDelegate d in boundingBoxRequests.ToArray()) d();
         }
 
+        // The editor takes the storyboard first, so the changed notification reaches what it registered.
         unsafe void PlayListChanged()
         {
-            storyboard.Changed();
             void* handle = (void*)CFMediaPlayerHandles.Of(storyboard);
             foreach (CFMediaPlayer_voidptr_ProcedureDelegate d in playListChangedRequests.ToArray()) d(handle);
+            storyboard.Changed();
             foreach (CFMediaPlayerProcedureDelegate d in boundingBoxRequests.ToArray()) d();
         }
 

@@ -182,11 +182,15 @@ namespace VelsaDex
             storyboard.SetFrameIndexPlayHeadLocation(target, true);
         }
 
-        /// <summary>Adds the clips of a clipboard list (serialized entries) after the selection, or at the end.</summary>
+        /// <summary>
+        /// Adds the clips of a clipboard list (serialized entries) after the selection, or at the end;
+        /// a selected entry marked replacement-required is replaced by them.
+        /// </summary>
         public int SetClipboardArrayList(ArrayList clipboard)
         {
             if (clipboard == null) return Failure;
             int at = selected >= 0 ? selected + 1 : storyboard.entries.Count;
+            CFMediaPlayerPlayListAssetEditingManaged slot = selected >= 0 ? storyboard.entries[selected] : null;
             int added = 0;
             foreach (object item in clipboard)
             {
@@ -197,6 +201,13 @@ namespace VelsaDex
                 added++;
             }
             if (added == 0) return Failure;
+            if (slot != null && slot.templateLocked && slot.templateRestriction != 0 && !slot.representsSourceBinAsset)
+            {
+                if (releaseRequest != null) releaseRequest();
+                CFMediaPlayerHandles.Free(slot);
+                storyboard.entries.Remove(slot);
+                selected = -1;
+            }
             PlayListChanged();
             return NoError;
         }

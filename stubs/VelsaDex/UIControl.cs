@@ -112,11 +112,12 @@ namespace VelsaDex
             foreach (CFMediaPlayerProcedureDelegate d in boundingBoxRequests.ToArray()) d();
         }
 
+        // The editor takes the storyboard first, so the changed notification reaches what it registered.
         unsafe void PlayListChanged()
         {
-            storyboard.Changed();
             void* handle = (void*)CFMediaPlayerHandles.Of(storyboard);
             foreach (CFMediaPlayer_voidptr_ProcedureDelegate d in playListChangedRequests.ToArray()) d(handle);
+            storyboard.Changed();
             foreach (CFMediaPlayerProcedureDelegate d in boundingBoxRequests.ToArray()) d();
         }
 
@@ -181,11 +182,15 @@ namespace VelsaDex
             storyboard.SetFrameIndexPlayHeadLocation(target, true);
         }
 
-        /// <summary>Adds the clips of a clipboard list (serialized entries) after the selection, or at the end.</summary>
+        /// <summary>
+        /// Adds the clips of a clipboard list (serialized entries) after the selection, or at the end;
+        /// a selected entry marked replacement-required is replaced by them.
+        /// </summary>
         public int SetClipboardArrayList(ArrayList clipboard)
         {
             if (clipboard == null) return Failure;
             int at = selected >= 0 ? selected + 1 : storyboard.entries.Count;
+            CFMediaPlayerPlayListAssetEditingManaged slot = selected >= 0 ? storyboard.entries[selected] : null;
             int added = 0;
             foreach (object item in clipboard)
             {
@@ -196,6 +201,13 @@ namespace VelsaDex
                 added++;
             }
             if (added == 0) return Failure;
+            if (slot != null && slot.templateLocked && slot.templateRestriction != 0 && !slot.representsSourceBinAsset)
+            {
+                if (releaseRequest != null) releaseRequest();
+                CFMediaPlayerHandles.Free(slot);
+                storyboard.entries.Remove(slot);
+                selected = -1;
+            }
             PlayListChanged();
             return NoError;
         }
@@ -207,21 +219,14 @@ namespace VelsaDex
             if (selected < 0) return Failure;
             CFMediaPlayerSerializationObjectManaged so = null;
             storyboard.entries[selected].Serialize(ref so);
-            ArrayList list = new ArrayList();
-            list.Add(so.list);
-            clipboard = list;
+            clipboard.Add(so.list);
             return NoError;
         }
 
         public void DragEntered(float x, float y, ArrayList clipboard) { draggedClips = clipboard; }
         public void DragContinued(float x, float y) { }
         public void DragExited() { draggedClips = null; }
-        public void DragCompleted()
-        {
-            ArrayList clips = draggedClips;
-            draggedClips = null;
-            if (clips != null) SetClipboardArrayList(clips);
-        }
+        public void DragCompleted() { draggedClips = null; }
 
         public bool CurrentMouseDownSelectedDeletables() { return selected >= 0; }
         public void RenderSelectedItemsAsPendingDeletion(bool pending) { }

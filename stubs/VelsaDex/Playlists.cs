@@ -200,6 +200,8 @@ namespace VelsaDex
     public class CFMediaPlayerPlayListAssetEditingManaged : CFMediaPlayerPlayListManaged
     {
         internal bool representsSourceBinAsset, ignoresSpeedRamp;
+        // A template's slot that must be replaced: locked, with a restriction other than None (0) or ReplacementOptional (1).
+        internal bool ReplacementRequiredSlot { get { return templateLocked && templateRestriction != 0 && templateRestriction != 1 && !representsSourceBinAsset; } }
         internal CFMediaPlayerPlayListAssetEditingManaged extractedFrom;
         internal CFMediaPlayerPlayListStoryboardManaged extractedFromStoryboard;
 
@@ -598,7 +600,7 @@ namespace VelsaDex
         {
             uint n = 0;
             foreach (CFMediaPlayerPlayListAssetEditingManaged e in entries)
-                if (e.templateLocked && e.templateRestriction != 0 && !e.representsSourceBinAsset) n++;
+                if (e.ReplacementRequiredSlot) n++;
             return n;
         }
 

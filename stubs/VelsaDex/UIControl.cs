@@ -201,7 +201,7 @@ namespace VelsaDex
                 added++;
             }
             if (added == 0) return Failure;
-            if (slot != null && slot.templateLocked && slot.templateRestriction != 0 && !slot.representsSourceBinAsset)
+            if (slot != null && slot.ReplacementRequiredSlot)
             {
                 if (releaseRequest != null) releaseRequest();
                 CFMediaPlayerHandles.Free(slot);
@@ -267,7 +267,7 @@ namespace VelsaDex
             for (int i = 0; i < storyboard.entries.Count; i++)
             {
                 CFMediaPlayerPlayListAssetEditingManaged e = storyboard.entries[i];
-                if (e.templateLocked && e.templateRestriction != 0 && !e.representsSourceBinAsset) { Select(i); return; }
+                if (e.ReplacementRequiredSlot) { Select(i); return; }
             }
         }
 

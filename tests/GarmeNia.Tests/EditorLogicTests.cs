@@ -180,6 +180,7 @@ namespace GarmeNia.Tests
 
                 Assert.Equal(Path.GetFullPath(Path.Combine(folder, name + ".gpt")), template);
                 Assert.True(File.Exists(template));
+                Assert.Equal(template, new EditTemplate { TemplatePath = Path.GetDirectoryName(template) }.FullPath);
                 Assert.True(File.Exists(Path.Combine(folder, "Media", "clip.mp4")));
                 Assert.Null(EditTemplate.ExtractTemplate(Path.ChangeExtension(package, ".zip")));
             }

@@ -225,10 +225,10 @@ namespace GarmeNia
         {
             get
             {
-                // The full path is the template folder combined with its own folder name, for
-                // example ...\Foo\Foo.
+                // The full path is the template file in the template folder, named after that
+                // folder, for example ...\Foo\Foo.gpt.
                 string fl = System.IO.Path.GetFileName(this.TemplatePath);
-                return System.IO.Path.Combine(this.TemplatePath, fl);
+                return System.IO.Path.Combine(this.TemplatePath, fl + ".gpt");
             }
         }
 

@@ -288,16 +288,13 @@ namespace GarmeNia
                     }
                 }
 
-                else if (leftFileNameShort.StartsWith("L", StringComparison.OrdinalIgnoreCase) && leftFileNameShort.StartsWith("R"))
+                else if (leftFileNameShort.StartsWith("L", StringComparison.OrdinalIgnoreCase) && rightFileNameShort.StartsWith("R"))
                 {
                     string[] leftFiles = Directory.GetFiles(leftDirectory, "L*" + leftExtension);
                     string[] rightFiles = Directory.GetFiles(rightDirectory, "R*" + rightExtension);
                     foreach (string lFile in leftFiles)
                     {
-                        // The match is built from the chosen left name rather than lFile, so every
-                        // iteration derives the same right file; StoredFiles stops it being opened
-                        // more than once.
-                        string matchingFile = Path.Combine(rightDirectory, leftFileNameShort.TrimStart("L".ToCharArray()).Insert(0, "R") + leftExtension);
+                        string matchingFile = Path.Combine(rightDirectory, Path.GetFileNameWithoutExtension(lFile).TrimStart("L".ToCharArray()).Insert(0, "R") + leftExtension);
                         if (File.Exists(matchingFile) && !StoredFiles.Contains(matchingFile))
                         {
                             OpenFile(lFile, matchingFile);
@@ -309,7 +306,7 @@ namespace GarmeNia
 
 
             //3D_L-- 3D_R--
-                else if (leftFileNameShort.StartsWith("3D_L", StringComparison.OrdinalIgnoreCase) && leftFileNameShort.StartsWith("3D_R"))
+                else if (leftFileNameShort.StartsWith("3D_L", StringComparison.OrdinalIgnoreCase) && rightFileNameShort.StartsWith("3D_R"))
                 {
                     string[] leftFiles = Directory.GetFiles(leftDirectory, "3D_L*" + leftExtension);
                     string[] rightFiles = Directory.GetFiles(rightDirectory, "3D_R*" + rightExtension);
@@ -317,7 +314,7 @@ namespace GarmeNia
                     {
                         // TrimStart treats "3D_L" as a set of characters and strips any leading
                         // run of '3', 'D', '_' and 'L', e.g. "3D_L3_take" becomes "take".
-                        string matchingFile = Path.Combine(rightDirectory, leftFileNameShort.TrimStart("3D_L".ToCharArray()).Insert(0, "3D_R") + leftExtension);
+                        string matchingFile = Path.Combine(rightDirectory, Path.GetFileNameWithoutExtension(lFile).TrimStart("3D_L".ToCharArray()).Insert(0, "3D_R") + leftExtension);
                         if (File.Exists(matchingFile) && !StoredFiles.Contains(matchingFile))
                         {
                             OpenFile(lFile, matchingFile);

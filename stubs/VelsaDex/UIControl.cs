@@ -228,7 +228,8 @@ namespace VelsaDex
         public void DragExited() { draggedClips = null; }
         public void DragCompleted() { draggedClips = null; }
 
-        public bool CurrentMouseDownSelectedDeletables() { return selected >= 0; }
+        /// <summary>A press picks nothing (MouseDown does no hit-testing), so it picked no deletable entries.</summary>
+        public bool CurrentMouseDownSelectedDeletables() { return false; }
         public void RenderSelectedItemsAsPendingDeletion(bool pending) { }
 
         public void DeleteSelected()

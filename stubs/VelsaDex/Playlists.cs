@@ -87,8 +87,9 @@ namespace VelsaDex
         public int GetPlayRateAndScale(out uint rate, out uint scale) { rate = playRate; scale = playScale; return NoError; }
         public unsafe int GetTotalNumPlayableFrames(uint* frames) { *frames = PlayableFrames; return NoError; }
         public int GetTotalNumPlayableFrames(out uint frames) { frames = PlayableFrames; return NoError; }
-        public unsafe int GetNumberOfVideoStreams(uint* streams) { *streams = videoStreams; return NoError; }
-        public int GetNumberOfVideoStreams(out uint streams) { streams = videoStreams; return NoError; }
+        public unsafe int GetNumberOfVideoStreams(uint* streams) { *streams = VideoStreams; return NoError; }
+        public int GetNumberOfVideoStreams(out uint streams) { streams = VideoStreams; return NoError; }
+        internal virtual uint VideoStreams { get { return videoStreams; } }
         public unsafe int GetNumberOfEntriesInPlayListTrackAudible(int track, uint* count) { *count = AudibleEntries(track); return NoError; }
         public int GetNumberOfEntriesInPlayListTrackAudible(int track, out uint count) { count = AudibleEntries(track); return NoError; }
         internal virtual uint AudibleEntries(int track) { return 0; }
@@ -585,6 +586,18 @@ namespace VelsaDex
                     if (!(e is CFMediaPlayerPlayListAssetEditingStoryboardSourceAudibleManaged) && e.FramesPerSecond > 0.0)
                         frames += e.PlayableFrames / e.FramesPerSecond * FramesPerSecond;
                 return (uint)Math.Round(frames);
+            }
+        }
+
+        /// <summary>The most video streams of any video entry (2 once a 3D clip is on the storyboard), 1 with none.</summary>
+        internal override uint VideoStreams
+        {
+            get
+            {
+                uint n = 1;
+                foreach (CFMediaPlayerPlayListAssetEditingManaged e in entries)
+                    if (e is CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged) n = Math.Max(n, e.videoStreams);
+                return n;
             }
         }
 

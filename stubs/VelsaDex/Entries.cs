@@ -13,6 +13,7 @@ namespace VelsaDex
         internal string fileName;
         internal bool valid, hasVideo, hasAudio;
         internal uint width, height, rate, scale, frames, streams, parX = 1, parY = 1;
+        internal double audioSeconds;
 
         internal unsafe void Probe(string file)
         {
@@ -22,6 +23,7 @@ namespace VelsaDex
                 if (info.InitManaged(file) != 0) { valid = false; return; }
                 hasVideo = info.HasVideo();
                 hasAudio = info.HasAudio();
+                audioSeconds = info.audioSeconds;
                 uint w, h, r, s, f, n, px, py;
                 if (hasVideo)
                 {
@@ -44,7 +46,7 @@ namespace VelsaDex
 
     public class CFMediaPlayerPlayListEntryAudibleAudioManaged : CFMediaPlayerPlayListEntryManaged
     {
-        public void InitManaged(string file, int streamIndex) { Probe(file); }
+        public void InitManaged(string file, int streamIndex) { Probe(file); valid = valid && hasAudio; }
     }
 
     public class CFMediaPlayerPlayListEntryVisualTitleManaged : CFMediaPlayerPlayListEntryManaged

@@ -1,8 +1,9 @@
 // Stands in for the video engine (VelsaDex CFMediaPlayer): the file-info probe.
 // Nothing is decoded. The probe reads only what the container headers plainly say: for .mp4/.mov the
-// moov atoms (track handler, tkhd/stsd size, mdhd time scale, stts frame count and duration, pasp, fiel,
-// and the maker name JalteTor in a handler name or a udta child's text), for .avi the RIFF avih/strh
-// headers. Anything the headers do not give is reported as absent.
+// moov atoms (track handler, tkhd/stsd size, mdhd time scale and duration, stts frame count and duration, pasp,
+// fiel, and the maker name JalteTor in a handler name or a udta child's text), for .avi the RIFF avih/strh
+// headers, for .wav the fmt byte rate and data size, for .mp3 the first frame header's bit rate after any
+// ID3v2 tag. Anything the headers do not give is reported as absent.
 using System;
 using System.IO;
 using System.Text;
@@ -15,6 +16,8 @@ namespace VelsaDex
 
         bool hasVideo, hasAudio, progressive = true, jalteTor, inUserData;
         uint codecType, width, height, rate, scale, frames, videoStreams, parX = 1, parY = 1;
+        // Seconds of the first sound track, of a WAV's data or of an MP3's frames; 0 where the headers do not say.
+        internal double audioSeconds;
 
         /// <summary>Returns 0 when the file exists and could be read, 1 otherwise.</summary>
         public int InitManaged(string fileName)
@@ -32,6 +35,10 @@ namespace VelsaDex
                         byte[] head = br.ReadBytes(12);
                         if (Encoding.ASCII.GetString(head, 0, 4) == "RIFF" && Encoding.ASCII.GetString(head, 8, 4) == "AVI ")
                             ReadAviList(br, 12, fs.Length);
+                        else if (Encoding.ASCII.GetString(head, 0, 4) == "RIFF" && Encoding.ASCII.GetString(head, 8, 4) == "WAVE")
+                            ReadWave(br, 12, fs.Length);
+                        else if (Encoding.ASCII.GetString(head, 0, 3) == "ID3" || (head[0] == 0xFF && (head[1] & 0xE0) == 0xE0))
+                            ReadMpegAudio(br, head, fs.Length);
                         else
                             ReadAtoms(br, 0, fs.Length, null);
                     }
@@ -71,6 +78,7 @@ namespace VelsaDex
             progressive = true;
             codecType = width = height = rate = scale = frames = videoStreams = 0;
             parX = parY = 1;
+            audioSeconds = 0.0;
         }
 
         public void Dispose()
@@ -83,7 +91,7 @@ namespace VelsaDex
         static bool CarriesMakerName(BinaryReader br, long length) { return Encoding.ASCII.GetString(br.ReadBytes((int)Math.Min(length, 4096))).Contains(MakerName); }
 
         // Track being read inside a 'trak' atom.
-        class Track { public string handler; public uint timeScale, width, height, codec, delta, count, parX = 1, parY = 1; public bool progressive = true; }
+        class Track { public string handler; public uint timeScale, width, height, codec, delta, count, parX = 1, parY = 1; public double duration; public bool progressive = true; }
 
         void ReadAtoms(BinaryReader br, long start, long end, Track track)
         {
@@ -122,8 +130,11 @@ namespace VelsaDex
                                 parX = t.parX; parY = t.parY; progressive = t.progressive;
                             }
                         }
-                        else if (t.handler == "soun")
+                        else if (t.handler == "soun" && !hasAudio)
+                        {
                             hasAudio = true;
+                            audioSeconds = t.timeScale != 0 ? t.duration / t.timeScale : 0.0;
+                        }
                         break;
                     case "hdlr":
                         // mdia's handler gives the track type; a QuickTime data handler in minf follows it.
@@ -135,7 +146,12 @@ namespace VelsaDex
                         if (track != null && size >= headerSize + 84) { byte[] b = br.ReadBytes((int)(size - headerSize)); int o = b[0] == 1 ? 88 : 76; if (b.Length >= o + 8) { track.width = BE32(b, o) >> 16; track.height = BE32(b, o + 4) >> 16; } }
                         break;
                     case "mdhd":
-                        if (track != null && size >= headerSize + 24) { byte[] b = br.ReadBytes(24); track.timeScale = b[0] == 1 ? BE32(b, 20) : BE32(b, 12); }
+                        if (track != null && size >= headerSize + 24)
+                        {
+                            byte[] b = br.ReadBytes(32);
+                            track.timeScale = b[0] == 1 ? BE32(b, 20) : BE32(b, 12);
+                            track.duration = b[0] == 1 ? (double)((ulong)BE32(b, 24) << 32 | BE32(b, 28)) : BE32(b, 16);
+                        }
                         break;
                     case "stts":
                         if (track != null && size >= headerSize + 16)
@@ -222,6 +238,53 @@ namespace VelsaDex
                 }
                 pos += 8 + size + (size & 1);
             }
+        }
+
+        // A WAV's length is its data chunk's size over the byte rate its fmt chunk gives.
+        void ReadWave(BinaryReader br, long start, long end)
+        {
+            uint byteRate = 0;
+            long pos = start;
+            while (pos + 8 <= end)
+            {
+                br.BaseStream.Position = pos;
+                byte[] h = br.ReadBytes(8);
+                string id = Encoding.ASCII.GetString(h, 0, 4);
+                uint size = BitConverter.ToUInt32(h, 4);
+                if (id == "fmt " && size >= 12)
+                    byteRate = BitConverter.ToUInt32(br.ReadBytes(12), 8);
+                else if (id == "data" && byteRate != 0)
+                {
+                    hasAudio = true;
+                    audioSeconds = (double)size / byteRate;
+                    return;
+                }
+                pos += 8 + size + (size & 1);
+            }
+        }
+
+        // Layer III bit rates in kbit/s by the header's index, for MPEG-1 and for MPEG-2 and 2.5; 0 is free format.
+        static readonly uint[] Mpeg1LayerIIIKbps = { 0, 32, 40, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320 };
+        static readonly uint[] Mpeg2LayerIIIKbps = { 0, 8, 16, 24, 32, 40, 48, 56, 64, 80, 96, 112, 128, 144, 160 };
+
+        // An MP3's length is its size after any ID3v2 tag over the bit rate of the frame header that follows the tag.
+        void ReadMpegAudio(BinaryReader br, byte[] head, long end)
+        {
+            long start = 0;
+            if (Encoding.ASCII.GetString(head, 0, 3) == "ID3")
+            {
+                // The tag size is four 7-bit bytes after the 10-byte header; a footer adds 10 more.
+                start = 10 + (head[6] << 21 | head[7] << 14 | head[8] << 7 | head[9]) + ((head[5] & 0x10) != 0 ? 10 : 0);
+                if (start + 4 > end) return;
+                br.BaseStream.Position = start;
+                head = br.ReadBytes(4);
+            }
+            int version = head[1] >> 3 & 3, layer = head[1] >> 1 & 3, index = head[2] >> 4;
+            if (head[0] != 0xFF || (head[1] & 0xE0) != 0xE0 || version == 1 || layer != 1 || index == 0 || index == 15)
+                return;
+            uint kbps = (version == 3 ? Mpeg1LayerIIIKbps : Mpeg2LayerIIIKbps)[index];
+            hasAudio = true;
+            audioSeconds = (end - start) * 8.0 / (kbps * 1000);
         }
     }
 }

@@ -536,6 +536,8 @@ namespace VelsaDex
             frameWidth = width; frameHeight = height; playRate = rate; playScale = scale;
             if (audibleEntry != null && audibleEntry.hasVideo && audibleEntry.rate != 0)
                 sourceFrames = (uint)Math.Round((double)audibleEntry.frames * audibleEntry.rate / audibleEntry.scale * FramesPerSecond);
+            else if (audibleEntry != null && !audibleEntry.hasVideo)
+                sourceFrames = (uint)Math.Round(audibleEntry.audioSeconds * FramesPerSecond);
         }
     }
 

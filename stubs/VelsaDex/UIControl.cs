@@ -112,11 +112,13 @@ namespace VelsaDex
             foreach (CFMediaPlayerProcedureDelegate d in boundingBoxRequests.ToArray()) d();
         }
 
-        // The editor takes the storyboard first, so the changed notification reaches what it registered.
-        unsafe void PlayListChanged()
+        // The editor takes the storyboard first, so the changed notification reaches what it registered;
+        // an entry to select is extracted before that notification, so the editor's undo step holds it.
+        unsafe void PlayListChanged(int select = -1)
         {
             void* handle = (void*)CFMediaPlayerHandles.Of(storyboard);
             foreach (CFMediaPlayer_voidptr_ProcedureDelegate d in playListChangedRequests.ToArray()) d(handle);
+            if (select >= 0) Select(select);
             storyboard.Changed();
             foreach (CFMediaPlayerProcedureDelegate d in boundingBoxRequests.ToArray()) d();
         }
@@ -184,7 +186,7 @@ namespace VelsaDex
 
         /// <summary>
         /// Adds the clips of a clipboard list (serialized entries) after the selection, or at the end;
-        /// a selected entry marked replacement-required is replaced by them.
+        /// a selected entry marked replacement-required is replaced by them. The first added entry is selected.
         /// </summary>
         public int SetClipboardArrayList(ArrayList clipboard)
         {
@@ -207,8 +209,9 @@ namespace VelsaDex
                 CFMediaPlayerHandles.Free(slot);
                 storyboard.entries.Remove(slot);
                 selected = -1;
+                at--;
             }
-            PlayListChanged();
+            PlayListChanged(at);
             return NoError;
         }
 

@@ -177,10 +177,18 @@ namespace VelsaDex
             return serializationObject.InitManaged(list);
         }
 
-        /// <summary>Formats a frame count as HH:MM:SS:FF timecode (format 2) or else as a number of frames.</summary>
+        /// <summary>
+        /// Formats a frame count as HH:MM:SS:FF timecode (format 2), as HH:MM:SS.hh time in hundredths (format 1,
+        /// the form of the editor's "00:00:00.00") or else as a number of frames.
+        /// </summary>
         internal string FormatFrames(int format, double frames)
         {
             long f = (long)Math.Round(frames);
+            if (format == 1 && FramesPerSecond > 0.0)
+            {
+                long hundredths = (long)Math.Round(f * 100 / FramesPerSecond);
+                return string.Format(CultureInfo.InvariantCulture, "{0:00}:{1:00}:{2:00}.{3:00}", hundredths / 360000, hundredths / 6000 % 60, hundredths / 100 % 60, hundredths % 100);
+            }
             if (format != (int)CBTimePointFormat.EG_TIME_POINT_FORMAT_TIMECODE || FramesPerSecond <= 0.0)
                 return f.ToString(CultureInfo.InvariantCulture);
             int fps = (int)Math.Round(FramesPerSecond);

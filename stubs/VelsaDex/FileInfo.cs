@@ -33,10 +33,8 @@ namespace VelsaDex
                     if (fs.Length >= 12)
                     {
                         byte[] head = br.ReadBytes(12);
-                        if (Encoding.ASCII.GetString(head, 0, 4) == "RIFF" && Encoding.ASCII.GetString(head, 8, 4) == "AVI ")
-                            ReadAviList(br, 12, fs.Length);
-                        else if (Encoding.ASCII.GetString(head, 0, 4) == "RIFF" && Encoding.ASCII.GetString(head, 8, 4) == "WAVE")
-                            ReadWave(br, 12, fs.Length);
+                        if (Encoding.ASCII.GetString(head, 0, 4) == "RIFF" && (Encoding.ASCII.GetString(head, 8, 4) == "AVI " || Encoding.ASCII.GetString(head, 8, 4) == "WAVE"))
+                            ReadRiffList(br, 12, fs.Length);
                         else if (Encoding.ASCII.GetString(head, 0, 3) == "ID3" || (head[0] == 0xFF && (head[1] & 0xE0) == 0xE0))
                             ReadMpegAudio(br, head, fs.Length);
                         else
@@ -193,8 +191,10 @@ namespace VelsaDex
             }
         }
 
-        void ReadAviList(BinaryReader br, long start, long end)
+        // The chunks of an AVI (avih, strh) or of a WAV, whose length is its data chunk's size over the fmt byte rate.
+        void ReadRiffList(BinaryReader br, long start, long end)
         {
+            uint byteRate = 0;
             long pos = start;
             while (pos + 8 <= end)
             {
@@ -206,7 +206,7 @@ namespace VelsaDex
                 {
                     string listType = Encoding.ASCII.GetString(br.ReadBytes(4));
                     if (listType == "hdrl" || listType == "strl")
-                        ReadAviList(br, pos + 12, Math.Min(end, pos + 8 + size));
+                        ReadRiffList(br, pos + 12, Math.Min(end, pos + 8 + size));
                     if (listType == "movi")
                         return;
                 }
@@ -236,28 +236,12 @@ namespace VelsaDex
                     else if (fccType == "auds")
                         hasAudio = true;
                 }
-                pos += 8 + size + (size & 1);
-            }
-        }
-
-        // A WAV's length is its data chunk's size over the byte rate its fmt chunk gives.
-        void ReadWave(BinaryReader br, long start, long end)
-        {
-            uint byteRate = 0;
-            long pos = start;
-            while (pos + 8 <= end)
-            {
-                br.BaseStream.Position = pos;
-                byte[] h = br.ReadBytes(8);
-                string id = Encoding.ASCII.GetString(h, 0, 4);
-                uint size = BitConverter.ToUInt32(h, 4);
-                if (id == "fmt " && size >= 12)
+                else if (id == "fmt " && size >= 12)
                     byteRate = BitConverter.ToUInt32(br.ReadBytes(12), 8);
                 else if (id == "data" && byteRate != 0)
                 {
                     hasAudio = true;
                     audioSeconds = (double)size / byteRate;
-                    return;
                 }
                 pos += 8 + size + (size & 1);
             }

@@ -80,7 +80,8 @@ namespace GarmeNia.Tests
             Assert.True(fsio.WillItFit(file, root));
             Assert.True(fsio.WillItFitInReservedSpace(file, root));
 
-            long free = fsio.GetAvailableSizeInBytes(root);
+            fsio.ReserveSpaceInBytes(root, 0);
+            long free = fsio.GetAvailableSizeInBytesReserved(root);
             fsio.ReserveSpaceInBytes(root, free - 10);
             Assert.Equal(10, fsio.GetAvailableSizeInBytesReserved(root));
             Assert.False(fsio.WillItFitInReservedSpace(file, root));

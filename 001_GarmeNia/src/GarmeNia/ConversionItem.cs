@@ -634,8 +634,8 @@ namespace GarmeNia
                 if(!Directory.Exists(dirname))
                     return;
                 fn = Path.GetFileNameWithoutExtension(fileNameR);
-                // Names shorter than four characters throw here.
-                stub = fn.Substring(0, 4);
+                // Names shorter than four characters use the whole name.
+                stub = fn.Substring(0, Math.Min(4, fn.Length));
                 fn = stub + "*.JPG";
                 String[] filenames = System.IO.Directory.GetFiles(dirname, fn);
                 int numfiles = filenames.Length;

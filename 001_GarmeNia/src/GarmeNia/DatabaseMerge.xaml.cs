@@ -8,7 +8,7 @@ namespace GarmeNia
 {
     public partial class DatabaseMerge : Window
     {
-        private Selection select;
+        private Selection select = Selection.Cancel;
         private string name;
         
         public enum Selection
@@ -37,7 +37,7 @@ namespace GarmeNia
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
             // Falls through with no assignment if no radio button is checked, so select keeps its
-            // previous value, Overwrite by default.
+            // previous value, Cancel by default.
             if (true == Overwrite.IsChecked)
                 select = Selection.Overwrite;
             else if (true == Merge.IsChecked)

@@ -500,7 +500,10 @@ namespace GarmeNia
             }
             else if (this.itemType == EditItemType.Audio)
             {
+                CFMediaPlayerPlayListAssetEditingManaged savedPlaylist = this.assetEditingPlaylist;
                 GetAudioFileInfo();
+                if (savedPlaylist != null)
+                    this.assetEditingPlaylist = savedPlaylist;
                 thumbnail.Source = new BitmapImage(new Uri("UIIcons/audio_bin_icon.png", UriKind.Relative));
                 if (this.assetEditingPlaylist == null)
                     InitializePlaylistData(fileName);
@@ -800,7 +803,7 @@ namespace GarmeNia
                 xWriter.WriteElementString("string", System.Xml.XmlConvert.ToString((uint)this.itemType));
 
                 xWriter.WriteElementString("key", "GUID");
-                xWriter.WriteElementString("string", System.Xml.XmlConvert.ToString(this.metadata.fileGUID));
+                xWriter.WriteElementString("string", this.metadata != null ? System.Xml.XmlConvert.ToString(this.metadata.fileGUID) : "");
  
                 xWriter.WriteElementString("key", "moviepath");
                 xWriter.WriteElementString("string", this.fileName);
@@ -906,7 +909,7 @@ namespace GarmeNia
 
             CFMediaPlayerSerializationObjectManaged objectSerializer = new CFMediaPlayerSerializationObjectManaged();
 
-            if(item.assetEditingPlaylist.Serialize(ref objectSerializer) == 0)
+            if(item.assetEditingPlaylist != null && item.assetEditingPlaylist.Serialize(ref objectSerializer) == 0)
             {
                 ArrayList array = new ArrayList();
 

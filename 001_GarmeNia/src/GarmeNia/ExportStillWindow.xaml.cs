@@ -300,6 +300,7 @@ namespace GarmeNia
 				if( bufferPtr == System.IntPtr.Zero )
 				{
 					exportImage.Dispose();
+					return;
 				}
 			
 				// The BitmapSource is created before exportImage is disposed below, and the buffer
@@ -330,7 +331,10 @@ namespace GarmeNia
 					BitmapEncoder encoder = new System.Windows.Media.Imaging.BmpBitmapEncoder(); 
 					encoder.Frames.Add(BitmapFrame.Create(frameBitmap)); 
 					encoder.Save(stream); 
-					bmp = new Bitmap(stream); 
+					using( Bitmap streamBmp = new Bitmap(stream) )
+					{
+						bmp = new Bitmap(streamBmp);
+					}
 				}
 
 				if( bmp == null )

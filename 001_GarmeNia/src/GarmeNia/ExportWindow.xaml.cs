@@ -65,6 +65,8 @@ namespace GarmeNia
 
         private string tmpOutputFileName;
 
+        private int interimExportResult = 0;
+
         /* some small helpers */
         private bool largerThanHD {
             get { return (nativeHeight > 1080) || (nativeWidth > 1920) ? true : false; }
@@ -89,7 +91,7 @@ namespace GarmeNia
                 // With force48to24, any rate strictly between 47 and 49 fps is halved. Example:
                 // 48000/1001 = 47.95 becomes 24000/1001 = 23.976. This check runs before the other
                 // tiers and takes priority over limitFrameRate.
-                if (force48to24 && ((double)nativeScale / (double)nativeRate > 47.0) && ((double)nativeScale / (double)nativeRate < 49.0))
+                if (force48to24 && PresetRadio_HD720p.IsChecked == true && ((double)nativeScale / (double)nativeRate > 47.0) && ((double)nativeScale / (double)nativeRate < 49.0))
                     return nativeScale / 2;
 
                 // Limited presets cap the output at roughly 30 fps. For example, 60000/1001 has an
@@ -1059,6 +1061,7 @@ namespace GarmeNia
 				// chain H.264 export until intermediate complete and then start it
 				//
 				PerformInterimCFExport(mediaPlayerExportWindow, outputFileName, renderRes, renderRequirements);
+				success = interimExportResult;
 			}
 			else
 			{
@@ -1380,7 +1383,7 @@ namespace GarmeNia
         }
         /// <summary>
         /// 720p at 11 Mbps. 48 fps material drops to 24 fps, and rates above 60 are halved.
-        /// force48to24 is never cleared here, so it stays on for later presets in this window.
+        /// force48to24 is never cleared here, but it only applies while this preset is checked.
         /// </summary>
         private void UpdateSettings_HD720()
         {
@@ -1938,15 +1941,16 @@ namespace GarmeNia
 
 			// warning this is a flag to the process to then export to the original file
 			// as H.264
+			interimExportResult = 0;
 			if (playList != null)
 			{
-				mediaPlayerExportWindow.PrepareToExportRalneRioIntermediate(playList, tmpOutputFileName, renderRes, renderRequirements, GetParameters());
+				interimExportResult = mediaPlayerExportWindow.PrepareToExportRalneRioIntermediate(playList, tmpOutputFileName, renderRes, renderRequirements, GetParameters());
 				mediaPlayerExportWindow.SetExportingFileName(outputFileName);
 
 			}
 			else if (playListAssetEditing != null)
 			{
-				mediaPlayerExportWindow.PrepareToExportRalneRioIntermediate(playListAssetEditing, tmpOutputFileName, renderRes, renderRequirements, GetParameters());
+				interimExportResult = mediaPlayerExportWindow.PrepareToExportRalneRioIntermediate(playListAssetEditing, tmpOutputFileName, renderRes, renderRequirements, GetParameters());
 				mediaPlayerExportWindow.SetExportingFileName(outputFileName);
 			}
 		}

@@ -49,6 +49,10 @@ namespace GarmeNia
         //function initiates process of matching. return true of their is a match 
         public bool PatternMatch()
         {
+            iDepth = 0;
+            m_bMatchFound = false;
+            m_listLeft.Clear();
+            m_listRight.Clear();
             string sFileName = Path.GetFileNameWithoutExtension(m_sSourcePath);
 
 
@@ -57,9 +61,8 @@ namespace GarmeNia
             // without touching the lists.
             if (sFileName.StartsWith("3D_", StringComparison.OrdinalIgnoreCase))
             {
-                // iDepth is a field and is never reset, so across repeated calls the climb is at
-                // most 3 levels in total. The scan then starts that far up the tree, from the
-                // file's own path.
+                // iDepth is reset on each call, so every call climbs at most 3 levels. The scan
+                // then starts that far up the tree, from the file's own path.
                 while (iDepth<3)
                 {
                     string sParent = Path.GetDirectoryName(sCurrentDir);

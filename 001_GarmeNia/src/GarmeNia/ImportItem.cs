@@ -520,10 +520,11 @@ namespace GarmeNia
                     /// the sequence is made of all JPG files in the folder
                     /// that share the first four characters of the file name
                     String directory = Path.GetDirectoryName(fileNameR);
-                    // Substring(0, 4) throws for names shorter than four characters. The catch
-                    // below turns that into false. Files are matched by their first four
-                    // characters, so unrelated JPGs that share that prefix join the sequence.
-                    this.filesInSequenceR = Directory.GetFiles(directory, Path.GetFileNameWithoutExtension(fileNameR).Substring(0, 4) + "*.JPG");
+                    // Names shorter than four characters use the whole name. Files are matched by
+                    // their first four characters, so unrelated JPGs that share that prefix join the
+                    // sequence.
+                    String stub = Path.GetFileNameWithoutExtension(fileNameR);
+                    this.filesInSequenceR = Directory.GetFiles(directory, stub.Substring(0, Math.Min(4, stub.Length)) + "*.JPG");
                     this.videoFrames = (UInt64)this.filesInSequenceR.Length;
                     // Sequences are treated as 29.97 fps. For example, 300 frames last about 10.01
                     // seconds.
@@ -550,13 +551,16 @@ namespace GarmeNia
                     if (this.is3D)
                     {
                         String directory = Path.GetDirectoryName(fileNameL);
-                        this.filesInSequenceL = Directory.GetFiles(directory, Path.GetFileNameWithoutExtension(fileNameL).Substring(0, 4) + "*.JPG");
+                        String stub = Path.GetFileNameWithoutExtension(fileNameL);
+                        this.filesInSequenceL = Directory.GetFiles(directory, stub.Substring(0, Math.Min(4, stub.Length)) + "*.JPG");
                         this.fileNameL = this.filesInSequenceL[0];
                         if (this.filesInSequenceL.Length < this.filesInSequenceR.Length)
                         {
                             // A stereo pair uses the shorter sequence's frame count so that both
                             // eyes have every frame.
                             this.videoFrames = (UInt64)this.filesInSequenceL.Length;
+                            this.videoDuration = TimeSpan.FromSeconds((double)videoFrames / videoFrameRate);
+                            this.outPoint = (UInt64)Utils.FramesToMilliseconds(videoFrames, this.videoFrameRate);
                         }
                     }
                     else

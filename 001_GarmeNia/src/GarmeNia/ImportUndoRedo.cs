@@ -69,10 +69,10 @@ namespace GarmeNia
       get
       {
         // If there are states to "undo", remove the top state and use it to push the current state to the redo stack...
-        if(undoStack.Count == 0)
+        if(undoStack.Count <= 1)
           return null;
 
-        // If only one state was stored, the Peek below throws because undoStack is then empty.
+        // At least two states are stored, so a state remains for the Peek below.
         redoStack.Push(undoStack.Pop());
 
         // ...Then return the top state to become the current state

@@ -131,6 +131,8 @@ namespace GarmeNia
 
                 progressWindow.Show();
 
+                try
+                {
                 List<string> dropFiles = new List<string>();
 
                 // convert any directories into file lists...
@@ -150,7 +152,11 @@ namespace GarmeNia
                 }
 
                 AddFiles(dropFiles.ToArray());
-                progressWindow.Close();
+                }
+                finally
+                {
+                    progressWindow.Close();
+                }
                 // The last added item gets selected. If the list is empty, this sets the index to
                 // -1, which clears the selection.
                 ImportListBox.SelectedIndex = ImportListBox.Items.Count - 1;

@@ -84,6 +84,18 @@ namespace GarmeNia
 
                 foreach (EditItem item in toRemove)
                 {
+                    if (sourceTemporalControl.IsEditingPlayList(item.assetEditingPlaylist))
+                    {
+                        sourceTemporalControl.PlayListAssetEditing = null;
+                        sourceTemporalControl.VisualizeCurrentState();
+
+                        playListAssetEditing = null;
+                        monitorState = VelsaDex.MonitorState.SourceBin;
+
+                        mediaPlayer.SetPlayList((CFMediaPlayerPlayListManaged)null);
+                        mediaPlayer.ClearVideo();
+                    }
+
                     RemoveEditClipFromPlaylist(item);
                     editList.Remove(item);
                 }

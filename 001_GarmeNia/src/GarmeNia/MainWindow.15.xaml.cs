@@ -821,6 +821,12 @@ namespace GarmeNia
 		{
 			try
 			{
+				if (String.IsNullOrWhiteSpace(this.NewDBText.Text) || (((string)this.NewDBText.Tag).Equals("BRANCH") && String.Equals(this.NewDBText.Text, activeDB, StringComparison.OrdinalIgnoreCase)))
+				{
+					System.Windows.MessageBox.Show("Please enter a new database name.");
+					return;
+				}
+
 				// check that the database doesn't exist
 				string newPath = LUTsPath + "\\" + this.NewDBText.Text;
 				// If the user answers No, the existing directory is kept and used as is. On a
@@ -929,7 +935,7 @@ namespace GarmeNia
 			{
 			}
 			// If OpenSubKey returned null, key is null at this point.
-			key.Close();
+			key?.Close();
 
 
 			// now update the current metadata

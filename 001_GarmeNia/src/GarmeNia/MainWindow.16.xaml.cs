@@ -720,8 +720,12 @@ namespace GarmeNia
                 {
                     return;
                 }
-                // Mouse capture is released from this worker thread on the border element.
-                this.PlaylistUIControlBorder.ReleaseMouseCapture();
+                // Mouse capture on the border element is released on the UI thread.
+                Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
+                    new Action(() =>
+                    {
+                        this.PlaylistUIControlBorder.ReleaseMouseCapture();
+                    }));
 
                 if (this.playlistUIControlMouseMove == true)
                 {

@@ -37,6 +37,11 @@ namespace GarmeNia
             if (playList == null)
                 return;
 
+            if (!sourceTemporalControl.Dispatcher.CheckAccess()) {
+                sourceTemporalControl.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => ExtractAssetEditingPlayListNotification(primaryEntryAddress, playListType)));
+                return;
+            }
+
             // Marks the active clip as the storyboard before any UI runs, and clears the list
             // selection so no edit-list item appears active at the same time as the storyboard
             // asset.
@@ -250,8 +255,6 @@ namespace GarmeNia
 
                     CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualTitleManaged pemat =
                         playListAssetEditing as CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualTitleManaged;
-                    // The title string and colours are read into locals here and are not stored
-                    // anywhere within this method.
                     if (pemat != null) {
                         string textBSTR = "";
                         pemat.GetTitleString(ref textBSTR);
@@ -280,8 +283,8 @@ namespace GarmeNia
                 UpdateInOut();
             }
 
-            // This runs on the calling thread for both paths, even when the work above was
-            // marshalled to the dispatcher.
+            // Calls from other threads are dispatched at the start, so this runs on the UI
+            // thread.
             if (mediaPlayerBorder.Visibility == Visibility.Hidden)
                 mediaPlayerBorder.Visibility = Visibility.Visible;
         }
@@ -396,6 +399,10 @@ namespace GarmeNia
         /// </summary>
         private unsafe void PlayListChanged(void* newPlayList)
         {
+            if (!sourceTemporalControl.Dispatcher.CheckAccess()) {
+                sourceTemporalControl.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => PlayListChanged(newPlayList)));
+                return;
+            }
             if (sourceTemporalControl.Dispatcher.CheckAccess()) {
                 // Playback is stopped and the old playlist is detached from the player before the
                 // field is replaced, so the player never renders from a playlist being torn down.
@@ -463,9 +470,7 @@ namespace GarmeNia
                     mediaPlayer.SetPlayList(playList);
                 }
             } else {
-                // The off-thread path does not recompute the render queue settings or re-register
-                // the play-head and property notifications, and it does not read the play-head
-                // frame index either.
+                // Not reached: calls from other threads are dispatched at the start.
                 scrollBarPlayListUIControlHorizontal.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                     mediaPlayer.SetPlaySpeed(0);
                     if (playListAssetEditing != null) {
@@ -498,8 +503,8 @@ namespace GarmeNia
                 }));
             }
 
-            // An invalid playlist returns early on the UI thread, but off-thread the return only
-            // leaves the lambda, so this line still enables export for any non-null pointer.
+            // Calls from other threads are dispatched at the start, so an invalid playlist always
+            // returns early before this line.
             ExportMenuItem.IsEnabled = (newPlayList != null);
         }
 
@@ -787,7 +792,7 @@ namespace GarmeNia
                     return;
 
                 int scrollXTemp = autoscrollX;
-                int scrollYTemp = autoscrollY;
+                int scrollYTemp = -autoscrollY;
 
                 if (scrollBarPlayListUIControlHorizontal.Dispatcher.CheckAccess()) {
                     // A value is written only when it differs. This prevents a feedback loop,
@@ -803,8 +808,8 @@ namespace GarmeNia
                 }
 
                 if (scrollBarPlayListUIControlVertical.Dispatcher.CheckAccess()) {
-                    // autoscrollY comes straight from GetScroll, while the vertical bar range is
-                    // negative, so this compares against the bar's value as it stands.
+                    // autoscrollY comes from GetScroll and is negated above to match the vertical
+                    // bar's negative range.
                     if (scrollBarPlayListUIControlVertical.Value != scrollYTemp)
                         scrollBarPlayListUIControlVertical.Value = scrollYTemp;
                 } else {

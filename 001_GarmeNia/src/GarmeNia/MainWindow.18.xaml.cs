@@ -221,7 +221,7 @@ namespace GarmeNia
                             editingSourceStoryboardSourceVisualVideo.SetSpeed(playSpeedActual);
                         }
                     }
-                    else if (speedKeyframeAtCurrentPlayhead != playSpeedActual)
+                    else if (!useGlobalSpeedRatio && speedKeyframeAtCurrentPlayhead != playSpeedActual)
                     {
                         editingSourceStoryboardSourceVisualVideo.SetSpeedKeyframeAtCurrentPlayheadLocationUnequivocal(playSpeedActual);
                     }
@@ -391,15 +391,14 @@ namespace GarmeNia
         /// <summary>
         /// Steps down to the next lower "round" percentage. The step size depends on the range: 200
         /// above 1000, 100 above 500, 50 above 200, 10 above 30, 5 above 10, and 1 below that. For
-        /// example, 1234 goes to 1233 and then snaps to 1200. 1200 goes to 1199 and then to 1000.
+        /// example, 1234 snaps to 1200, and 1200 goes to 1000.
         /// </summary>
         private void VideoPlaySpeedDecrementButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             updateInhibit++;
             int playSpeedPercentage = (Utils.LogSliderValueToPercentage(Math.Abs(VideoPlaySpeedSlider.Value)));
-            // Subtracting one first means a value already on the grid drops to the previous grid
-            // point instead of staying where it is.
-            --playSpeedPercentage;
+            // A value already on the grid drops to the previous grid point instead of staying
+            // where it is.
 
             if(playSpeedPercentage > 1000)
             {
@@ -475,15 +474,13 @@ namespace GarmeNia
         }
 
         /// <summary>
-        /// This mirrors the decrement. The value is incremented first, then raised to the next
-        /// multiple of the step for its range. For example, 1000 goes to 1001 and then to 1200. 45
-        /// goes to 46 and then to 50.
+        /// This mirrors the decrement. The value is raised to the next multiple of the step for
+        /// its range. For example, 1000 goes to 1200, and 45 goes to 50.
         /// </summary>
         private void VideoPlaySpeedIncrementButton_Click(object sender, System.Windows.RoutedEventArgs e)
         { 
             updateInhibit++;
             int playSpeedPercentage = (Utils.LogSliderValueToPercentage(Math.Abs(VideoPlaySpeedSlider.Value)));
-            ++playSpeedPercentage;
 
             if(playSpeedPercentage >= 1000)
             {
@@ -621,7 +618,7 @@ namespace GarmeNia
         }
 
         /// <summary>
-        /// Same stepping as the play speed decrement, but here the value is not decremented first.
+        /// Same stepping as the play speed decrement.
         /// For example, 1200 % 200 is 0, so it drops to 1000. 1234 snaps to 1200.
         /// </summary>
         private void VideoSpeedRatioDecrementButton_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -702,7 +699,7 @@ namespace GarmeNia
         }
 
         /// <summary>
-        /// Same stepping as the play speed increment, but without the +1 first. For example, 1000 %
+        /// Same stepping as the play speed increment. For example, 1000 %
         /// 200 is 0, so 200 is added, which gives 1200. 1001 gives 1200.
         /// </summary>
         private void VideoSpeedRatioIncrementButton_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -835,7 +832,10 @@ namespace GarmeNia
 
                         if (result == MessageBoxResult.Yes)
                         {
-                            SaveProject();
+                            if (!SaveProject())
+                            {
+                                return;
+                            }
                         }
                     }
 
@@ -1165,7 +1165,10 @@ namespace GarmeNia
 
                 if (result == MessageBoxResult.Yes)
                 {
-                    SaveProject();
+                    if (!SaveProject())
+                    {
+                        return;
+                    }
                 }
             }
 

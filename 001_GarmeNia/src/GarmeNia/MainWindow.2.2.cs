@@ -677,8 +677,8 @@ namespace GarmeNia
                 // Subtracting in int and taking the max with 0 keeps a uint from wrapping. For
                 // example, 3 minus 10 gives 0 rather than about 4.29 billion. Indices above
                 // int.MaxValue would go negative in the cast.
-                if (System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift) || System.Windows.Input.Keyboard.IsKeyDown(Key.RightShift)) { clipFrameIndex = (uint)Math.Max(0, (int)clipFrameIndex - MAX_RECENT_PROJECTS); _playListFrameIndex = (uint)Math.Max(0, (int)_playListFrameIndex - MAX_RECENT_PROJECTS); }
-                else { clipFrameIndex = (uint)Math.Max(0, (int)clipFrameIndex - 1); _playListFrameIndex = (uint)Math.Max(0, (int)_playListFrameIndex - 1); }
+                if (System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift) || System.Windows.Input.Keyboard.IsKeyDown(Key.RightShift)) { clipFrameIndex = (uint)Math.Max(0, (int)_playListFrameIndex - MAX_RECENT_PROJECTS); _playListFrameIndex = (uint)Math.Max(0, (int)_playListFrameIndex - MAX_RECENT_PROJECTS); }
+                else { clipFrameIndex = (uint)Math.Max(0, (int)_playListFrameIndex - 1); _playListFrameIndex = (uint)Math.Max(0, (int)_playListFrameIndex - 1); }
                 playListFrameIndex = _playListFrameIndex;
                 if (MonitorState.Program == monitorState) { if (playList != null) { playList.SetFrameIndexPlayHeadLocation(playListFrameIndex); } }
                 else { if (playListAssetEditing != null) { playListAssetEditing.SetFrameIndexPlayHeadLocation(playListFrameIndex); sourceTemporalControl.VisualizeCurrentState(); } }

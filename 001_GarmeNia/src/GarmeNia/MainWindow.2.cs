@@ -113,7 +113,7 @@ namespace GarmeNia
                     }
                 }
 
-                if (model.name != null)
+                if (model.name != null && model.name.Length > 0)
                 {
                     length2 = model.name.Length;
                     if (length2 > 0)
@@ -878,7 +878,7 @@ namespace GarmeNia
 
                             if (mSize > 0)
                             {
-                                if (model.name.StartsWith("Tool:") == true)
+                                if (model.name != null && model.name.StartsWith("Tool:") == true)
                                 {
                                     int tnumber = -1;
                                     // These are prefix matches, so "Tool:Vectorscope2" selects

@@ -243,11 +243,12 @@ namespace GarmeNia
 				{
 					// Line-per-value layout: width, height, left, top, state, four directories,
 					// quality index, confirm flag, then mux settings only when the remember flag
-					// is true, then the expander block. The reader is already at end of stream
-					// after ReadToEnd, so these ReadLine calls get null, and the first one
-					// converts to 0 rather than throwing.
+					// is true, then the expander block. The stream is rewound after ReadToEnd so
+					// these ReadLine calls start from the first line of the file.
 					try
 					{
+						Filestream.Seek(0, SeekOrigin.Begin);
+						Reader.DiscardBufferedData();
 						Width = Convert.ToInt32(Reader.ReadLine());
 						Height = Convert.ToInt32(Reader.ReadLine());
 						Left = Convert.ToInt32(Reader.ReadLine());

@@ -347,6 +347,8 @@ namespace GarmeNia
 			{
 				currentProjectName = saveDialog.FileName;
 			}
+			else
+				return;
 
 			if (currentProjectName == null || currentProjectName.Equals(""))
 				return;
@@ -354,6 +356,15 @@ namespace GarmeNia
 			try
 			{
 				SaveProjectFilesJSON(currentProjectName);
+			}
+			catch (Exception)
+			{
+				MessageBox.Show("The project could not be saved.", "Save Error", MessageBoxButton.OK, MessageBoxImage.Error);
+				return;
+			}
+
+			try
+			{
 				ResetAutoSave();
 
 				// create a local copy of the project.
@@ -432,7 +443,8 @@ namespace GarmeNia
 				}
 				else if (result == MessageBoxResult.Yes)
 				{
-					SaveProject();
+					if (!SaveProject())
+						return;
 				}
 			}
 			System.Windows.Forms.OpenFileDialog loadDialog = new System.Windows.Forms.OpenFileDialog();
@@ -524,6 +536,8 @@ namespace GarmeNia
 					}
 					else if (res == MessageBoxResult.Cancel)
 					{
+						currentProjectName = null;
+						ResetAutoSave();
 						return;
 					}
                 }
@@ -744,6 +758,8 @@ namespace GarmeNia
 							{
 								MessageBox.Show("The template used in creating this project cannot be found." +
 											"\nPlease download and install the template '" + projectFile.currentTemplateName + "' before loading this project.");
+								isLoading = false;
+								updateInhibit--;
 								return;
 							}
 						}

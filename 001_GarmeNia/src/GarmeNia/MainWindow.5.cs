@@ -846,7 +846,7 @@ namespace GarmeNia
 
                 // Frames wider or taller than the async limits get no render-ahead, which keeps
                 // memory use down at high resolutions.
-                if (frameWidth > maxRenderWidthUsingAsyncRenderer || frameHeight > maxRenderHeightUsingAsyncRenderer)
+                if (frameWidth > maxRenderWidthUsingAsyncRenderer || frameHeight > maxRenderHeightUsingAsyncRenderer || frameRate == 0)
                 {
                     // Keep this zero for 4k resolutions
                     mediaPlayer.SetAsyncRenderPipelineQueueDepth(0);

@@ -258,7 +258,10 @@ namespace GarmeNia
                     }
                     if (result == MessageBoxResult.Yes)
                     {
-                        SaveProject();
+                        if (!SaveProject())
+                        {
+                            return;
+                        }
                     }
                 }
             }
@@ -719,10 +722,9 @@ namespace GarmeNia
                 }
                 else if (mfw.result == MissingFileReturnResult.SkipFolder)
                 {
-                    // Hashtable.Add throws on a duplicate key. That cannot happen here, because a
-                    // directory that is already mapped either returned above or holds a non-null
-                    // value, and that case reaches this line only by choosing SkipFolder again.
-                    fileNameQueryMappedDirectories.Add(directory, null);
+                    // A directory that is already mapped holds a non-null value here, so the
+                    // indexer replaces it with the skip marker instead of adding a new key.
+                    fileNameQueryMappedDirectories[directory] = null;
                     return null;
                 }
                 else if (mfw.result == MissingFileReturnResult.SkipAll)

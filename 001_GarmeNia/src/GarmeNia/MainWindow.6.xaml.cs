@@ -88,8 +88,8 @@ namespace GarmeNia
             try
             {
                 // A fresh visualizer object is created for each call. If initialisation fails it
-                // is kept and still shown and attached below. Failures are only written to the
-                // console.
+                // is kept and still shown and attached below. Failures are written to the
+                // console, and an exception drops the visualizer.
                 visualizerSecondaryFullscreen = new VelsaDex.CFMediaPlayerVisualizerManaged();
 
                 switch (type)
@@ -144,6 +144,12 @@ namespace GarmeNia
             catch
             {
                 System.Console.WriteLine("OpenGL Exception");
+                if (visualizerSecondaryFullscreen != null)
+                {
+                    visualizerSecondaryFullscreen.Dispose();
+                    visualizerSecondaryFullscreen = null;
+                }
+                return;
             }
 
             // The eye swap follows the secondary swap-channels menu item at the moment of
@@ -952,8 +958,8 @@ namespace GarmeNia
                             if (System.IO.Directory.Exists(testfilenameno0right))
                             {
                                 // Only names that parse as integers get a partner here. A
-                                // non-numeric name, or a missing right folder, falls out of this
-                                // branch and the file is not added at all.
+                                // non-numeric name, or a missing right folder, opens the file
+                                // alone.
                                 if (int.TryParse(fileNameNoPath, out ifound))
                                 {
                                     char[] theDatar = fileNameNoPath.ToCharArray();
@@ -974,6 +980,14 @@ namespace GarmeNia
                                         OpenFile(fileName);
                                     }
                                 }
+                                else
+                                {
+                                    OpenFile(fileName);
+                                }
+                            }
+                            else
+                            {
+                                OpenFile(fileName);
                             }
                         }
                         else if (fileDirectory.ToUpper().Contains("RIGHT"))
@@ -1004,6 +1018,14 @@ namespace GarmeNia
                                         OpenFile(fileName);
                                     }
                                 }
+                                else
+                                {
+                                    OpenFile(fileName);
+                                }
+                            }
+                            else
+                            {
+                                OpenFile(fileName);
                             }
                         }
                         else

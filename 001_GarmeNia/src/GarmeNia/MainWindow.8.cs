@@ -150,12 +150,11 @@ namespace GarmeNia
                     attr.GetPixelWidthOutline(out widthOutline);
 
                     CFMediaPlayerStringAttributeManaged attrOut = new CFMediaPlayerStringAttributeManaged();
-                    // Unlike the plain title branch, opacity is folded into the alpha of both the
-                    // fill and the stroke here, as well as being set with SetOpacity below. At 50%
-                    // opacity a fill alpha of 1.0 is stored as 0.5.
+                    // As in the plain title branch, opacity is not folded into the alpha of the
+                    // fill or the stroke here; it is set only with SetOpacity below.
                     attrOut.InitManaged(fontPath,
-                        titleFillColor.ScR, titleFillColor.ScG, titleFillColor.ScB, titleFillColor.ScA *((float) TitleOpacitySlider.Value / 100.0f), (float)(TitleSizeSlider.Value * fontScale),
-                        titleStrokeColor.ScR, titleStrokeColor.ScG, titleStrokeColor.ScB, titleStrokeColor.ScA * ((float)TitleOpacitySlider.Value / 100.0f),  (float)((TitleSizeSlider.Value / 72.0) * TitleStrokeWidthSlider.Value));
+                        titleFillColor.ScR, titleFillColor.ScG, titleFillColor.ScB, titleFillColor.ScA, (float)(TitleSizeSlider.Value * fontScale),
+                        titleStrokeColor.ScR, titleStrokeColor.ScG, titleStrokeColor.ScB, titleStrokeColor.ScA,  (float)((TitleSizeSlider.Value / 72.0) * TitleStrokeWidthSlider.Value));
                     attrOut.SetBaselineOffset((float)TitleBaselineSlider.Value);
                     attrOut.SetKerning((float)TitleKerningSlider.Value);
 

@@ -971,7 +971,7 @@ namespace GarmeNia
 			VerticalFlipCheckBox.IsChecked = (currentMetadata.flipMask[channel] & flipbits.V) != flipbits.flipbitsNOWAY;
 
 			// Styles 1 to 5 are treated as spherical. X and Y become angle controls, and the warp
-			// and vignette controls are hidden. H scale, D and vignette radius are forced to
+			// and vignette controls are hidden. H scale (except in style 3), D and vignette radius are forced to
 			// neutral values (1, 1, 0) so hidden settings cannot still affect the image. Style 3
 			// shows a radius control in place of zoom, rotation and F.
 			if (currentMetadata.lensStyleSel > 0 && currentMetadata.lensStyleSel < 6)
@@ -999,7 +999,10 @@ namespace GarmeNia
                 FrameOffsetDStack.Visibility = Visibility.Collapsed;
                 VignetteControlsStack.Visibility = Visibility.Collapsed;
 
-                currentMetadata.offsetH = 1.0;
+                if (LensStyleCombo.SelectedIndex != 3)
+                {
+                    currentMetadata.offsetH = 1.0;
+                }
 				currentMetadata.offsetD = 1.0;
 				currentMetadata.vignetteR = 0.0;
 			}
@@ -1156,6 +1159,7 @@ namespace GarmeNia
 
             InOutSplitStack.Visibility = System.Windows.Visibility.Visible;
 
+            bool speedInhibited = false;
             try
             {
                 CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged playListAssetEditingStoryboardSourceVisualVideo =
@@ -1164,6 +1168,7 @@ namespace GarmeNia
                 if (null != playListAssetEditingStoryboardSourceVisualVideo)
                 {
                     updateInhibit++;
+                    speedInhibited = true;
 
                     LUI_RESULT_TYPE lres = LUI_RESULT_TYPE.LUI_RESULT_TYPE_OK;
                     // The count starts at 1, so if the call fails the segment is treated as a
@@ -1247,7 +1252,10 @@ namespace GarmeNia
             }
             catch (System.Exception)
             {
-
+                if (speedInhibited)
+                {
+                    updateInhibit--;
+                }
             }
 
             updateInhibit--;

@@ -891,6 +891,10 @@ namespace GarmeNia
                 {
                     name = Path.ChangeExtension(conversionOutputBaseName, ".avi");
                 }
+                else
+                {
+                    name = conversionOutputBaseName;
+                }
                 name = Path.Combine(conversionOutputDirectory, name);
 
             }

@@ -789,6 +789,9 @@ namespace GarmeNia
                         // updated when the asset being edited represents a source-bin asset.
                         SerialMetadataPresetItem preset = ((MetadataPresetItem)PresetsListBox.SelectedItem).Serialized();
                         string presetName = preset.presetName;
+                        NewPresetNameText.Text = presetName;
+                        AddNewPresetButton.Visibility = Visibility.Collapsed;
+                        DeletePresetButton.Visibility = Visibility.Visible;
                         currentMetadata.ApplyPreset(preset);
                         if (playListAssetEditing != null && playListAssetEditing.RepresentsSourceBinAsset())
                         {

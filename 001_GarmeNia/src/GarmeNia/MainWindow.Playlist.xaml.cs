@@ -57,7 +57,7 @@ namespace GarmeNia
                         {
                             // This turns the button off right away. The final state is still
                             // written from splitEnabled further down.
-                            EditSplitButton.IsEnabled = false;
+                            this.Dispatcher.Invoke((Action)(() => EditSplitButton.IsEnabled = false));
                             TemplateRestriction xts = TemplateRestriction.None;
                             // The native call writes an int straight into the enum's storage,
                             // which works only while TemplateRestriction keeps an int-sized
@@ -72,7 +72,7 @@ namespace GarmeNia
                                 splitEnabled = setOutEnabled = setInEnabled = false;
                             }
                         }
-                        EnableStillExport();
+                        this.Dispatcher.Invoke((Action)(() => EnableStillExport()));
                         break;
                     }
                 case 15:
@@ -87,7 +87,7 @@ namespace GarmeNia
                         setInEnabled = setOutEnabled = true;
                         if (playListAssetEditing.IsEditingEntryExtractedFromTemplateLockedPlayList() == true)
                         {
-                            EditSplitButton.IsEnabled = false;
+                            this.Dispatcher.Invoke((Action)(() => EditSplitButton.IsEnabled = false));
                             TemplateRestriction xts = TemplateRestriction.None;
                             assetEditing.GetTemplateRestriction((int*)&xts);
                             if (((int)xts == 0) || (xts == TemplateRestriction.ReplacementOptional))
@@ -99,7 +99,7 @@ namespace GarmeNia
                                 splitEnabled = setOutEnabled = setInEnabled = false;
                             }
                         }
-                        EnableStillExport();
+                        this.Dispatcher.Invoke((Action)(() => EnableStillExport()));
                         break;
                     }
                 case 11:
@@ -118,7 +118,7 @@ namespace GarmeNia
                         setOutEnabled = true;
                         if (playListAssetEditing.IsEditingEntryExtractedFromTemplateLockedPlayList() == true)
                         {
-                            EditSplitButton.IsEnabled = false;
+                            this.Dispatcher.Invoke((Action)(() => EditSplitButton.IsEnabled = false));
                             TemplateRestriction xts = TemplateRestriction.None;
                             assetEditing.GetTemplateRestriction((int*)&xts);
                             if (((int)xts == 0) || (xts == TemplateRestriction.ReplacementOptional))
@@ -130,7 +130,7 @@ namespace GarmeNia
                                 splitEnabled = setOutEnabled = setInEnabled = false;
                             }
                         }
-                        EnableStillExport();
+                        this.Dispatcher.Invoke((Action)(() => EnableStillExport()));
                         break;
                     }
                 case 17:
@@ -146,7 +146,7 @@ namespace GarmeNia
                         setOutEnabled = true;
                         // Transitions skip the template-lock check, so their Set Out and Split
                         // keep the defaults.
-                        EnableStillExport();
+                        this.Dispatcher.Invoke((Action)(() => EnableStillExport()));
                         break;
                     }
             }
@@ -805,8 +805,9 @@ namespace GarmeNia
             // closed.
             playListUIControl.DragCompleted();
 
-            // mediaPlayer is used here without a null check.
-            mediaPlayer.RefreshVideo();
+            // The video is refreshed only when a media player exists.
+            if (mediaPlayer != null)
+                mediaPlayer.RefreshVideo();
             playListUIControl.RefreshBackPlate();
             playListUIControl.Visualize();
 
@@ -831,8 +832,7 @@ namespace GarmeNia
             }
 
             // The clipboard list is filled through its ArrayList form, and the DataObject is then
-            // keyed by its runtime type. That is the key PlayListUIControlWindowPaste looks up by
-            // name.
+            // keyed by its runtime type. That is the key PlayListUIControlWindowPaste looks up.
             ArrayList dataClipboardArrayList = (ArrayList)mediaPlayerClipboardArrayList;
             if (dataClipboardArrayList == null)
             {
@@ -930,13 +930,13 @@ namespace GarmeNia
 
                 // Only data stored under the player's own clipboard list type is accepted.
                 // Anything else on the clipboard is ignored without a message.
-                if (!dataObject.GetDataPresent(Type.GetType("VelsaDex.CFMediaPlayerClipboardArrayList")))
+                if (!dataObject.GetDataPresent(typeof(CFMediaPlayerClipboardArrayList)))
                 {
                     return;
                 }
                 else
                 {
-                    mediaPlayerClipboardArrayList = dataObject.GetData(Type.GetType("VelsaDex.CFMediaPlayerClipboardArrayList")) as CFMediaPlayerClipboardArrayList;
+                    mediaPlayerClipboardArrayList = dataObject.GetData(typeof(CFMediaPlayerClipboardArrayList)) as CFMediaPlayerClipboardArrayList;
                     if (mediaPlayerClipboardArrayList == null)
                         return;
                 }

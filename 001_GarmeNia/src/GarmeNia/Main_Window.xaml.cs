@@ -843,8 +843,8 @@ namespace GarmeNia
             if (prompt)
             {
                 // The prompt only appears when some bin or the storyboard has content. Cancel
-                // leaves everything untouched, and a failed or cancelled save still goes on to
-                // clear the project.
+                // leaves everything untouched, and a failed or cancelled save also keeps the
+                // project as it is.
                 if (clipList.Count > 0 || editList.Count > 0 || conversionQueue.Count > 0 || (playList != null && !playList.IsEmpty()))
                 {
                     // project is dirty, prompt to save
@@ -857,7 +857,10 @@ namespace GarmeNia
                     else if (r == MessageBoxResult.Yes)
                     {
                         // save project, then begin new
-                        SaveProject();
+                        if (!SaveProject())
+                        {
+                            return;
+                        }
                     }
                 }
             }
@@ -950,7 +953,8 @@ namespace GarmeNia
                         }
                         File.Move(bakProjectName, currentProjectName);
                         Thread.Sleep(100);
-                        Process.GetCurrentProcess().Kill();
+                        System.Windows.MessageBox.Show("The project could not be saved.", "", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                        throw new IOException("Project file could not be read back after saving.");
                     }
                     else
                     {

@@ -488,6 +488,7 @@ namespace GarmeNia
                     }
                 }
                 w.Close();
+                frameNumber = 0;
 
                 UpdateUI();
             }
@@ -514,6 +515,7 @@ namespace GarmeNia
                     }
                 }
                 w.Close();
+                frameNumber = 0;
 
                 UpdateUI();
             }

@@ -43,6 +43,7 @@ namespace GarmeNia
             locker = new Object();
             presetsUpdateThread = new Thread(presetsUpdateThreadProc);
             presetsUpdateThread.Name = "Presets Update Thread";
+            presetsUpdateThread.IsBackground = true;
             presetsUpdateThread.Start();
         }
 
@@ -113,9 +114,11 @@ namespace GarmeNia
 
         public void AddPreset(String s)
         {
-            // Enqueues without the lock, unlike AddPresets; the worker may be dequeuing at the
-            // same time.
-            requests.Enqueue(s);
+            // Enqueues under the lock, like AddPresets, so it waits while the worker is dequeuing.
+            lock (locker)
+            {
+                requests.Enqueue(s);
+            }
         }
 
         public void AddPresets(String[] presets)

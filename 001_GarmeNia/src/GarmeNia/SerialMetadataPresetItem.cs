@@ -100,6 +100,7 @@ namespace GarmeNia
             inputCurve = Curve.ComputeCurve( clipmetadata.inputCurve, clipmetadata.inputCurveNegative, clipmetadata.inputCurvePower );
             // The output curve passes 0 where the input curve passes its negative setting.
             outputCurve = Curve.ComputeCurve( clipmetadata.outputCurve, 0, clipmetadata.outputCurvePower );
+            applyColorMatrixSel = true;
             colorMatrixSel = clipmetadata.colorMatrixSel;
 
             apply3Dcorrections = clipmetadata.Enable3D;

@@ -341,9 +341,9 @@ namespace GarmeNia
 
 			MaintainPitchCheckBox.Foreground = MaintainPitchCheckBox.IsEnabled ? Brushes.White : Brushes.Gray;
 			MaintainPitchCheckBox.IsChecked = mySettings.bMaintainPitch;
-			// Re-applies the saved scale index after the Source fallback above, so a disabled item
-			// can end up selected again.
-			ScaleComboBox.SelectedIndex = (int)mySettings.newScaleIndex;
+			// Re-applies the saved scale index only when the Source fallback above kept a scale item.
+			if (ScaleComboBox.SelectedIndex != 0)
+				ScaleComboBox.SelectedIndex = (int)mySettings.newScaleIndex;
 
 			if (mySettings.bLeftEyeAudio)
 				LeftEyeAudioItem.IsSelected = true;

@@ -440,7 +440,7 @@ namespace GarmeNia
         { }
 
         /// <summary>
-        /// EditorName is not copied here, so it keeps its default empty value.
+        /// Copies the list fields from a browser item.
         /// </summary>
         public SerialTemplateItem(TemplateBrowserItem tbi)
         {
@@ -449,6 +449,7 @@ namespace GarmeNia
             ArtistName = tbi.artistName;
             SongTitle = tbi.songTitle;
             MusicTempo = tbi.musicTempo;
+            EditorName = tbi.EditorName;
             NumberOfClips = tbi.numberOfClips;
             // This copies a null from the source item, overriding the default of an empty array.
             Tags = tbi.tags;

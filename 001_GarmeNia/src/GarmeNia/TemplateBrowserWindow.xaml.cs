@@ -295,11 +295,17 @@ namespace GarmeNia
         {
             TemplateInstance = tbi.templateInstance;
             if (TemplateInstance == null)
+            {
+                refreshInhibit--;
                 return;
+            }
 
             MessageBoxResult mbr = MessageBox.Show(string.Format("Are you sure you want to delete template \"{0}\"?", TemplateInstance.TemplateName), "Delete template", MessageBoxButton.OKCancel, MessageBoxImage.Warning);
             if (mbr == MessageBoxResult.Cancel)
+            {
+                refreshInhibit--;
                 return;
+            }
 
             try
             {
@@ -376,6 +382,7 @@ namespace GarmeNia
                 // The button's DataContext is the row's TemplateBrowserItem from the item
                 // template. A bad cast or a failed delete is swallowed.
                 TemplateBrowserItem tbi = (TemplateBrowserItem)((Button)sender).DataContext;
+                refreshInhibit++;
                 DeleteTemplate(tbi);
             }
             catch (Exception)

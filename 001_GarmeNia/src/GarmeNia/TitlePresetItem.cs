@@ -82,9 +82,8 @@ namespace GarmeNia
                                     (float)strokeColor.ScR, (float)strokeColor.ScG, (float)strokeColor.ScB, (float)strokeColor.ScA,
                                     (float)( fontSize / 72.0 * strokeWidth ) );
 
-                // baseline is a multiplier on the font's baseline, scaled to the rendered size the
-                // same way as the glyph size.
-                strAttr.SetBaselineOffset( (float)( baseline * font.Baseline * fontSize * font.Height ) );
+                // baseline is passed as stored, as the title editor passes its baseline slider.
+                strAttr.SetBaselineOffset( (float)baseline );
                 strAttr.SetKerning( (float)kerning );
                 playList.SetStringAttribute( strAttr );
                 // opacity is stored as a percentage from 0 to 100. The playlist takes 0 to 1, so
@@ -163,7 +162,7 @@ namespace GarmeNia
                                     (float)strokeColor.ScR, (float)strokeColor.ScG, (float)strokeColor.ScB, (float)strokeColor.ScA,
                                     (float)( fontSize / 72.0 * strokeWidth ) );
 
-                strAttr.SetBaselineOffset( (float)( baseline * font.Baseline * fontSize * font.Height ) );
+                strAttr.SetBaselineOffset( (float)baseline );
                 strAttr.SetKerning( (float)kerning );
                 playList.SetStringAttribute( strAttr );
                 playList.SetOpacity( opacity / 100.0 );
@@ -243,8 +242,7 @@ namespace GarmeNia
                                     (float)strokeColor.ScR, (float)strokeColor.ScG, (float)strokeColor.ScB, (float)strokeColor.ScA,
                                     (float)( fontSize / 72.0 * strokeWidth ) );
 
-                // In this constructor baseline is passed as stored, without the font-metric
-                // scaling used by the other two constructors.
+                // baseline is passed as stored, the same way as in the other two constructors.
                 strAttr.SetBaselineOffset( (float)baseline );
                 strAttr.SetKerning( (float)kerning );
                 playList.SetStringAttribute( strAttr );

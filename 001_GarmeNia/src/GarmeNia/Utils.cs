@@ -54,7 +54,7 @@ namespace GarmeNia
 
         public static string GetVideosFolder()
         {
-            StringBuilder path = new StringBuilder();
+            StringBuilder path = new StringBuilder(260);
             try
             {
                 int result = SHGetFolderPath(IntPtr.Zero, CSIDL_MYVIDEO | CSIDL_FLAG_CREATE, IntPtr.Zero, 0, path);

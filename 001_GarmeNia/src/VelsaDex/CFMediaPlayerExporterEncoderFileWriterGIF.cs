@@ -122,6 +122,8 @@ namespace VelsaDex
             encoder.Save(ms);
             System.Drawing.Bitmap bm = new System.Drawing.Bitmap(ms);
             animatedGifEncoder.AddFrame(bm);
+            bm.Dispose();
+            ms.Dispose();
             return 0;
         }
 

@@ -243,19 +243,31 @@ namespace VelsaDex
 				copySize = pixelBufferSize;
 			}
 
+			System.Drawing.Bitmap myBitmap = null;
 			try
 			{
-				System.Drawing.Bitmap myBitmap = new System.Drawing.Bitmap(img);
+				myBitmap = new System.Drawing.Bitmap(img);
 				System.Drawing.Imaging.BitmapData myBitmapData = myBitmap.LockBits(new System.Drawing.Rectangle(0, 0, img.Width, img.Height),
 																					System.Drawing.Imaging.ImageLockMode.ReadOnly,
 																					img.PixelFormat);
 				try
 				{
-					// A positive stride means top-down rows, so the clamped block is copied in one
-					// call.
+					// A positive stride means top-down rows, so rows are copied in order and any
+					// row padding is skipped.
 					if(myBitmapData.Stride > 0)
 					{
-						memcpy(pixelBufferPtr, myBitmapData.Scan0, (UIntPtr)copySize);
+						UInt32 rowBytes = (UInt32)img.Width * bytesPerPixel * numChannels;
+						UInt32 remaining = copySize;
+						byte* src = (byte*)(void *)myBitmapData.Scan0;
+						byte* dest = (byte*)(void *)pixelBufferPtr;
+						for(int y = 0; y < myBitmapData.Height && remaining > 0; y++)
+						{
+							UInt32 rowSize = rowBytes < remaining ? rowBytes : remaining;
+							memcpy(new System.IntPtr( dest ), new System.IntPtr( src ), (UIntPtr)rowSize);
+							remaining -= rowSize;
+							src += myBitmapData.Stride;
+							dest += rowBytes;
+						}
 					}
 					else
 					{
@@ -308,6 +320,10 @@ namespace VelsaDex
 				}
 			}
 
+			if(myBitmap != null)
+			{
+				myBitmap.Dispose();
+			}
 			img.Dispose();
 		}
 	}

@@ -145,8 +145,10 @@ namespace VelsaDex
                 // decreasing maximum depth or fewer items to clear
                 // than our history size
 
-                for (int i = 0; depth < maxDepth && i < keys.Count && i < maxDepth - depth; i++) {
-                    undoHashTable.Remove(keys[i]);
+                for (int i = 0; depth < maxDepth && i < keys.Count; i++) {
+                    if ((UInt64)keys[i] < head && head - (UInt64)keys[i] > depth) {
+                        undoHashTable.Remove(keys[i]);
+                    }
                 }
 
                 maxDepth = depth;

@@ -88,15 +88,18 @@ namespace VelsaDex
                 playHeadStateUpdateThread = null;
             }
 
-            // The setter removes the playhead-location subscription from the old entry and then
+            // The setter removes the playhead subscriptions from the old entry and then
             // calls SyncVisualHost, which takes the inactive branch because the entry is now null.
             PlayListAssetEditing = null;
             PlayListUIControl = null;
             MediaPlayer = null;
 
-            // visualHost is only created in Loaded. If the control never loaded, this dereferences
-            // null.
-            visualHost.PrepareForAppTermination();
+            // visualHost is only created in Loaded. If the control never loaded, there is no host
+            // to prepare.
+            if (visualHost != null)
+            {
+                visualHost.PrepareForAppTermination();
+            }
         }
 
         /// <summary>
@@ -180,8 +183,8 @@ namespace VelsaDex
 
         /// <summary>
         /// Switching to Program subscribes to playhead state changes from the entry, and switching
-        /// to Source or SourceBin unsubscribes. With no entry loaded the state is not stored at
-        /// all, so a later SyncVisualHost subscribes based on the host's older state.
+        /// to Source or SourceBin unsubscribes. With no entry loaded the state is only stored, and
+        /// a later SyncVisualHost subscribes based on it.
         /// </summary>
         public void SetupMonitorState(MonitorState state)
         {
@@ -194,6 +197,7 @@ namespace VelsaDex
             {
                 if (playListAssetEditing == null)
                 {
+                    visualHost.MonitorState = state;
                     return;
                 }
                 switch (state)
@@ -222,6 +226,7 @@ namespace VelsaDex
                 if (playListAssetEditing != null)
                 {
                     playListAssetEditing.RemoveNormalizedPlayHeadLocationNotificationRequest(normalizedPlayHeadUpdateDelegate);
+                    playListAssetEditing.RemovePlayHeadStateChangeNotificationRequest(playHeadStateUpdateDelegate);
                 }
                 playListAssetEditing = null;
             }
@@ -269,6 +274,7 @@ namespace VelsaDex
                     if (playListAssetEditing != null)
                     {
                         playListAssetEditing.RemoveNormalizedPlayHeadLocationNotificationRequest(normalizedPlayHeadUpdateDelegate);
+                        playListAssetEditing.RemovePlayHeadStateChangeNotificationRequest(playHeadStateUpdateDelegate);
                     }
                     playListAssetEditing = value;
                 }
@@ -526,16 +532,17 @@ namespace VelsaDex
                         {
                             case MonitorState.Program:
                                 {
-                                    // In Program the host receives playhead state changes. The
-                                    // subscription is added on every sync, with no check for an
-                                    // existing one.
+                                    // In Program the host receives playhead state changes. Any
+                                    // existing subscription is removed before it is added again.
+                                    playListAssetEditing.RemovePlayHeadStateChangeNotificationRequest(playHeadStateUpdateDelegate);
                                     playListAssetEditing.AddPlayHeadStateChangeNotificationRequest(playHeadStateUpdateDelegate);
                                     break;
                                 }
                         }
                     }
-                    // This subscription is added even when the host is null. It is added again on
-                    // every sync.
+                    // This subscription is added even when the host is null. Any existing one is
+                    // removed before it is added again.
+                    playListAssetEditing.RemoveNormalizedPlayHeadLocationNotificationRequest(normalizedPlayHeadUpdateDelegate);
                     playListAssetEditing.AddNormalizedPlayHeadLocationNotificationRequest(normalizedPlayHeadUpdateDelegate);
                 }
                 else

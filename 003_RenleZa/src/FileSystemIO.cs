@@ -49,7 +49,7 @@ namespace RenleZa
             set
             {
                 destinationDirectory = value;
-                OnPropertyChanged("destinationDirectory");
+                OnPropertyChanged("DestinationDirectory");
                 OnPropertyChanged("DestinationDirectorySizeAvailableString");
             }
         }
@@ -171,14 +171,14 @@ namespace RenleZa
         /// </summary>
         public long GetAvailableSizeInBytes(string destinationDirectoryPath)
         {
-            if (!Directory.Exists(destinationDirectoryPath))
-            {
-                Directory.CreateDirectory(destinationDirectoryPath);
-            }
-
             long returnSizeInBytes = 0;
             try
             {
+                if (!Directory.Exists(destinationDirectoryPath))
+                {
+                    Directory.CreateDirectory(destinationDirectoryPath);
+                }
+
                 string directoryRootPath = Path.GetPathRoot(destinationDirectoryPath);
                 DriveInfo myDriveInfo = new DriveInfo(directoryRootPath);
 
@@ -210,12 +210,12 @@ namespace RenleZa
         /// This prefers the stored figure for the volume over live free space.
         /// </summary>
         public long GetAvailableSizeInBytesReserved(string destinationDirectoryPath) {
-            if (!Directory.Exists(destinationDirectoryPath)) {
-                Directory.CreateDirectory(destinationDirectoryPath);
-            }
-
             long returnSizeInBytes = 0;
             try {
+                if (!Directory.Exists(destinationDirectoryPath)) {
+                    Directory.CreateDirectory(destinationDirectoryPath);
+                }
+
                 string directoryRootPath = Path.GetPathRoot(destinationDirectoryPath);
 
                 // Use our bytes available including operation costs if it exists
@@ -467,9 +467,10 @@ namespace RenleZa
                     return 1;
                 }
 
-                // Folders are visited in the order GetDirectories returns them. Index seqNum - 1
+                // Folders are visited in numeric order of their suffix. Index seqNum - 1
                 // maps each number back to its folder.
-                string[] sequences = Directory.GetDirectories(folderPath, folderName + "*");
+                string[] sequences = Directory.GetDirectories(folderPath, folderName + "*")
+                    .OrderBy(d => d.Length).ThenBy(d => d, StringComparer.OrdinalIgnoreCase).ToArray();
                 seqNum = 1;
                 while (seqNum <= sequences.Count()) {
                     string[] seqFiles = Directory.GetFiles(sequences[seqNum - 1]);

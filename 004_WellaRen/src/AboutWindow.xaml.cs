@@ -64,21 +64,26 @@ namespace WellaRen
 
             try
             {
-                // The whole version lookup runs inside Dispatcher.Invoke, so it executes on the UI
-                // thread and the labels can be set directly; the background worker only hands the
-                // call off. This goes through Builder.AboutWindow's dispatcher, not this
-                // instance's.
+                // The version lookup runs on the background worker; each label and button update
+                // is passed to the UI thread through Dispatcher.Invoke. This goes through
+                // Builder.AboutWindow's dispatcher, not this instance's.
+                string installedVersion = Builder.UpdateSoftwareController.GetInstalledVersion();
                 Builder.AboutWindow.Dispatcher.Invoke(() =>
                 {
-                    string installedVersion = Builder.UpdateSoftwareController.GetInstalledVersion();
                     LabelVersion.Content = string.Format("Version {0}", installedVersion);
+                });
 
-                    string availableVersion = Builder.UpdateSoftwareController.GetAvailableVersion();
+                string availableVersion = Builder.UpdateSoftwareController.GetAvailableVersion();
+                Builder.AboutWindow.Dispatcher.Invoke(() =>
+                {
                     LabelUpdateVersion.Content = string.Format("Version {0} available for update", availableVersion);
+                });
 
-                    // A negative result means the installed version is older than the available
-                    // one; only then are the label and button shown.
-                    int result = Builder.UpdateSoftwareController.CompareVersions(installedVersion, availableVersion);
+                // A negative result means the installed version is older than the available
+                // one; only then are the label and button shown.
+                int result = Builder.UpdateSoftwareController.CompareVersions(installedVersion, availableVersion);
+                Builder.AboutWindow.Dispatcher.Invoke(() =>
+                {
                     // show update
                     if (result < 0)
                     {

@@ -584,7 +584,10 @@ namespace WellaRen
         {
             // now, FINALLY, set the thread name!
 
-            System.Threading.Thread.CurrentThread.Name = "CheckUpdateThread";
+            if (System.Threading.Thread.CurrentThread.Name == null)
+            {
+                System.Threading.Thread.CurrentThread.Name = "CheckUpdateThread";
+            }
 
             try
             {
@@ -599,12 +602,12 @@ namespace WellaRen
                         TestUpgradeJson jobj = (TestUpgradeJson)deserializer.ReadObject(ms);
                         string uri = jobj.UpgradeUri;
                         ms.Close();
-                        // The version checks and window placement run on the upgrade window's
-                        // thread because they touch WPF objects.
+                        // The version lookups run on this worker; the window placement runs on
+                        // the upgrade window's thread because it touches WPF objects.
+                        string installedVersion = Builder.UpdateSoftwareController.GetInstalledVersion();
+                        string availableVersion = Builder.UpdateSoftwareController.GetAvailableVersion(uri);
                         Builder.UpgradeWindow.Dispatcher.Invoke(new Action(() =>
                         {
-                            string installedVersion = Builder.UpdateSoftwareController.GetInstalledVersion();
-                            string availableVersion = Builder.UpdateSoftwareController.GetAvailableVersion(uri);
                             if (Builder.UpdateSoftwareController.CompareVersions(installedVersion, availableVersion) < 0)
                             {
                                 Rect workArea = SystemParameters.WorkArea;
@@ -623,10 +626,10 @@ namespace WellaRen
                 }
                 else
                 {
+                    string installed = Builder.UpdateSoftwareController.GetInstalledVersion();
+                    string available = Builder.UpdateSoftwareController.GetAvailableVersion();
                     Builder.UpgradeWindow.Dispatcher.Invoke(new Action(() =>
                     {
-                        string installed = Builder.UpdateSoftwareController.GetInstalledVersion();
-                        string available = Builder.UpdateSoftwareController.GetAvailableVersion();
                         if (Builder.UpdateSoftwareController.CompareVersions(installed, available) < 0)
                         {
                             Rect area = SystemParameters.WorkArea;

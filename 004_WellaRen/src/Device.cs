@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Windows.Controls;
 using RenleZa;
@@ -372,6 +373,10 @@ namespace WellaRen
             {
                 _cancelCopy = Convert.ToInt32(true);
             }
+            else if (State == DeviceState.Copying)
+            {
+                _cancelCopy = 0;
+            }
         }
         #endregion
 
@@ -486,6 +491,9 @@ namespace WellaRen
             catch(Win32Exception e)
             {
                 Console.WriteLine(e.Message);
+                // A copy that failed without a cancel, such as on a full disk, is not done.
+                if (!Convert.ToBoolean(_cancelCopy))
+                    throw;
             }
         }
 
@@ -517,8 +525,8 @@ namespace WellaRen
                 }
                 _importDataInfo.CurrentFileName = targetFile.FullName;
                 // Returns false on failure or cancel; both are raised as a Win32Exception built
-                // from the last error, which DirectoryCopyWithProgress catches and only writes to
-                // the console.
+                // from the last error, which DirectoryCopyWithProgress writes to the console and
+                // passes on unless the copy was cancelled.
                 if (Utils.CopyFileEx(importData.Value, targetFile.FullName, CopyProgressCallback, IntPtr.Zero, ref _cancelCopy, 0))
                 {
                     targetFile = new FileInfo(targetFile.FullName);
@@ -765,7 +773,7 @@ namespace WellaRen
 
             if (CameraName.Contains("HERO3+") && !string.IsNullOrEmpty(FirmwareVersion))
             {
-                double firmwareVersion = Convert.ToDouble(FirmwareVersion);
+                double firmwareVersion = Convert.ToDouble(FirmwareVersion, CultureInfo.InvariantCulture);
                 if (firmwareVersion <= 2.00)
                 {
                     return true;

@@ -663,7 +663,7 @@ namespace WellaRen
                 //Hero3+ FW ver should be compared by float value <= 2.00
                 if (Camera.CameraName.Contains("HERO3+") && !String.IsNullOrEmpty(Camera.FirmwareVersion))
                 {
-                    double firmwareVer = Convert.ToDouble(Camera.FirmwareVersion);
+                    double firmwareVer = Convert.ToDouble(Camera.FirmwareVersion, System.Globalization.CultureInfo.InvariantCulture);
                     if (firmwareVer <= 2.00)
                         return true;
                 }

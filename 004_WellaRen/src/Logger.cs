@@ -90,7 +90,7 @@ namespace WellaRen
             // This runs after the loop ends, so a run that wrote nothing leaves no empty log file
             // behind.
             FileInfo fileInfo = new FileInfo(filePath);
-            if (fileInfo.Length == 0)
+            if (fileInfo.Exists && fileInfo.Length == 0)
             {
                 File.Delete(filePath);
             }

@@ -83,9 +83,9 @@ namespace WellaRen
             }
             catch (Exception e)
             {
-                // Other errors are only logged, and no canceled, done or interrupted event is
-                // raised.
+                // Other errors are logged and also reported as an interrupted import.
                 Logger.LogError(e.Message);
+                Builder.ImportController.FireCopyInterrupted(this);
             }
         }
 

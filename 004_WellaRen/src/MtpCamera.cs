@@ -328,8 +328,8 @@ namespace WellaRen
                 return false;
             }
 
-            // Returns false even after the clock was set.
-            return false;
+            // Reached only after the clock was set.
+            return true;
         }
 
         public override bool GetIsImporterDefaultAutoPlayAction()

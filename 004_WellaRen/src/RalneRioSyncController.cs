@@ -169,11 +169,11 @@ public sealed class RalneRioSyncController : MarshalByRefObject {
             try {
                 // get base path
                 RegistryKey rk = Registry.CurrentUser; // gives access to HKEY_CURRENT_USER
-                // If the ColorProcessing key is missing, rk is null and the exception is caught,
-                // so the method returns null instead of using the public default path.
+                // If the ColorProcessing key is missing, rk is null and the public default path
+                // is used.
                 rk = rk.OpenSubKey(@"SOFTWARE\RalneRio\ColorProcessing");
-                string path = (string)rk.GetValue("OverridePath", @"C:\Users\Public\RalneRio");
-                rk.Close();
+                string path = (rk == null) ? @"C:\Users\Public\RalneRio" : (string)rk.GetValue("OverridePath", @"C:\Users\Public\RalneRio");
+                if (rk != null) rk.Close();
                 path += @"\Sync";
                 // Readers pass false so they never create the directory. Only the writer creates
                 // it.

@@ -212,6 +212,8 @@ namespace GarmeNia
 				LoadingProgressWindow progress = new LoadingProgressWindow();
 				progress.Show();
 
+				try
+				{
 				foreach (string s in ((DataObject)e.Data).GetFileDropList())
 				{
 					if (File.Exists(s) == true)
@@ -223,8 +225,11 @@ namespace GarmeNia
 						ImportDirectoryToEditList(s);
 					}
 				}
-
-				progress.Close();
+				}
+				finally
+				{
+					progress.Close();
+				}
 
 				// After an import the last item is selected, so the most recently added clip loads
 				// into the monitor.

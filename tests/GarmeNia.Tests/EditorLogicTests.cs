@@ -58,6 +58,46 @@ namespace GarmeNia.Tests
             Assert.Equal("3", undo.RetrieveRedoState().State());
         }
 
+        [Fact]
+        public void LoweringTheUndoDepthKeepsTheStatesWithinTheNewDepth()
+        {
+            CFMediaPlayerUndo undo = new CFMediaPlayerUndo(50);
+            for (int i = 0; i < 5; i++)
+            {
+                undo.PushState(State(i.ToString()));
+            }
+
+            Assert.True(undo.SetMaxDepth(2));
+            Assert.Equal("3", undo.RetrieveUndoState().State());
+            Assert.Equal("2", undo.RetrieveUndoState().State());
+            Assert.Null(undo.RetrieveUndoState());
+        }
+
+        [Fact]
+        public unsafe void A24BitStillWithPaddedRowsLoadsEachRowAtItsPlace()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bmp");
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(3, 2, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+            {
+                bitmap.SetPixel(0, 1, System.Drawing.Color.FromArgb(30, 20, 10));
+                bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Bmp);
+            }
+            CFMediaPlayer_ImageLoadPixelData_ProcedureDelegate load = (CFMediaPlayer_ImageLoadPixelData_ProcedureDelegate)typeof(CFMediaPlayerUILayerEnabledImageAccessFulfillment)
+                .GetField("imageLoadPixelDataDelegate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(new CFMediaPlayerUILayerEnabledImageAccessFulfillment());
+            byte[] pixels = new byte[18];
+            int error;
+            fixed (byte* buffer = pixels)
+            {
+                load(file, buffer, 3, 2, 5, 8, 0, 18, &error);
+            }
+            File.Delete(file);
+
+            Assert.Equal(0, error);
+            // The second row starts right after the first row's nine bytes, blue first.
+            Assert.Equal(new byte[] { 10, 20, 30 }, new[] { pixels[9], pixels[10], pixels[11] });
+        }
+
         // As CompileCurrentProject and SaveProjectFilesJSON write the storyboard and LoadProjectFilesJSON reads it.
         static Project SaveAndOpen(CFMediaPlayerPlayListStoryboardManaged storyboard)
         {

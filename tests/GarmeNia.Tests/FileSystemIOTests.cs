@@ -61,6 +61,26 @@ namespace GarmeNia.Tests
             Assert.Equal(Path.Combine(dest, "2014-09-14", "Time Lapse 2"), fsio.GetDirectoryNameForFileWithDateTime(CameraFile("G0020001.JPG"), day));
         }
 
+        [Fact]
+        public void WithTenSequencesOfTheDayEachFileKeepsItsFolderNumber()
+        {
+            FileSystemIO fsio = new FileSystemIO();
+            string dest = Path.Combine(root, "dest");
+            fsio.SetDestinationDirectory(dest);
+            for (int i = 1; i <= 10; i++)
+            {
+                string folder = Path.Combine(dest, "2014-09-14", "Time Lapse " + i);
+                Directory.CreateDirectory(folder);
+                File.WriteAllBytes(Path.Combine(folder, string.Format("G{0:000}0001.JPG", i)), new byte[1]);
+            }
+
+            for (int i = 1; i <= 10; i++)
+            {
+                Assert.Equal(Path.Combine(dest, "2014-09-14", "Time Lapse " + i),
+                    fsio.GetDirectoryNameForFileWithDateTime(CameraFile(string.Format("G{0:000}0002.JPG", i)), new DateTime(2014, 9, 14)));
+            }
+        }
+
         [Theory]
         [InlineData("GOPR0001.MP4", SourceMediaType.Video)]
         [InlineData("GP010001.mov", SourceMediaType.Video)]
@@ -89,6 +109,16 @@ namespace GarmeNia.Tests
 
             fsio.ResetAllReservedSpace();
             Assert.True(fsio.WillItFitInReservedSpace(file, root));
+        }
+
+        [Fact]
+        public void FreeSpaceForADestinationThatCannotBeCreatedIsZero()
+        {
+            FileSystemIO fsio = new FileSystemIO();
+            string dest = Path.Combine(CameraFile("GOPR0001.MP4"), "dest");
+
+            Assert.Equal(0, fsio.GetAvailableSizeInBytes(dest));
+            Assert.Equal(0, fsio.GetAvailableSizeInBytesReserved(dest));
         }
     }
 }

@@ -150,5 +150,16 @@ namespace GarmeNia.Tests
             // 3D was off on the clip, so the preset leaves the target's alignment alone.
             Assert.Equal(0.0, target.vertical[0]);
         }
+
+        [Fact]
+        public void APresetFromAClipCarriesItsColourMatrixToAnother()
+        {
+            ClipMetadata clip = new ClipMetadata();
+            clip.colorMatrixSel = 3;
+            ClipMetadata target = new ClipMetadata();
+            target.ApplyPreset(new SerialMetadataPresetItem(clip));
+
+            Assert.Equal(3u, target.colorMatrixSel);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Pipes;
 using WellaRen;
 using Xunit;
 
@@ -82,6 +83,15 @@ namespace GarmeNia.Tests
             Assert.Empty(camerasFile.GetPreviouslyConnectedCamerasIds());
             Assert.Equal("HERO", camerasFile.GetCameraName(Hero4Id));
             Assert.True(camerasFile.IsUniqueFolderName(Hero4Id, "Helmet"));
+        }
+
+        [Fact]
+        public void TheLogReceiverEndsQuietlyWhenItsPipeNameIsAlreadyInUse()
+        {
+            using (new NamedPipeServerStream("JalteTorLogServer", PipeDirection.In))
+            {
+                Logger.DoWork();
+            }
         }
 
         [Fact]

@@ -98,6 +98,22 @@ namespace GarmeNia.Tests
             Assert.Equal(new byte[] { 10, 20, 30 }, new[] { pixels[9], pixels[10], pixels[11] });
         }
 
+        [Fact]
+        public void WithOneStoredStateUndoGivesNothingAndTheStateStaysCurrent()
+        {
+            EditState edit = new EditState();
+            EditUndoRedo editUndo = new EditUndoRedo();
+            editUndo.Current = edit;
+            Assert.Null(editUndo.Undo);
+            Assert.Same(edit, editUndo.Current);
+
+            ImportState import = new ImportState();
+            ImportUndoRedo importUndo = new ImportUndoRedo();
+            importUndo.Current = import;
+            Assert.Null(importUndo.Undo);
+            Assert.Same(import, importUndo.Current);
+        }
+
         // As CompileCurrentProject and SaveProjectFilesJSON write the storyboard and LoadProjectFilesJSON reads it.
         static Project SaveAndOpen(CFMediaPlayerPlayListStoryboardManaged storyboard)
         {

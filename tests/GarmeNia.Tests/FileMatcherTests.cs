@@ -69,6 +69,24 @@ namespace GarmeNia.Tests
         }
 
         [Fact]
+        public void ANewSourcePathFindsItsOwnPair()
+        {
+            string first = Clip("100G3D_L", "3D_L0001.MP4", 3600000000, 12, 1920, 1080);
+            Clip("100G3D_R", "3D_R0001.MP4", 3600000001, 12, 1920, 1080);
+            FileMatcher matcher = new FileMatcher(first);
+            Assert.True(matcher.PatternMatch());
+
+            // The next clip pair is recorded after the first match.
+            string left = Clip("100G3D_L", "3D_L0002.MP4", 3600000100, 30, 1920, 1080);
+            string right = Clip("100G3D_R", "3D_R0002.MP4", 3600000101, 30, 1920, 1080);
+            matcher.SourcePath = left;
+
+            Assert.True(matcher.MatchFound);
+            Assert.Equal(left, matcher.LeftFile);
+            Assert.Equal(right, matcher.RightFile);
+        }
+
+        [Fact]
         public void ClipsWhoseDurationsDifferAreNoPair()
         {
             string left = Clip("100G3D_L", "3D_L0001.MP4", 3600000000, 12, 1920, 1080);

@@ -582,11 +582,11 @@ namespace GarmeNia
             if (currentState == WorkflowState.S_IMPORT)
             {
                 // In import, while playing, step forward acts as fast-forward. Shift steps by
-                // MAX_RECENT_PROJECTS frames.
+                // 10 frames.
                 if (importPlayer == null || importPlayer.filename == null) { return; }
                 if (Playing) { IncreaseSpeedRatio(); return; }
                 int increment = 1;
-                if (System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift) || System.Windows.Input.Keyboard.IsKeyDown(Key.RightShift)) { increment = MAX_RECENT_PROJECTS; }
+                if (System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift) || System.Windows.Input.Keyboard.IsKeyDown(Key.RightShift)) { increment = 10; }
                 // For .jpg files there is no player to step, so the slider handler does the
                 // moving.
                 if (importPlayer.filename.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase)) { MediaSlider.Value += increment; return; }
@@ -677,7 +677,7 @@ namespace GarmeNia
                 // Subtracting in int and taking the max with 0 keeps a uint from wrapping. For
                 // example, 3 minus 10 gives 0 rather than about 4.29 billion. Indices above
                 // int.MaxValue would go negative in the cast.
-                if (System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift) || System.Windows.Input.Keyboard.IsKeyDown(Key.RightShift)) { clipFrameIndex = (uint)Math.Max(0, (int)_playListFrameIndex - MAX_RECENT_PROJECTS); _playListFrameIndex = (uint)Math.Max(0, (int)_playListFrameIndex - MAX_RECENT_PROJECTS); }
+                if (System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift) || System.Windows.Input.Keyboard.IsKeyDown(Key.RightShift)) { clipFrameIndex = (uint)Math.Max(0, (int)_playListFrameIndex - 10); _playListFrameIndex = (uint)Math.Max(0, (int)_playListFrameIndex - 10); }
                 else { clipFrameIndex = (uint)Math.Max(0, (int)_playListFrameIndex - 1); _playListFrameIndex = (uint)Math.Max(0, (int)_playListFrameIndex - 1); }
                 playListFrameIndex = _playListFrameIndex;
                 if (MonitorState.Program == monitorState) { if (playList != null) { playList.SetFrameIndexPlayHeadLocation(playListFrameIndex); } }

@@ -135,7 +135,7 @@ namespace GarmeNia
                                             // Dispatcher.Invoke already blocks until the callback
                                             // returns, so this loop normally exits after one
                                             // sleep.
-                                            System.Threading.Thread.Sleep(MAX_RECENT_PROJECTS);
+                                            System.Threading.Thread.Sleep(10);
                                         }
                                         while (!complete);
                                     }

@@ -23,7 +23,7 @@ namespace GarmeNia
                 if (model.name != null)
                 {
                     length = model.name.Length;
-                    len2 = model.content.ToString().Length;
+                    length2 = model.content.ToString().Length;
 
                     // Names starting with "Tool:" are written as fixed pairs by
                     // UpdateOverrideMetadata. The loader adds those pairs to GlobalFreeformItems,
@@ -32,16 +32,15 @@ namespace GarmeNia
                     {
                         continue;
                     }
-                    // len and length2 are the padded sizes, length and len2 the raw ones. For
-                    // example, a 14-char name pads to 16 and a 3-char value pads to 4.
+                    // len and len2 are length and length2 padded to a multiple of 4.
                     len = length;
                     len += 3;
                     len &= ~3;
-                    length2 = len2;
-                    length2 += 3;
-                    length2 &= ~3;
+                    len2 = length2;
+                    len2 += 3;
+                    len2 &= ~3;
 
-                    totalSize += len + 8 + length2 + 8;
+                    totalSize += len + 8 + len2 + 8;
                     // NAME must be followed directly by VALUE. The loader reads the next
                     // descriptor right after a NAME and stores the pair only if it is VALUE or
                     // REGISTRY_VALUE.
@@ -56,12 +55,12 @@ namespace GarmeNia
                         length++;
                     }
                     bw.Write((int)MetadataTag.VALUE);
-                    bw.Write(0x63000000 | len2);
+                    bw.Write(0x63000000 | length2);
                     bw.Write(model.content.ToString().ToCharArray());
-                    while (len2 < length2)                                             // null termination
+                    while (length2 < len2)                                             // null termination
                     {
                         bw.Write(withNull);
-                        len2++;
+                        length2++;
                     }
                 }
             }

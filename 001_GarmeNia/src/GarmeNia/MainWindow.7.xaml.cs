@@ -352,9 +352,9 @@ namespace GarmeNia
             Color segmentColor = Color.FromArgb(255, 66, 66, 66);
             segment.Stroke = new SolidColorBrush(segmentColor);
             segment.Fill = new SolidColorBrush(segmentColor);
-            var tmp = outPix - inPix;
-            if (tmp > width) tmp = width;
-            segment.Width = tmp;
+            var segmentWidth = outPix - inPix;
+            if (segmentWidth > width) segmentWidth = width;
+            segment.Width = segmentWidth;
             segment.Height = 14;
             // Clearing happens before the new segment is added, so each call leaves exactly one
             // segment on the canvas.

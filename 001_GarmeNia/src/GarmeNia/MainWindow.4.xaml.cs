@@ -518,8 +518,7 @@ namespace GarmeNia
 			if (autoSaveTimer != null)
 				autoSaveTimer.Stop();
 
-            string projectNameWithoutPath = StripAutoSaveFromProjectName(fileLocation);
-            currentProjectName = projectNameWithoutPath;
+            currentProjectName = StripAutoSaveFromProjectName(fileLocation);
 			
 			// Check for the existence of an autosave before we load the actual project. We don't want to wipe out the autosave.
 			string projectNameAutoSave = GetAutoSaveNameFromProjectName(currentProjectName);

@@ -272,8 +272,8 @@ namespace GarmeNia
             backgroundbrush = this.LayoutRoot.Background;
             Color foregroundColor = new Color();
             foregroundColor.A = (byte)(0xFF);
-            byte foregrounByte = (byte)(0xFF);
-            foregroundColor.B = foregroundColor.G = foregroundColor.R = foregrounByte;
+            byte foregroundByte = (byte)(0xFF);
+            foregroundColor.B = foregroundColor.G = foregroundColor.R = foregroundByte;
             whiteForeground = new SolidColorBrush(foregroundColor);
 
             Color greyForegroundColor = new Color();

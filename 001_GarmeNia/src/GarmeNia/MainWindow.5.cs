@@ -216,7 +216,7 @@ namespace GarmeNia
                             // fileUFRMbase is always pasted, whatever the flags say.
                             item.metadata.fileUFRMbase = metadataCopyBuffer.fileUFRMbase;
 
-                            if ((flags & (uint)(CustomCopy.CopyPasteMask.WORKSPACE)) != 0)
+                            if ((flags & CustomCopy.CopyPasteMask.WORKSPACE) != 0)
                             {
                                 item.metadata.satClipPoint = metadataCopyBuffer.satClipPoint;
                                 item.metadata.inputCurveNegative = metadataCopyBuffer.inputCurveNegative;
@@ -237,7 +237,7 @@ namespace GarmeNia
                                 Array.Copy(metadataCopyBuffer.colorMatrix, item.metadata.colorMatrix, metadataCopyBuffer.colorMatrix.Length);
                             }
 
-                            if ((flags & (uint)(CustomCopy.CopyPasteMask.ORIENT)) != 0)
+                            if ((flags & CustomCopy.CopyPasteMask.ORIENT) != 0)
                             {
                                 item.metadata.Enable3D = metadataCopyBuffer.Enable3D;
                                 item.metadata.swapLR = metadataCopyBuffer.swapLR;
@@ -249,57 +249,57 @@ namespace GarmeNia
                                 // A per-channel value is written only when that channel's mask bit
                                 // is set. For example, flags with LEFT and EXPOSURE but not MASTER
                                 // change exposure[1] and leave exposure[0] unchanged.
-                                if ((((flags & (uint)(CustomCopy.CopyPasteMask.MASTER)) != 0) && (i == 0) ||
-                                     ((flags & (uint)(CustomCopy.CopyPasteMask.LEFT)) != 0) && (i == 1) ||
-                                     ((flags & (uint)(CustomCopy.CopyPasteMask.RGHT)) != 0) && (i == 2)))
+                                if ((((flags & CustomCopy.CopyPasteMask.MASTER) != 0) && (i == 0) ||
+                                     ((flags & CustomCopy.CopyPasteMask.LEFT) != 0) && (i == 1) ||
+                                     ((flags & CustomCopy.CopyPasteMask.RGHT) != 0) && (i == 2)))
                                 {
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.VERT)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.VERT) != 0)
                                     {
                                         item.metadata.vertical[i] = metadataCopyBuffer.vertical[i];
                                     }
 
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.HORI)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.HORI) != 0)
                                     {
                                         item.metadata.horizontal[i] = metadataCopyBuffer.horizontal[i];
                                     }
 
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.SKEW)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.SKEW) != 0)
                                     {
                                         item.metadata.skew[i] = metadataCopyBuffer.skew[i];
                                     }
 
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.ZOOM)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.ZOOM) != 0)
                                     {
                                         item.metadata.dzoom[i] = metadataCopyBuffer.dzoom[i];
                                     }
 
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.KEYT)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.KEYT) != 0)
                                     {
                                         item.metadata.keystone[i] = metadataCopyBuffer.keystone[i];
                                         item.metadata.depthtilt[i] = metadataCopyBuffer.depthtilt[i];
                                     }
 
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.EXPOSURE)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.EXPOSURE) != 0)
                                     {
                                         item.metadata.exposure[i] = metadataCopyBuffer.exposure[i];
                                     }
 
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.CONTRAST)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.CONTRAST) != 0)
                                     {
                                         item.metadata.contrast[i] = metadataCopyBuffer.contrast[i];
                                     }
 
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.SATURATION)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.SATURATION) != 0)
                                     {
                                         item.metadata.saturation[i] = metadataCopyBuffer.saturation[i];
                                     }
 
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.SHARPEN)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.SHARPEN) != 0)
                                     {
                                         item.metadata.sharpen[i] = metadataCopyBuffer.sharpen[i];
                                     }
 
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.GAIN)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.GAIN) != 0)
                                     {
                                         const int GAIN_INDEX = 0;
 
@@ -311,7 +311,7 @@ namespace GarmeNia
                                         }
                                     }
 
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.GAMMA)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.GAMMA) != 0)
                                     {
                                         const int GAMMA_INDEX = 1;
 
@@ -322,7 +322,7 @@ namespace GarmeNia
                                         }
                                     }
 
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.LIFT)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.LIFT) != 0)
                                     {
                                         const int LIFT_INDEX = 2;
 
@@ -333,7 +333,7 @@ namespace GarmeNia
                                         }
                                     }
 
-                                    if ((flags & (uint)(CustomCopy.CopyPasteMask.WHITEBAL)) != 0)
+                                    if ((flags & CustomCopy.CopyPasteMask.WHITEBAL) != 0)
                                     {
                                         item.metadata.kelvin[i] = metadataCopyBuffer.kelvin[i];
                                         item.metadata.tint[i] = metadataCopyBuffer.tint[i];
@@ -347,19 +347,19 @@ namespace GarmeNia
 
                             // The image enable follows the PRIMARIES bit, which is separate from
                             // the GAIN, GAMMA and LIFT bits that carry the values.
-                            if ((flags & (uint)(CustomCopy.CopyPasteMask.PRIMARIES)) != 0)
+                            if ((flags & CustomCopy.CopyPasteMask.PRIMARIES) != 0)
                             {
                                 item.metadata.EnableIM = metadataCopyBuffer.EnableIM;
                             }
 
                             // The white balance enable is pasted once per clip, outside the
                             // channel loop, even when no channel bit is set.
-                            if ((flags & (uint)(CustomCopy.CopyPasteMask.WHITEBAL)) != 0)
+                            if ((flags & CustomCopy.CopyPasteMask.WHITEBAL) != 0)
                             {
                                 item.metadata.EnableWB = metadataCopyBuffer.EnableWB;
                             }
 
-                            if ((flags & (uint)(CustomCopy.CopyPasteMask.MASK)) != 0)
+                            if ((flags & CustomCopy.CopyPasteMask.MASK) != 0)
                             {
                                 item.metadata.maskl = metadataCopyBuffer.maskl;
                                 item.metadata.maskr = metadataCopyBuffer.maskr;
@@ -367,13 +367,13 @@ namespace GarmeNia
 
                             // Lens style and the custom lens arrays go with FRAMING alone. The
                             // offset groups below also need their own sub-flags.
-                            if ((flags & (uint)(CustomCopy.CopyPasteMask.FRAMING)) != 0)
+                            if ((flags & CustomCopy.CopyPasteMask.FRAMING) != 0)
                             {
                                 item.metadata.lensStyleSel = metadataCopyBuffer.lensStyleSel;
                                 Array.Copy(metadataCopyBuffer.lensCustomSRC, item.metadata.lensCustomSRC, metadataCopyBuffer.lensCustomSRC.Length);
                                 Array.Copy(metadataCopyBuffer.lensCustomDST, item.metadata.lensCustomDST, metadataCopyBuffer.lensCustomDST.Length);
 
-                                if ((flags & (uint)(CustomCopy.CopyPasteMask.XYZROT)) != 0)
+                                if ((flags & CustomCopy.CopyPasteMask.XYZROT) != 0)
                                 {
                                     item.metadata.offsetZ = metadataCopyBuffer.offsetZ;
                                     item.metadata.offsetX = metadataCopyBuffer.offsetX;
@@ -382,7 +382,7 @@ namespace GarmeNia
                                     item.metadata.offsetF = metadataCopyBuffer.offsetF;
                                 }
 
-                                if ((flags & (uint)(CustomCopy.CopyPasteMask.DYNAMIC)) != 0)
+                                if ((flags & CustomCopy.CopyPasteMask.DYNAMIC) != 0)
                                 {
                                     item.metadata.offsetH = metadataCopyBuffer.offsetH;
                                     item.metadata.offsetD = metadataCopyBuffer.offsetD;
@@ -390,19 +390,19 @@ namespace GarmeNia
                                     item.metadata.offsetDW = metadataCopyBuffer.offsetDW;
                                 }
 
-                                if ((flags & (uint)(CustomCopy.CopyPasteMask.VIGNETTE)) != 0)
+                                if ((flags & CustomCopy.CopyPasteMask.VIGNETTE) != 0)
                                 {
                                     item.metadata.vignetteR = metadataCopyBuffer.vignetteR;
                                     item.metadata.vignetteW = metadataCopyBuffer.vignetteW;
                                     item.metadata.vignetteL = metadataCopyBuffer.vignetteL;
                                 }
 
-                                if ((flags & (uint)(CustomCopy.CopyPasteMask.FLIPS)) != 0)
+                                if ((flags & CustomCopy.CopyPasteMask.FLIPS) != 0)
                                 {
                                     item.metadata.flipMask = metadataCopyBuffer.flipMask;
                                 }
 
-                                if ((flags & (uint)(CustomCopy.CopyPasteMask.LBMASK)) != 0)
+                                if ((flags & CustomCopy.CopyPasteMask.LBMASK) != 0)
                                 {
                                     item.metadata.naturalFraming = metadataCopyBuffer.naturalFraming;
                                     item.metadata.imageFramingSample = metadataCopyBuffer.imageFramingSample;
@@ -414,7 +414,7 @@ namespace GarmeNia
                                 item.metadata.EnableFR = metadataCopyBuffer.EnableFR;
                             }
 
-                            if ((flags & (uint)(CustomCopy.CopyPasteMask.LOOK)) != 0)
+                            if ((flags & CustomCopy.CopyPasteMask.LOOK) != 0)
                             {
                                 // Look
                                 item.metadata.lookName = metadataCopyBuffer.lookName;
@@ -764,7 +764,7 @@ namespace GarmeNia
                         // count stays at zero.
                         if (result == 0)
                         {
-                            numVideoClipsInExport += (uint)numClipsInPlaylist;
+                            numVideoClipsInExport += numClipsInPlaylist;
                         }
 
                         // Subtract to account for beginning and end logo

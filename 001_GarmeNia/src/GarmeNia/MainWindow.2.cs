@@ -211,7 +211,7 @@ namespace GarmeNia
                         bw.Write((int)MetadataTag.DISPLAY_TAG);
                         // Payload is a single 4-byte tag value.
                         bw.Write(0x46000004);
-                        bw.Write((uint)model.tag);
+                        bw.Write(model.tag);
                     }
 
                     // Every write condition below must match its sizing condition above. Adding an
@@ -399,7 +399,7 @@ namespace GarmeNia
                 bw.Write((int)MetadataTag.SPLIT_POINT);
                 bw.Write(0x66000004);
                 // The split point is always stored as a 4-byte float.
-                bw.Write((float)global.splitPoint);
+                bw.Write(global.splitPoint);
 
                 // Export histogram
                 string wName = "Tool:Histogram";
@@ -1022,7 +1022,7 @@ namespace GarmeNia
                 }
                 else if (md == MetadataTag.DISPLAY_TAG)
                 {
-                    newMetadata.tag = (uint)br.ReadUInt32();
+                    newMetadata.tag = br.ReadUInt32();
                     metaSize = 4;
                 }
                 else if (md == MetadataTag.DISPLAY_JUSTIFY)

@@ -708,9 +708,9 @@ namespace GarmeNia
             if (conversionQueue.Count > 0)
             {
                 if (index >= conversionQueue.Count)
-                    ConversionListBox.SelectedIndex = (int)conversionQueue.Count - 1;
+                    ConversionListBox.SelectedIndex = conversionQueue.Count - 1;
                 else
-                    ConversionListBox.SelectedIndex = (int)index;
+                    ConversionListBox.SelectedIndex = index;
             }
             else
             {

@@ -264,9 +264,7 @@ namespace GarmeNia {
 				MediaButtonsGrid.IsEnabled = true;
 				MediaPlayPause.IsEnabled = true;
 
-				string dimString = _item.dimensionsString + " " + _item.videoDuration;
-
-				DimensionsLabel.Content = dimString;
+				DimensionsLabel.Content = _item.dimensionsString + " " + _item.videoDuration;
 
 				ConvertButton.IsEnabled = true;
 
@@ -517,9 +515,7 @@ namespace GarmeNia {
 			item.SetResourceReference( System.Windows.Controls.Control.StyleProperty, "CustomComboBoxItemStyle" );
 			item.Content = itemstring;
 
-			int index = comboBox.Items.Add(item);
-
-			return index;
+			return comboBox.Items.Add(item);
 
 		}
 
@@ -557,16 +553,14 @@ namespace GarmeNia {
 
 		uint MAKEID( char a, char b, char c, char d )
 		{
-			uint id = (uint)a << 24 | (uint)b << 16 |
+			return (uint)a << 24 | (uint)b << 16 |
 						(uint)c <<  8 | (uint)d;
-			return id;
 		}
 
 		uint MAKEID_SWAP( char d, char c, char b, char a )
 		{
-			uint id = (uint)a << 24 | (uint)b << 16 |
+			return (uint)a << 24 | (uint)b << 16 |
 						(uint)c << 8 | (uint)d;
-			return id;
 		}
 		public static uint swap( uint input )
 		{

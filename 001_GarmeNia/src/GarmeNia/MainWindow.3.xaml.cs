@@ -514,10 +514,7 @@ namespace GarmeNia
                         // data as well as the display text.
                         dfc.Tag = gtf;
 
-                        Thickness Margin = new Thickness(0, 2, 0, 2);
-                        Thickness Padding = new Thickness(0, 5, 0, 0);
-
-                        dfc.Padding = Padding;
+                        dfc.Padding = new Thickness(0, 5, 0, 0);
 
                         dfc.SetResourceReference(ComboBoxItem.StyleProperty, "CustomComboBoxItemStyleGlobal");
 

@@ -353,7 +353,6 @@ namespace GarmeNia
                                             exitcode = this.muxProcess.ExitCode;
                                         }
 
-                                        bool processActive = false;
                                         foreach (ConversionItem convertItem in this.conversionQueue)
                                         {
                                             if (convertItem.status == ConversionItem.MuxStatus.Processing)
@@ -524,7 +523,6 @@ namespace GarmeNia
                                                     muxProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                                                     muxProcess.Start();
                                                     convertItem.status = ConversionItem.MuxStatus.Processing;
-                                                    processActive = true;
                                                     // Only one item is started per pass; the break
                                                     // leaves the queue loop once a process is running.
                                                     break;

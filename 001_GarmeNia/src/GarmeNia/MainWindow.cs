@@ -661,7 +661,6 @@ namespace GarmeNia {
 						}
 						catch (Exception fe)
 						{
-							string crcstring = "";
 						}
 
                         // In version 2 of the LUT, CRC is not used in the filename and will always fail this test

@@ -227,9 +227,9 @@ namespace GarmeNia
                                 item.metadata.inputCurvePowerEnabled = metadataCopyBuffer.inputCurvePowerEnabled;
                                 item.metadata.outputCurvePowerEnabled = metadataCopyBuffer.outputCurvePowerEnabled;
 
-                                // Demosaic is pasted only onto clips whose sourceType is 2. Every
+                                // Demosaic is pasted only onto RAW clips. Every
                                 // other clip keeps its own demosaic setting.
-                                if (item.metadata.sourceType == 2)
+                                if (item.metadata.sourceType == GlobalMeta.GlobalMetaPropertiesSourceType.GM_RAW)
                                     item.metadata.demosaic = metadataCopyBuffer.demosaic;
 
                                 item.metadata.colorMatrixSel = metadataCopyBuffer.colorMatrixSel;

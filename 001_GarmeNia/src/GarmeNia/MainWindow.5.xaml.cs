@@ -431,7 +431,7 @@ namespace GarmeNia
                     // templateReloadIter is reset to 0 by LoadTemplate and raised by
                     // ReloadTemplate. This allows two retranscode attempts; on the next mismatch
                     // the error box is shown.
-                    if (templateReloadIter < 2)
+                    if (templateReloadIter < MaxNumTemplateReloadTries)
                     {
                         // try retranscoding from scratch
                         ReloadTemplate();

@@ -552,9 +552,9 @@ namespace GarmeNia
                             {
                                 playList.GetTotalNumPlayableFrames(&totalFrames);
                                 playList.GetPlayRateAndScale(&playRate, &playScale);
-                                // Frames are converted to time with a seconds-per-frame value of
-                                // scale / rate. For example, rate 30 and scale 1 give about 0.0333
-                                // s per frame. A zero rate would make this divide by zero in
+                                // Frames are converted to time with a frames-per-second value of
+                                // scale / rate. For example, rate 1001 and scale 30000 give about 29.97
+                                // frames per second. A zero rate would make this divide by zero in
                                 // floating point.
                                 durString = Utils.GetTimecodeFromFrames(totalFrames, playScale / (double)playRate) ;
                             }

@@ -335,10 +335,10 @@ namespace GarmeNia
         /// </summary>
         private unsafe void SetRalneRioMetadataToDefaultNotification()
         {
-            // Only an asset-editing playlist whose type code equals MAX_RECENT_PROJECTS gets
+            // Only an asset-editing playlist of type EntryType.VideoSourceFixedLength gets
             // reset, and the cast below must also yield the video editing type or the method
             // returns without touching metadata.
-            if (playListAssetEditing != null && ((CFMediaPlayerPlayListManaged)playListAssetEditing).GetType() == MAX_RECENT_PROJECTS) {
+            if (playListAssetEditing != null && ((CFMediaPlayerPlayListManaged)playListAssetEditing).GetType() == EntryType.VideoSourceFixedLength) {
                 CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged pemav =
                     playListAssetEditing as CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged;
                 if (pemav == null) return;

@@ -69,25 +69,25 @@ namespace GarmeNia
                 // A type code outside 10, 11, 12, 13, 15, 16 or 17 leaves playListAssetEditing
                 // null. Extraction is still called with null, and the switch further down returns
                 // early for those codes without calling UpdateInOut.
-                case 10:
+                case EntryType.VideoSourceFixedLength:
                     playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged();
                     break;
-                case 13:
+                case EntryType.VisualColorGeneratorVariable:
                     playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualSolidColorManaged();
                     break;
-                case 11:
+                case EntryType.VisualTextMarqueeSourceVariable:
                     playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualTitleManaged();
                     break;
-                case 12:
+                case EntryType.VisualPathMarqueeSourceVariable:
                     playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualTitleOnStoryboardTrackManaged();
                     break;
-                case 15:
+                case EntryType.AudioSource:
                     playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardSourceAudibleAudioManaged();
                     break;
                 case 16:
                     playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardSourceAudibleSilenceManaged();
                     break;
-                case 17:
+                case EntryType.Transition:
                     playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardTransitionVisualManaged();
                     break;
                 }
@@ -120,7 +120,7 @@ namespace GarmeNia
                 SourceTemporalControlSourcePropertiesUpdatedHandler();
 
                 switch (playListType) {
-                case 10:
+                case EntryType.VideoSourceFixedLength:
                     if (playListAssetEditing != null) {
                         CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged pemav =
                             playListAssetEditing as CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged;
@@ -170,11 +170,11 @@ namespace GarmeNia
                     UpdateEditUI(true);
                     break;
 
-                case 13:
+                case EntryType.VisualColorGeneratorVariable:
                     EnableSolidColorUI();
                     break;
 
-                case 11:
+                case EntryType.VisualTextMarqueeSourceVariable:
                     EnableTitleUI();
                     UpdateTitleUI();
                     CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualTitleManaged pemat =
@@ -194,13 +194,13 @@ namespace GarmeNia
                     }
                     break;
 
-                case 12:
+                case EntryType.VisualPathMarqueeSourceVariable:
                     EnableTitleUI();
                     UpdateTitleUI();
                     SetInButton.IsEnabled = SetOutButton.IsEnabled = true;
                     break;
 
-                case 15:
+                case EntryType.AudioSource:
                     EnableAudioControlUI();
                     UpdateAudioUI();
                     break;
@@ -210,7 +210,7 @@ namespace GarmeNia
                     UpdateAudioUI();
                     break;
 
-                case 17:
+                case EntryType.Transition:
                     EnableTransitionUI();
                     break;
 
@@ -229,19 +229,19 @@ namespace GarmeNia
                     }
 
                     switch (playListType) {
-                    case 10:
+                    case EntryType.VideoSourceFixedLength:
                         playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged(); break;
-                    case 13:
+                    case EntryType.VisualColorGeneratorVariable:
                         playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualSolidColorManaged(); break;
-                    case 11:
+                    case EntryType.VisualTextMarqueeSourceVariable:
                         playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualTitleManaged(); break;
-                    case 12:
+                    case EntryType.VisualPathMarqueeSourceVariable:
                         playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualTitleOnStoryboardTrackManaged(); break;
-                    case 15:
+                    case EntryType.AudioSource:
                         playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardSourceAudibleAudioManaged(); break;
                     case 16:
                         playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardSourceAudibleSilenceManaged(); break;
-                    case 17:
+                    case EntryType.Transition:
                         playListAssetEditing = new CFMediaPlayerPlayListAssetEditingStoryboardTransitionVisualManaged(); break;
                     default: return;
                     }
@@ -662,7 +662,7 @@ namespace GarmeNia
                     bool gotRepresentation = true;
 
                     switch (((CFMediaPlayerPlayListManaged)editItem.assetEditingPlaylist).GetType()) {
-                    case 10:
+                    case EntryType.VideoSourceFixedLength:
                         CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged pemav =
                             editItem.assetEditingPlaylist as CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualVideoManaged;
                         if (pemav == null) { gotRepresentation = false; break; }
@@ -681,7 +681,7 @@ namespace GarmeNia
                         pinnedMetadata.Free();
                         break;
 
-                    case 11:
+                    case EntryType.VisualTextMarqueeSourceVariable:
                         CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualTitleManaged pemat =
                             editItem.assetEditingPlaylist as CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualTitleManaged;
                         if (pemat == null) { gotRepresentation = false; break; }
@@ -690,7 +690,7 @@ namespace GarmeNia
                             gotRepresentation = false;
                         break;
 
-                    case 13:
+                    case EntryType.VisualColorGeneratorVariable:
                         CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualSolidColorManaged pemac =
                             editItem.assetEditingPlaylist as CFMediaPlayerPlayListAssetEditingStoryboardSourceVisualSolidColorManaged;
                         // Solid colours count as a success without requesting a representation, so
@@ -698,7 +698,7 @@ namespace GarmeNia
                         if (pemac == null) { gotRepresentation = false; break; }
                         break;
 
-                    case 15:
+                    case EntryType.AudioSource:
                         CFMediaPlayerPlayListAssetEditingStoryboardSourceAudibleAudioManaged pema =
                             editItem.assetEditingPlaylist as CFMediaPlayerPlayListAssetEditingStoryboardSourceAudibleAudioManaged;
                         if (pema == null) { gotRepresentation = false; break; }

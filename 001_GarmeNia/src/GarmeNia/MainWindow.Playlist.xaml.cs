@@ -311,19 +311,19 @@ namespace GarmeNia
 
         private void PlayListUIControlWindow_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            MouseDown(e);
+            PlayListUIControlWindowMouseDown(e);
         }
 
 
 
         private void PlayListUIControlWindow_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            MouseDown(e);
+            PlayListUIControlWindowMouseDown(e);
         }
 
 
 
-        private unsafe void MouseDown(MouseButtonEventArgs e)
+        private unsafe void PlayListUIControlWindowMouseDown(MouseButtonEventArgs e)
         {
             if (mediaPlayer != null)
             {
@@ -388,19 +388,19 @@ namespace GarmeNia
 
         private void PlayListUIControlWindow_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            MouseUp(e);
+            PlayListUIControlWindowMouseUp(e);
         }
 
 
 
         private void PlayListUIControlWindow_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
-            MouseUp(e);
+            PlayListUIControlWindowMouseUp(e);
         }
 
 
         
-        private void MouseUp(MouseButtonEventArgs e)
+        private void PlayListUIControlWindowMouseUp(MouseButtonEventArgs e)
         {
             if (playListUIControl != null)
             {
@@ -450,8 +450,8 @@ namespace GarmeNia
             // The selection-change event is signalled on every release, even when the native
             // control is missing, so anything waiting on it is not left blocked.
             playListSelectionChangeAutoResetEvent.Set();
-            // This matches the CaptureMouse in MouseDown. Until capture is released, the cursor
-            // change below does not take effect.
+            // This matches the CaptureMouse in PlayListUIControlWindowMouseDown. Until capture is
+            // released, the cursor change below does not take effect.
             PlaylistUIControlBorder.ReleaseMouseCapture();
 
             //since we captured the mouse we will have an arrow cursor until we release the mouse
@@ -528,8 +528,8 @@ namespace GarmeNia
                 mediaPlayer.GetPlaySpeed(&mediaPlayerSpeed);
 
                 // While playback runs, moves are not passed on at all, so hover and drag feedback
-                // only happen when the player is stopped. MouseDown stops playback before it
-                // forwards the press.
+                // only happen when the player is stopped. PlayListUIControlWindowMouseDown stops
+                // playback before it forwards the press.
                 if (mediaPlayerSpeed != 0)
                 {
                     return;
@@ -550,9 +550,9 @@ namespace GarmeNia
 
                 bool currentMouseDownSelectedDeletables = playListUIControl.CurrentMouseDownSelectedDeletables();
 
-                // This uses the same off-strip test as MouseUp. The No cursor and the
-                // pending-deletion rendering show ahead of time what a release at this point would
-                // do.
+                // This uses the same off-strip test as PlayListUIControlWindowMouseUp. The No
+                // cursor and the pending-deletion rendering show ahead of time what a release at
+                // this point would do.
                 if ((position.Y < 0.0) || (position.Y > PlaylistUIControlBorder.ActualHeight * viewScalingY))
                 {
                     if (currentMouseDownSelectedDeletables == true)

@@ -379,7 +379,7 @@ namespace GarmeNia
                 // succeeded or threw.
                 DragDrop.DoDragDrop(item as DependencyObject, (object)testObject, DragDropEffects.Copy);
             }
-            catch (Exception dungh)
+            catch (Exception)
             {
             }
 

@@ -499,20 +499,20 @@ namespace GarmeNia
             if (ImportListBox.SelectedItems.Count != 2)
                 return;
 
-            ImportItem hold1 = (ImportItem)ImportListBox.SelectedItems[0], hold2 = (ImportItem)ImportListBox.SelectedItems[1];
+            ImportItem left = (ImportItem)ImportListBox.SelectedItems[0], right = (ImportItem)ImportListBox.SelectedItems[1];
             // Both clips must be single, non-3D sources for the pairing dialog.
-            if (hold1.is3D || hold2.is3D || !hold1.IsJalteTorSource() || !hold2.IsJalteTorSource())
+            if (left.is3D || right.is3D || !left.IsJalteTorSource() || !right.IsJalteTorSource())
                 return;
 
-            Match3DWindow m3DWindow = new Match3DWindow(hold1, hold2);
+            Match3DWindow m3DWindow = new Match3DWindow(left, right);
             modalWindow = m3DWindow;
 
             if (m3DWindow.ShowDialog() == true)
             {
                 // The two source clips are removed whether the pair is added directly or by
                 // auto-pairing.
-                clipList.Remove(hold1);
-                clipList.Remove(hold2);
+                clipList.Remove(left);
+                clipList.Remove(right);
 
                 if (m3DWindow.bAutoPair)
                 {

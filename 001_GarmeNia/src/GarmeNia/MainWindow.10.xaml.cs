@@ -306,7 +306,7 @@ namespace GarmeNia
         /// was accepted or cancelled. On accept they are also saved a second time, right after the
         /// queue item is updated.
         /// </summary>
-        private void OpenAdvanvedSettings(ConversionItem ei)
+        private void OpenAdvancedSettings(ConversionItem ei)
         {
             // The dialog starts from the current mux settings. They are only overwritten when the
             // dialog returns true.
@@ -337,7 +337,7 @@ namespace GarmeNia
             SaveApplicationSettings();
         }
 
-        private void OpenAdvanvedSettings()
+        private void OpenAdvancedSettings()
         {
 
             // The settings are saved before the dialog opens. This variant does not save again
@@ -408,7 +408,7 @@ namespace GarmeNia
 
         private void AdvancedSettingsButton_Click(object sender, RoutedEventArgs e)
         {
-            this.OpenAdvanvedSettings();
+            this.OpenAdvancedSettings();
 
             // In convert mode the details panel is refreshed from the import selection, so it
             // shows the settings just chosen.

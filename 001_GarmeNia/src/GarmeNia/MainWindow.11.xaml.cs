@@ -672,7 +672,7 @@ namespace GarmeNia
 	        
 	        // Only an OK result imports files, but the selection jump after this block runs even
 	        // when the dialog is cancelled.
-	        if ((bool)(System.Windows.Forms.DialogResult.OK == dlg.ShowDialog()))
+	        if (System.Windows.Forms.DialogResult.OK == dlg.ShowDialog())
 	        {
 				// The folder of the first chosen file is remembered as the start folder for the
 				// next dialog.
@@ -862,95 +862,95 @@ namespace GarmeNia
 		/// </summary>
 		private void UpdateDisplayFormatComboBox()
 		{
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_LEFT && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_COLOR && DisplayFormatComboBox.SelectedIndex != 0)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_LEFT && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_COLOR && DisplayFormatComboBox.SelectedIndex != 0)
 			{
 				DisplayFormatComboBox.SelectedIndex = 0;
 				return;
 			}
 
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_RIGHT && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_COLOR && DisplayFormatComboBox.SelectedIndex != 1)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_RIGHT && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_COLOR && DisplayFormatComboBox.SelectedIndex != 1)
 			{
 				DisplayFormatComboBox.SelectedIndex = 1;
 				return;
 			}
 
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ANAGLYPH_RC && DisplayFormatComboBox.SelectedIndex != 2)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ANAGLYPH_RC && DisplayFormatComboBox.SelectedIndex != 2)
 			{
 				DisplayFormatComboBox.SelectedIndex = 2;
 				return;
 			}
 
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_ANAGLYPH_AMBER && DisplayFormatComboBox.SelectedIndex != 3)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_ANAGLYPH_AMBER && DisplayFormatComboBox.SelectedIndex != 3)
 			{
 				DisplayFormatComboBox.SelectedIndex = 3;
 				return;
 			}
 		
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ANAGLYPH_MONO_DUBOIS && DisplayFormatComboBox.SelectedIndex != 4)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ANAGLYPH_MONO_DUBOIS && DisplayFormatComboBox.SelectedIndex != 4)
 			{
 				DisplayFormatComboBox.SelectedIndex = 4;
 				return;
 			}
 
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ANAGLYPH_GREY && DisplayFormatComboBox.SelectedIndex != 5)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ANAGLYPH_GREY && DisplayFormatComboBox.SelectedIndex != 5)
 			{
 				DisplayFormatComboBox.SelectedIndex = 5;
 				return;
 			}
 
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ANAGLYPH_GREEN && DisplayFormatComboBox.SelectedIndex != 6)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ANAGLYPH_GREEN && DisplayFormatComboBox.SelectedIndex != 6)
 			{
 				DisplayFormatComboBox.SelectedIndex = 6;
 				return;
 			}
 
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ANAGLYPH_ORANGEBLUE && DisplayFormatComboBox.SelectedIndex != 7)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ANAGLYPH_ORANGEBLUE && DisplayFormatComboBox.SelectedIndex != 7)
 			{
 				DisplayFormatComboBox.SelectedIndex = 7;
 				return;
 			}
 			
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ANAGLYPH_MONO_TRIOPTICON && DisplayFormatComboBox.SelectedIndex != 8)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ANAGLYPH_MONO_TRIOPTICON && DisplayFormatComboBox.SelectedIndex != 8)
 			{
 				DisplayFormatComboBox.SelectedIndex = 8;
 				return;
 			}
 
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_MONO && DisplayFormatComboBox.SelectedIndex != 9)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_MONO && DisplayFormatComboBox.SelectedIndex != 9)
 			{
 				DisplayFormatComboBox.SelectedIndex = 9;
 				return;
 			}
 
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_SUB_ABSOLUTE_COLOR && DisplayFormatComboBox.SelectedIndex != 10)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_SUB_ABSOLUTE_COLOR && DisplayFormatComboBox.SelectedIndex != 10)
 			{
 				DisplayFormatComboBox.SelectedIndex = 10;
 				return;
 			}
 
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_SUB_ABSOLUTE_MONO && DisplayFormatComboBox.SelectedIndex != 11)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_SUB_ABSOLUTE_MONO && DisplayFormatComboBox.SelectedIndex != 11)
 			{
 				DisplayFormatComboBox.SelectedIndex = 11;
 				return;
 			}
 
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_DIFFERENCE_RL && DisplayFormatComboBox.SelectedIndex != 12)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_DIFFERENCE_RL && DisplayFormatComboBox.SelectedIndex != 12)
 			{
 				DisplayFormatComboBox.SelectedIndex = 12;
 				return;
 			}
 
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_DIFFERENCE_LR && DisplayFormatComboBox.SelectedIndex != 13)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_DIFFERENCE_LR && DisplayFormatComboBox.SelectedIndex != 13)
 			{
 				DisplayFormatComboBox.SelectedIndex = 13;
 				return;
 			}
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ONION_RL && DisplayFormatComboBox.SelectedIndex != 14)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ONION_RL && DisplayFormatComboBox.SelectedIndex != 14)
 			{
 				DisplayFormatComboBox.SelectedIndex = 14;
 				return;
 			}
-			if ((int)@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ONION_LR && DisplayFormatComboBox.SelectedIndex != 15)
+			if (@global.channelActive == (int)VelsaDex.ChannelActive.CF_CHANNEL_STEREO && @global.channelMix == (int)ChannelMix.CF_CHANNEL_MIX_ONION_LR && DisplayFormatComboBox.SelectedIndex != 15)
 			{
 				DisplayFormatComboBox.SelectedIndex = 15;
 				return;

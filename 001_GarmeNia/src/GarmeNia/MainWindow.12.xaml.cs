@@ -589,7 +589,7 @@ namespace GarmeNia {
 				// for channel 1, 0x04 and 0x08 for channel 2. Any other channel gets a mask of 0.
 				int flipMask = 0;
 
-				switch((int)channel) {
+				switch(channel) {
 					case 0:
 						if (HorizontalFlipCheckBox.IsChecked == true) {
 							flipMask |= 0x10;

@@ -54,7 +54,7 @@ namespace GarmeNia
 
 			// Steps back to the last keyframe strictly before the playhead. The list is kept
 			// sorted by position, so the final match in the scan is the nearest one.
-			uint currentFrame = (uint)clipFrameIndex;
+			uint currentFrame = clipFrameIndex;
 			long prevFrame = -1;
 
 			double[] parameters = new double[GarmeNia.KeyFrame.MAX_KEYFRAMED_PARAMS];
@@ -65,7 +65,7 @@ namespace GarmeNia
 				{
 					if (key.position < currentFrame)
 					{
-						prevFrame = (long)key.position;
+						prevFrame = key.position;
 						for (int i = 0; i < GarmeNia.KeyFrame.MAX_KEYFRAMED_PARAMS; i++)
 						{
 							parameters[i] = key.parameters[i];
@@ -212,7 +212,7 @@ namespace GarmeNia
 			if (GetCFMediaPlayerSpeed() != 0)
 				return;
 
-			uint currentFrame = (uint)clipFrameIndex;
+			uint currentFrame = clipFrameIndex;
 
 			// First find either an exact match or place to insert
 			if (currentMetadata.keyframesWB.Count > 0)

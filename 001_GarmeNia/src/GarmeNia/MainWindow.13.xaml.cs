@@ -377,7 +377,7 @@ namespace GarmeNia
                 // DoDragDrop blocks until the drop ends. Ghosts added to the adorner layer during
                 // the drag are removed and the list is emptied afterwards, whether the drag
                 // succeeded or threw.
-                DragDrop.DoDragDrop(item as DependencyObject, (object)testObject, DragDropEffects.Copy);
+                DragDrop.DoDragDrop(item as DependencyObject, testObject, DragDropEffects.Copy);
             }
             catch (Exception)
             {
@@ -418,7 +418,7 @@ namespace GarmeNia
                 foreach (DragAdorner dAdorner in dragAdorners)
                 {
                     adornerLayer = AdornerLayer.GetAdornerLayer(this.EditListBox);
-                    adornerLayer.Add((Adorner)dAdorner);
+                    adornerLayer.Add(dAdorner);
                 }
 
             }

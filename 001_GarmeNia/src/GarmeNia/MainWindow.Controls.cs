@@ -856,7 +856,7 @@ namespace GarmeNia
                 updateInhibit++;
 
                 // font size
-                TitleSizeSlider.Value = (double)preset.fontSize;
+                TitleSizeSlider.Value = preset.fontSize;
 
                 // fill color
                 titleFillColor = preset.fillColor;
@@ -871,16 +871,16 @@ namespace GarmeNia
                 TitleBackgroundColorRectangle.Fill = new SolidColorBrush(titleBackgroundColor);
 
                 // stroke width
-                TitleStrokeWidthSlider.Value = (double)preset.strokeWidth;
+                TitleStrokeWidthSlider.Value = preset.strokeWidth;
 
                 // opacity
-                TitleOpacitySlider.Value = (double)preset.opacity;
+                TitleOpacitySlider.Value = preset.opacity;
 
                 // baseline
-                TitleBaselineSlider.Value = (double)preset.baseline;
+                TitleBaselineSlider.Value = preset.baseline;
 
                 // kerning
-                TitleKerningSlider.Value = (double)preset.kerning;
+                TitleKerningSlider.Value = preset.kerning;
 
                 // fontPath
                 string tmpPath = preset.fontPath.Replace('\\', '/');

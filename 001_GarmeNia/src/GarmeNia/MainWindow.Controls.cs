@@ -788,8 +788,7 @@ namespace GarmeNia
                         // The preset is applied through its serialized form. Clip metadata is also
                         // updated when the asset being edited represents a source-bin asset.
                         SerialMetadataPresetItem preset = ((MetadataPresetItem)PresetsListBox.SelectedItem).Serialized();
-                        string presetName = preset.presetName;
-                        NewPresetNameText.Text = presetName;
+                        NewPresetNameText.Text = preset.presetName;
                         AddNewPresetButton.Visibility = Visibility.Collapsed;
                         DeletePresetButton.Visibility = Visibility.Visible;
                         currentMetadata.ApplyPreset(preset);

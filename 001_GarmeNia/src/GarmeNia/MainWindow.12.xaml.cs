@@ -767,10 +767,10 @@ namespace GarmeNia {
 			// Demosaicing Algorithm
 
 			if (	DemosaicComboBox != null
-				&& 	currentMetadata.sourceType == 2
+				&& 	currentMetadata.sourceType == GlobalMeta.GlobalMetaPropertiesSourceType.GM_RAW
 			)
 			{
-				// The demosaic choice is only stored when sourceType is 2.
+				// The demosaic choice is only stored for RAW sources (GM_RAW).
 				currentMetadata.demosaic = (uint) DemosaicComboBox.SelectedIndex;
 			}
 	

@@ -250,9 +250,10 @@ namespace GarmeNia
                             if (newPlayScale != 0 || oldPlayScale != 0)
                             {   
                                 // Rescales the frame index by the ratio of old to new frame
-                                // duration, rounding to nearest. Example: frame 300 at 30000/1000
-                                // moved to a 24000/1000 list gives 300 * 30 * (1/24) + 0.5 =
-                                // 375.5, truncated to 375.
+                                // duration (rate/scale), rounding to nearest. Example: frame 300 at
+                                // 30 fps (rate 1000, scale 30000) is 10 s; in a 24 fps list (rate
+                                // 1000, scale 24000) it becomes 300 * (1000/30000) * (24000/1000) +
+                                // 0.5 = 240.5, truncated to 240.
                                 frameIndex = (uint)(frameIndex * (((double)oldPlayRate / (double)oldPlayScale) * ((double)newPlayScale / (double)newPlayRate)) + 0.5);
                             }
                         }

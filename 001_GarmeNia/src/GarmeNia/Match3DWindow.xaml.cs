@@ -70,8 +70,8 @@ namespace GarmeNia
         /// </summary>
         void UpdateUI()
         {
-            UInt32 thumbHeightLeft;
-            UInt32 thumbHeightRight;
+            UInt32 thumbWidthLeft;
+            UInt32 thumbWidthRight;
 
             #region Left
 
@@ -80,9 +80,9 @@ namespace GarmeNia
                 LeftFileNameText.Text = leftItem.fileNameL;
                 // A 960-pixel-high source gets a 216-wide request instead of 288; the 162 passed
                 // to the thumbnail call stays fixed either way.
-                thumbHeightLeft = 288;
+                thumbWidthLeft = 288;
                 if (leftItem.videoHeight == 960)
-                    thumbHeightLeft = 216;
+                    thumbWidthLeft = 216;
 
                 switch (leftItem.type)
                 {
@@ -137,7 +137,7 @@ namespace GarmeNia
                     case ImportItemType.Video:
                     default:
                         LeftTypeText.Text = "Video";
-                        LeftThumbImage.Source = Utils.Get8BitBGRAThumbnail(leftItem.fileNameL, frameNumber, thumbHeightLeft, 162);
+                        LeftThumbImage.Source = Utils.Get8BitBGRAThumbnail(leftItem.fileNameL, frameNumber, thumbWidthLeft, 162);
                         // Takes the first eight characters of the TimeSpan text, so
                         // 00:01:23.4560000 shows as 00:01:23; a duration whose text is shorter
                         // than eight characters would throw here.
@@ -163,9 +163,9 @@ namespace GarmeNia
             if (rightItem != null)
             {
                 RightFileNameText.Text = rightItem.fileNameR;
-                thumbHeightRight = 288;
+                thumbWidthRight = 288;
                 if (rightItem.videoHeight == 960)
-                    thumbHeightRight = 216;
+                    thumbWidthRight = 216;
 
                 switch (rightItem.type)
                 {
@@ -207,7 +207,7 @@ namespace GarmeNia
                         break;
                     case ImportItemType.Video:
                     default:
-                        RightThumbImage.Source = Utils.Get8BitBGRAThumbnail(rightItem.fileNameR, frameNumber, thumbHeightRight, 162);
+                        RightThumbImage.Source = Utils.Get8BitBGRAThumbnail(rightItem.fileNameR, frameNumber, thumbWidthRight, 162);
                         RightTypeText.Text = "Video";
                         RightDurationText.Text = rightItem.videoDuration.ToString().Substring(0, 8);
                         RightFrameRateText.Text = rightItem.frameRateString;

@@ -732,16 +732,16 @@ namespace GarmeNia
 				{
 
 					uint frame = (uint)Utils.MillisecondsToFrames(inPoint.TotalMilliseconds, videoFrameRate);
-					uint bounds = 128;
-					uint sixandninev = 72;
-                    // The bounds differ for 4:3 sources, e.g. 640x480 because 640*3 == 4*480.
+					uint thumbWidth = 128;
+					uint thumbHeight = 72;
+                    // The width differs for 4:3 sources, e.g. 640x480 because 640*3 == 4*480.
                     if ((videoWidth*3) == (4*videoHeight))
                     {
-                        bounds = 96;
+                        thumbWidth = 96;
                     }
 					// The frame is decoded from the left file, while the probe above used the
 					// right one.
-					videoThumbnail.Source = Utils.Get8BitBGRAThumbnail(fileNameL, frame, bounds, sixandninev);
+					videoThumbnail.Source = Utils.Get8BitBGRAThumbnail(fileNameL, frame, thumbWidth, thumbHeight);
 				}
 				catch (Exception)
 				{

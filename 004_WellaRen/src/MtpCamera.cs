@@ -266,7 +266,7 @@ namespace WellaRen
                 string hardwareId = id.Split('\\')[1];
                 HardwareId = hardwareId;
 
-                string un = _devManager.GetFirmwareVersion();
+                string firmwareVersionString = _devManager.GetFirmwareVersion();
 
                 if (FirmwareVersion == null)
                 {
@@ -278,11 +278,11 @@ namespace WellaRen
 
                 // Same split as GetFirmwareVersion: two parts form CameraCode and the rest form
                 // FirmwareVersion.
-                string[] FirmwareTokens = un.Split('.');
+                string[] FirmwareTokens = firmwareVersionString.Split('.');
 
                 if (FirmwareTokens.Length < 4)
                 {
-                 Logger.LogError(string.Format("Firmware version string too short: {0}", un), "c:\\Jenkins\\p\\sonoma\\Apps\\BixbyImporter\\WellaRen\\Devices\\MtpCamera.cs", "UpdateDevice", 225);
+                 Logger.LogError(string.Format("Firmware version string too short: {0}", firmwareVersionString), "c:\\Jenkins\\p\\sonoma\\Apps\\BixbyImporter\\WellaRen\\Devices\\MtpCamera.cs", "UpdateDevice", 225);
                 }
 
                 CameraCode = string.Format("{0}.{1}", FirmwareTokens[0], FirmwareTokens[1]);

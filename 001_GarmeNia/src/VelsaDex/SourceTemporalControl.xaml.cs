@@ -953,7 +953,7 @@ namespace VelsaDex
 
                 // The playhead starts as the bar value and is converted to engine space only in
                 // the power-curve branches.
-                double normalizedPlayHeadLocaltion = normVal;
+                double normalizedPlayHeadLocation = normVal;
 
 
                 if (playListAssetEditing == null)
@@ -1004,7 +1004,7 @@ namespace VelsaDex
                                     // This is the inverse of the display mapping. A bar position
                                     // of 0.5 is sent to the engine as 0.5^3 = 0.125, while the
                                     // visual host below keeps the uncurved normVal.
-                                    normalizedPlayHeadLocaltion = Math.Pow(normalizedPlayHeadLocaltion, PowerCurvedSliderPower);
+                                    normalizedPlayHeadLocation = Math.Pow(normalizedPlayHeadLocation, PowerCurvedSliderPower);
                                 }
 
                                 // When the engine refuses the duration but can still report the
@@ -1047,7 +1047,7 @@ namespace VelsaDex
                                 else
                                 {
                                     normDuration = CFMediaPlayerNormalizationManaged.DenormalizeUsingPowerCurve(normVal, maximumDurationArg, PowerCurvedSliderPower);
-                                    normalizedPlayHeadLocaltion = Math.Pow(normalizedPlayHeadLocaltion, PowerCurvedSliderPower);
+                                    normalizedPlayHeadLocation = Math.Pow(normalizedPlayHeadLocation, PowerCurvedSliderPower);
                                 }
 
                                 rc = temp.SetDurationSeconds(normDuration);
@@ -1087,7 +1087,7 @@ namespace VelsaDex
                                 else
                                 {
                                     normDuration = CFMediaPlayerNormalizationManaged.DenormalizeUsingPowerCurve(normVal, maximumDurationArg, PowerCurvedSliderPower);
-                                    normalizedPlayHeadLocaltion = Math.Pow(normalizedPlayHeadLocaltion, PowerCurvedSliderPower);
+                                    normalizedPlayHeadLocation = Math.Pow(normalizedPlayHeadLocation, PowerCurvedSliderPower);
                                 }
 
                                 rc = temp.SetDurationSeconds(normDuration);
@@ -1126,7 +1126,7 @@ namespace VelsaDex
                                 else
                                 {
                                     normDuration = CFMediaPlayerNormalizationManaged.DenormalizeUsingPowerCurve(normVal, maximumDurationArg, PowerCurvedSliderPower);
-                                    normalizedPlayHeadLocaltion = Math.Pow(normalizedPlayHeadLocaltion, PowerCurvedSliderPower);
+                                    normalizedPlayHeadLocation = Math.Pow(normalizedPlayHeadLocation, PowerCurvedSliderPower);
                                 }
 
                                 rc = temp.SetDuration(normDuration);
@@ -1153,7 +1153,7 @@ namespace VelsaDex
                     {
                         // The engine receives the curved location, but the host at the next line
                         // receives the bar-space value. Each side stays in its own space.
-                        playListAssetEditing.SetNormalizedPlayHeadLocation(normalizedPlayHeadLocaltion);
+                        playListAssetEditing.SetNormalizedPlayHeadLocation(normalizedPlayHeadLocation);
                         visualHost.PlayHeadLocation = normVal;
                     }
 

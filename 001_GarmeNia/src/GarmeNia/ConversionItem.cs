@@ -697,21 +697,21 @@ namespace GarmeNia
                 {
                     uint w;
                     uint h;
-                    uint framerateNum;
-                    uint framerateDen;
+                    uint videoRate;
+                    uint videoScale;
                     uint frameCount;
                     uint numVideoStreams;
                     mediainfo.GetVideoCodecType(&codectype);
                     mediainfo.GetVideoFrameDimensions  (&w, &h);
-                    mediainfo.GetVideoFrameRateAndScale(&framerateNum, &framerateDen);
+                    mediainfo.GetVideoFrameRateAndScale(&videoRate, &videoScale);
                     mediainfo.GetVideoNumberOfFrames   (&frameCount);
                     mediainfo.GetVideoNumberOfStreams  (&numVideoStreams);
                     this.progressive = mediainfo.IsProgressive();
                     videoWidth = (int)w;
                     videoHeight = (int)h;
-                    // The reported pair is used as denominator over numerator, rounded to three
-                    // places, e.g. 30000 and 1001 give 29.97.
-                    videoFrameRate = Math.Round(Convert.ToDouble(framerateDen)/Convert.ToDouble(framerateNum),3);
+                    // The frame rate is the scale (units per second) over the rate (units per
+                    // frame), rounded to three places, e.g. 30000 and 1001 give 29.97.
+                    videoFrameRate = Math.Round(Convert.ToDouble(videoScale)/Convert.ToDouble(videoRate),3);
 					// Rates that round to just under 60 are pinned to 59.94 so timecode uses the
 					// standard rate.
 					if ((videoFrameRate >  59.9) &&	(videoFrameRate <  59.99)) {videoFrameRate = 59.94;}

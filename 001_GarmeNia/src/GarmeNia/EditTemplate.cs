@@ -65,15 +65,15 @@ namespace GarmeNia
                     return false;
                  }
                  uint videoCodecType;
-                 uint videoFrameRateNum;
-                 uint videoFrameRateDen;
+                 uint videoRate;
+                 uint videoScale;
                  uint numberOfFrames;
                  sourceVideoClipFile.GetVideoCodecType(&videoCodecType);
                  sourceVideoClipFile.GetVideoNumberOfFrames(&numberOfFrames);
-                 sourceVideoClipFile.GetVideoFrameRateAndScale(&videoFrameRateNum, &videoFrameRateDen);
+                 sourceVideoClipFile.GetVideoFrameRateAndScale(&videoRate, &videoScale);
                  // There are only certain framerates that are allowed, we need to snap to
                  // the closest one.
-                 double framerate = System.Math.Round((Convert.ToDouble(videoFrameRateDen) / Convert.ToDouble(videoFrameRateNum)), 3);
+                 double framerate = System.Math.Round((Convert.ToDouble(videoScale) / Convert.ToDouble(videoRate)), 3);
                  // Rates between 59.9 and 59.99 snap to 59.94. For example, 18000 frames at 59.94
                  // gives about 300.3 s instead of a slightly different value from the raw ratio.
                  if (framerate > 59.9 && framerate < 59.99) // Round to 59.94 actual number may vary

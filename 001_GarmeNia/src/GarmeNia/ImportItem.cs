@@ -406,7 +406,7 @@ namespace GarmeNia
             this.isValid = InitProps();
             // The saved "filesize" field actually holds the frame count; SerialImportItem stores
             // videoFrames in it.
-            this.videoFrames = (UInt64)item.filesize;
+            this.videoFrames = item.filesize;
             this.videoFrameRate = item.framerate;
             this.videoDuration = TimeSpan.FromMilliseconds(Utils.FramesToMilliseconds(this.videoFrames, this.videoFrameRate));
             this.videoWidth = item.width;
@@ -461,7 +461,7 @@ namespace GarmeNia
             if (System.IO.Path.GetExtension(fileNameR).Equals(".mts", StringComparison.OrdinalIgnoreCase) ||
                 System.IO.Path.GetExtension(fileNameR).Equals(".m2ts", StringComparison.OrdinalIgnoreCase))
             {
-                if ((((UInt32)codecType) & codecSubtypeMask_H264) != 0L)
+                if ((codecType & codecSubtypeMask_H264) != 0L)
                 {
                     return true;
                 }
@@ -470,19 +470,19 @@ namespace GarmeNia
 
             if (System.IO.Path.GetExtension(fileNameR).Equals(".mxf", StringComparison.OrdinalIgnoreCase))
             {
-                if ((((UInt32)codecType) & codecSubtypeMask_MPEG2) != 0L)
+                if ((codecType & codecSubtypeMask_MPEG2) != 0L)
                 {
                     return true;
                 }
-                if ((((UInt32)codecType) & codecSubtypeMask_H264) != 0L)
+                if ((codecType & codecSubtypeMask_H264) != 0L)
                 {
-                    if ((((UInt32)codecType) & codecSubtypeMask_Meadowlark) != 0L)
+                    if ((codecType & codecSubtypeMask_Meadowlark) != 0L)
                     {
                         return false;
                     }
                     return true;
                 }
-                if ((((UInt32)codecType) & codecSubtypeMask_AVCI) != 0L)
+                if ((codecType & codecSubtypeMask_AVCI) != 0L)
                 {
                     return false;
                 }

@@ -81,7 +81,7 @@ namespace GarmeNia
             mySettings.bFlipImage = set.bFlipImage;
             mySettings.bMake16x9 = set.bMake16x9;
             // Zero quality falls back to index 2 (Medium).
-            mySettings.quality = (uint)(set.quality > 0 ? set.quality : 2);
+            mySettings.quality = set.quality > 0 ? set.quality : 2;
             mySettings.bLeftEyeAudio = set.bLeftEyeAudio;
             mySettings.bOverrideRate = set.bOverrideRate;
             mySettings.bScale = set.bScale;
@@ -513,7 +513,7 @@ namespace GarmeNia
 			}
 
 			// Clamped to 1..999 here, while the slider and textbox handlers allow up to 1000.
-			int v = (int)mySettings.dropFrames;
+			int v = mySettings.dropFrames;
 			if (v < 1)
 				v = 1; 
 			if (v > 999)

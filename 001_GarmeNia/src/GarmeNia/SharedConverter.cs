@@ -77,7 +77,7 @@ namespace GarmeNia
             if (hFileMap == IntPtr.Zero) throw (new Exception("Could not create memory-mapped file."));
 
             //setup the memory pointer based on the mem mapped file.
-            shared = (sharedconvertermem*)(IntPtr)Win32.MapViewOfFile(hFileMap, Win32.FILE_MAP_WRITE, 0, 0, (IntPtr)0);
+            shared = (sharedconvertermem*)Win32.MapViewOfFile(hFileMap, Win32.FILE_MAP_WRITE, 0, 0, (IntPtr)0);
         }
 
         public unsafe SharedConverter()

@@ -71,10 +71,10 @@ namespace RenleZa
         public string BytesToString(long totalBytes)
         {
             string returnString = "";
-            long TBbytes = (long)(1024L * 1024L * 1024L * 1024L);
-            long GBbytes = (long)(1024L * 1024L * 1024L);
-            long MBbytes = (long)(1024L * 1024L);
-            long KBbytes = (long)(1024L);
+            long TBbytes = 1024L * 1024L * 1024L * 1024L;
+            long GBbytes = 1024L * 1024L * 1024L;
+            long MBbytes = 1024L * 1024L;
+            long KBbytes = 1024L;
 
             if (totalBytes > TBbytes)
             {

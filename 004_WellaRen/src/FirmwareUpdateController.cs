@@ -519,14 +519,14 @@ namespace WellaRen
             }
 
             // Update the user interface to show the release notes for this update
-            String title = ((System.Windows.Controls.Label)UserControlFirmwareUpdateReleaseNotes.LabelTitle).Content as String;
-            ((System.Windows.Controls.Label)UserControlFirmwareUpdateReleaseNotes.LabelTitle).Content = title.Replace("(Version)", this.AvailableFirmwareVersion);
+            String title = UserControlFirmwareUpdateReleaseNotes.LabelTitle.Content as String;
+            UserControlFirmwareUpdateReleaseNotes.LabelTitle.Content = title.Replace("(Version)", this.AvailableFirmwareVersion);
 
             // Release notes need to be added to the local application data
             String releaseNotesPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\JalteTor\\FirmwareCache\\" + Camera.CameraCode + "\\ReleaseNotes.html";
             try
             {
-                ((System.Windows.Controls.WebBrowser)UserControlFirmwareUpdateReleaseNotes.ReleaseNotes).Source = new Uri(releaseNotesPath);
+                UserControlFirmwareUpdateReleaseNotes.ReleaseNotes.Source = new Uri(releaseNotesPath);
             }
             catch (Exception e)
             {
@@ -559,7 +559,7 @@ namespace WellaRen
             String eulaPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\JalteTor\\FirmwareCache\\" + Camera.CameraCode + "\\License.html";
             try
             {
-                ((System.Windows.Controls.WebBrowser)UserControlFirmwareUpdateEula.Eula).Source = new Uri(eulaPath);
+                UserControlFirmwareUpdateEula.Eula.Source = new Uri(eulaPath);
             }
             catch (Exception)
             {

@@ -52,8 +52,8 @@ namespace WellaRen
 
         public RalneRioMetadata()
         {
-            type = (char)MetadataType.STRING;
-            tag = (uint)MetadataTag.FREESPACE;
+            type = MetadataType.STRING;
+            tag = MetadataTag.FREESPACE;
             content = "";
         }
 

@@ -49,8 +49,7 @@ namespace GPSDKJakartaNet
         public unsafe IntPtr getPointer()
         {
             // After disposal this is IntPtr.Zero, which loginRefresh turns into a -1 result.
-            IntPtr retval = new IntPtr(gpsdkJakartaSettings);
-            return retval;
+            return new IntPtr(gpsdkJakartaSettings);
         }
 
         //

@@ -98,9 +98,8 @@ namespace GarmeNia
                 {
                     string name = System.IO.Path.GetFileNameWithoutExtension(fileName);
                     string ext = System.IO.Path.GetExtension(fileName).ToUpper();
-                    string ClipNamedisplay = name + ext;
 
-                    return ClipNamedisplay;
+                    return name + ext;
                 }
 
             }
@@ -115,9 +114,8 @@ namespace GarmeNia
                 {
                     string name = System.IO.Path.GetFileNameWithoutExtension(fileName);
                     string ext = System.IO.Path.GetExtension(fileName).ToUpper();
-                    string ClipNamedisplay = name + ext;
                 
-                    return ClipNamedisplay;
+                    return name + ext;
                 }
             }
         }

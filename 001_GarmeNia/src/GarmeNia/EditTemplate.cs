@@ -348,8 +348,7 @@ namespace GarmeNia
 
         public static string LocalTemplateLocation()
         {
-            string temp_root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "JalteTor/Templates");
-            return temp_root;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "JalteTor/Templates");
         }
 
         public static string ExtractTemplate(string templatePackagePath)

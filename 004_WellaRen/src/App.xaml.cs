@@ -393,9 +393,8 @@ namespace WellaRen
             {
                 versionFile = string.Format("{0}MISC\\version.txt", deviceEvent.DrivePath);
             }
-            Device device = DeviceFactory.CreateDevice(deviceEvent.DeviceType, 
+            return DeviceFactory.CreateDevice(deviceEvent.DeviceType, 
                 deviceEvent.DeviceId, deviceEvent.DrivePath, versionFile);
-            return device;
         }
 
         /// <summary>

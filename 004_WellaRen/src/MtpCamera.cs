@@ -162,9 +162,8 @@ namespace WellaRen
                 }
             }
 
-            List<string> fileNames = new List<string>(_mtpFilesInfo.Keys);
 
-            return fileNames;
+            return new List<string>(_mtpFilesInfo.Keys);
         }
 
         public override List<string> GetImportedFiles()
@@ -263,8 +262,7 @@ namespace WellaRen
                 SerialNumber = _devManager.GetSerialNumber();
                 // The hardware id is the second backslash-separated part of the device id; an id
                 // without a backslash throws, and the catch logs it.
-                string hardwareId = id.Split('\\')[1];
-                HardwareId = hardwareId;
+                HardwareId = id.Split('\\')[1];
 
                 string firmwareVersionString = _devManager.GetFirmwareVersion();
 

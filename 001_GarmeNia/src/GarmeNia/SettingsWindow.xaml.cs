@@ -59,7 +59,7 @@ namespace GarmeNia
 			mySettings.bAutoDevelop = true;
 			mySettings.bBlackLevel = false;
 			mySettings.bDenoiseLevel = false;
-			mySettings.lensCorrectMode = 0;
+			mySettings.lensCorrectMode = LensCorrection.LENSCORRECT_OFF;
 			mySettings.lensCorrectFOV = 0;
 			mySettings.bCrop = false;
 			mySettings.blackLevel = 0;
@@ -656,7 +656,7 @@ namespace GarmeNia
             else
             {
                 googleAnalyticsManager.SendStudioFishEyeOptInEvent(false);
-				mySettings.lensCorrectMode = 0;
+				mySettings.lensCorrectMode = LensCorrection.LENSCORRECT_OFF;
 			}
             if (LensCorrectFOVCheckbox.IsChecked == true)
             {

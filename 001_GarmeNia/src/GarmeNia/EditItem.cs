@@ -301,7 +301,7 @@ namespace GarmeNia
                 if (this.metadata == null)
                     return false;
                 else
-                    return (this.metadata.clipChannels == 2);
+                    return (this.metadata.clipChannels == GlobalMeta.GlobalMetaPropertiesInputFrameFormat.GM_STEREO_SBS);
             }
         }
         public bool isLicensed

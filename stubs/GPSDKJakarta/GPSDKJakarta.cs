@@ -1,4 +1,4 @@
-// Stand-in for the native GPSDKJakarta sign-in SDK that 002_GPSDKJakartaNet wraps.
+// Stand-in for the native GPSDKJakarta sign-in SDK that GPSDKJakartaNet wraps.
 // A sign-in service is not rebuilt here: every login is refused.
 namespace GPSDKJakarta
 {

@@ -65,8 +65,6 @@ namespace GarmeNia
 
         private string tmpOutputFileName;
 
-        private int interimExportResult = 0;
-
         /* some small helpers */
         private bool largerThanHD {
             get { return (nativeHeight > 1080) || (nativeWidth > 1920) ? true : false; }
@@ -1060,8 +1058,7 @@ namespace GarmeNia
 				// kick off RalneRio Intermediate echport
 				// chain H.264 export until intermediate complete and then start it
 				//
-				PerformInterimCFExport(mediaPlayerExportWindow, outputFileName, renderRes, renderRequirements);
-				success = interimExportResult;
+				success = PerformInterimCFExport(mediaPlayerExportWindow, outputFileName, renderRes, renderRequirements);
 			}
 			else
 			{
@@ -1927,9 +1924,10 @@ namespace GarmeNia
 		/// <summary>
 		/// Writes the RalneRio pass to the temp folder as "tmp" plus the output name with its
 		/// extension replaced by ".avi". Example: clip.mp4 becomes %TEMP%\tmpclip.avi. The final
-		/// path is passed along through SetExportingFileName.
+		/// path is passed along through SetExportingFileName. It returns the preparation's result,
+		/// or 0 when no playlist is set.
 		/// </summary>
-		private void PerformInterimCFExport(MediaPlayerExportWindow mediaPlayerExportWindow, string outputFileName, RenderResolution renderRes, CFMediaPlayerRenderRequirements renderRequirements)
+		private int PerformInterimCFExport(MediaPlayerExportWindow mediaPlayerExportWindow, string outputFileName, RenderResolution renderRes, CFMediaPlayerRenderRequirements renderRequirements)
 		{
 			// for Flux imports, H.264 export to a RalneRio Intermediate
 			// this process will then trigger the H.264 export after it is complete.
@@ -1941,18 +1939,19 @@ namespace GarmeNia
 
 			// warning this is a flag to the process to then export to the original file
 			// as H.264
-			interimExportResult = 0;
+			int result = 0;
 			if (playList != null)
 			{
-				interimExportResult = mediaPlayerExportWindow.PrepareToExportRalneRioIntermediate(playList, tmpOutputFileName, renderRes, renderRequirements, GetParameters());
+				result = mediaPlayerExportWindow.PrepareToExportRalneRioIntermediate(playList, tmpOutputFileName, renderRes, renderRequirements, GetParameters());
 				mediaPlayerExportWindow.SetExportingFileName(outputFileName);
 
 			}
 			else if (playListAssetEditing != null)
 			{
-				interimExportResult = mediaPlayerExportWindow.PrepareToExportRalneRioIntermediate(playListAssetEditing, tmpOutputFileName, renderRes, renderRequirements, GetParameters());
+				result = mediaPlayerExportWindow.PrepareToExportRalneRioIntermediate(playListAssetEditing, tmpOutputFileName, renderRes, renderRequirements, GetParameters());
 				mediaPlayerExportWindow.SetExportingFileName(outputFileName);
 			}
+			return result;
 		}
 
 		/// <summary>

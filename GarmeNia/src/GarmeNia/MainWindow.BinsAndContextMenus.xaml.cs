@@ -42,20 +42,7 @@ namespace GarmeNia
 
                 EditItem item = (EditItem)EditListBox.SelectedItem;
 
-                // If the removed clip is the one open in the trim control, the control, the player
-                // playlist and the monitor are reset to the source bin before removal, so nothing
-                // stays bound to it.
-                if (sourceTemporalControl.IsEditingPlayList(item.assetEditingPlaylist))
-                {
-                    sourceTemporalControl.PlayListAssetEditing = null;
-                    sourceTemporalControl.VisualizeCurrentState();
-
-                    playListAssetEditing = null;
-                    monitorState = VelsaDex.MonitorState.SourceBin;
-
-                    mediaPlayer.SetPlayList((CFMediaPlayerPlayListManaged)null);
-                    mediaPlayer.ClearVideo();
-                }
+                ReleaseClipFromTrimControl(item);
 
                 RemoveEditClipFromPlaylist(item);
                 editList.Remove(item);
@@ -84,18 +71,7 @@ namespace GarmeNia
 
                 foreach (EditItem item in toRemove)
                 {
-                    if (sourceTemporalControl.IsEditingPlayList(item.assetEditingPlaylist))
-                    {
-                        sourceTemporalControl.PlayListAssetEditing = null;
-                        sourceTemporalControl.VisualizeCurrentState();
-
-                        playListAssetEditing = null;
-                        monitorState = VelsaDex.MonitorState.SourceBin;
-
-                        mediaPlayer.SetPlayList((CFMediaPlayerPlayListManaged)null);
-                        mediaPlayer.ClearVideo();
-                    }
-
+                    ReleaseClipFromTrimControl(item);
                     RemoveEditClipFromPlaylist(item);
                     editList.Remove(item);
                 }
@@ -117,6 +93,25 @@ namespace GarmeNia
 
             // An empty edit list turns off the presets view.
             if (editList.Count == 0) EnablePresetsView = false;
+        }
+
+        /// <summary>
+        /// If the clip is the one open in the trim control, the control, the player playlist and the
+        /// monitor are reset to the source bin before its removal, so nothing stays bound to it.
+        /// </summary>
+        private void ReleaseClipFromTrimControl(EditItem item)
+        {
+            if (sourceTemporalControl.IsEditingPlayList(item.assetEditingPlaylist))
+            {
+                sourceTemporalControl.PlayListAssetEditing = null;
+                sourceTemporalControl.VisualizeCurrentState();
+
+                playListAssetEditing = null;
+                monitorState = VelsaDex.MonitorState.SourceBin;
+
+                mediaPlayer.SetPlayList((CFMediaPlayerPlayListManaged)null);
+                mediaPlayer.ClearVideo();
+            }
         }
 
         private void EditListBox_KeyDown(object sender, KeyEventArgs e)

@@ -414,6 +414,7 @@ namespace GarmeNia
             if (item.PlayListByteArray != null)
             {
                 BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new PlayListSerializationBinder();
                 MemoryStream stream = new MemoryStream(item.PlayListByteArray);
                 arrayList = (ArrayList)formatter.Deserialize(stream);
             }

@@ -795,6 +795,7 @@ namespace GarmeNia
 				else if (projectFile.PlayListByteArray != null && projectFile.PlayListByteArray.Length > 0)
 				{
 					BinaryFormatter binaryFormatter = new BinaryFormatter();
+					binaryFormatter.Binder = new PlayListSerializationBinder();
 
 					using (MemoryStream stream = new MemoryStream(projectFile.PlayListByteArray))
 					{

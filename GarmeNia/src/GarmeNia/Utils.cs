@@ -1118,4 +1118,21 @@ namespace GarmeNia
 
 
     }
+
+    /// <summary>
+    /// Lets the binary formatter build only what a stored playlist is made of: lists, strings and
+    /// primitive values, as its JSON form gives them. Any other type fails the load.
+    /// </summary>
+    internal class PlayListSerializationBinder : System.Runtime.Serialization.SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = typeof(ArrayList).Assembly.GetType(typeName);
+            if (type == typeof(ArrayList) || type == typeof(string) || (type != null && type.IsPrimitive))
+            {
+                return type;
+            }
+            throw new System.Runtime.Serialization.SerializationException("Not a playlist type: " + typeName);
+        }
+    }
 }

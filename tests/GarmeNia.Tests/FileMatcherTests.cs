@@ -87,6 +87,19 @@ namespace GarmeNia.Tests
         }
 
         [Fact]
+        public void APhotoPairsOnlyWithTheRightEyeFileOfItsNumber()
+        {
+            string lone = Clip("100G3D_L", "3D_L0001.JPG", 0, 0, 0, 0);
+            string left = Clip("100G3D_L", "3D_L0002.JPG", 0, 0, 0, 0);
+            string right = Clip("100G3D_R", "3D_R0002.JPG", 0, 0, 0, 0);
+
+            Assert.False(new FileMatcher(lone).PatternMatch());
+            FileMatcher matcher = new FileMatcher(left);
+            Assert.True(matcher.PatternMatch());
+            Assert.Equal(right, matcher.RightFile);
+        }
+
+        [Fact]
         public void ClipsWhoseDurationsDifferAreNoPair()
         {
             string left = Clip("100G3D_L", "3D_L0001.MP4", 3600000000, 12, 1920, 1080);

@@ -397,19 +397,19 @@ namespace GarmeNia
                 string sFiR = Path.GetFileNameWithoutExtension(sRightFile);
 
 
-                if (sFiL.StartsWith("3D_L", StringComparison.OrdinalIgnoreCase) && sFiR.StartsWith("3D_R", StringComparison.OrdinalIgnoreCase))
+                if (sFiL.StartsWith("3D_L", StringComparison.OrdinalIgnoreCase) && sFiR.StartsWith("3D_R", StringComparison.OrdinalIgnoreCase) && sFiL.Substring(4).Equals(sFiR.Substring(4), StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
-                if (sFiL.StartsWith("L", StringComparison.OrdinalIgnoreCase) && sFiR.StartsWith("R", StringComparison.OrdinalIgnoreCase))
+                if (sFiL.StartsWith("L", StringComparison.OrdinalIgnoreCase) && sFiR.StartsWith("R", StringComparison.OrdinalIgnoreCase) && sFiL.Substring(1).Equals(sFiR.Substring(1), StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
-                if (sFiL.StartsWith("3L", StringComparison.OrdinalIgnoreCase) && sFiR.StartsWith("3R", StringComparison.OrdinalIgnoreCase))
+                if (sFiL.StartsWith("3L", StringComparison.OrdinalIgnoreCase) && sFiR.StartsWith("3R", StringComparison.OrdinalIgnoreCase) && sFiL.Substring(2).Equals(sFiR.Substring(2), StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
-                if (sFiL.EndsWith("L", StringComparison.OrdinalIgnoreCase) && sFiR.EndsWith("R", StringComparison.OrdinalIgnoreCase))
+                if (sFiL.EndsWith("L", StringComparison.OrdinalIgnoreCase) && sFiR.EndsWith("R", StringComparison.OrdinalIgnoreCase) && sFiL.Remove(sFiL.Length - 1).Equals(sFiR.Remove(sFiR.Length - 1), StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }

@@ -285,9 +285,9 @@ namespace GarmeNia
                         
                     }
 
-                    // Close is tried first and Kill only if the process is still alive afterwards.
-                    // Each step has its own catch so a failure in one still lets muxProcess be
-                    // cleared.
+                    // CloseMainWindow is tried first and Kill only if the process is still alive
+                    // afterwards. Each step has its own catch so a failure in one still lets
+                    // muxProcess be cleared.
                     try
                     {
                         if ((muxProcess != null) && (!muxProcess.HasExited))
@@ -295,7 +295,7 @@ namespace GarmeNia
                             // close the process
                             try
                             {
-                                muxProcess.Close();
+                                muxProcess.CloseMainWindow();
                             }
                             catch (Exception)
                             {
@@ -533,6 +533,7 @@ namespace GarmeNia
                                                     // missing ConvertJalteTor.exe, lands here. The item
                                                     // keeps its current status, so it is tried again on
                                                     // the next pass.
+                                                    muxProcess = null;
                                                     System.Windows.MessageBox.Show("Unable to start mux; possible corrupt installation. Please re-install.");
                                                 }
                                             }
@@ -577,7 +578,7 @@ namespace GarmeNia
                                             {
                                                 try
                                                 {
-                                                    muxProcess.Close();
+                                                    muxProcess.CloseMainWindow();
                                                 }
                                                 catch (Exception)
                                                 {

@@ -20,20 +20,20 @@ namespace GarmeNia
             updateInhibit++;
             if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
             {
-                // Holding either Shift key selects the large step. The master and each channel
-                // move by the same amount, so the master stays equal to the channel mean when it
-                // started there.
-                GainSlider.Value -= COLOR_INCREMENT_LARGE;
+                // Holding either Shift key selects the large step. The channels move first and
+                // the master last by the same amount, so GainSlider_ValueChanged finds the master
+                // at the channel mean and does not move the channels again.
                 GainRSlider.Value -= COLOR_INCREMENT_LARGE;
                 GainGSlider.Value -= COLOR_INCREMENT_LARGE;
                 GainBSlider.Value -= COLOR_INCREMENT_LARGE;
+                GainSlider.Value -= COLOR_INCREMENT_LARGE;
             }
             else
             {
-                GainSlider.Value -= COLOR_INCREMENT_SMALL;
                 GainRSlider.Value -= COLOR_INCREMENT_SMALL;
                 GainGSlider.Value -= COLOR_INCREMENT_SMALL;
                 GainBSlider.Value -= COLOR_INCREMENT_SMALL;
+                GainSlider.Value -= COLOR_INCREMENT_SMALL;
             }
             updateInhibit--;
             UpdateMetadata();
@@ -45,17 +45,17 @@ namespace GarmeNia
             updateInhibit++;
             if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
             {
-                GainSlider.Value += COLOR_INCREMENT_LARGE;
                 GainRSlider.Value += COLOR_INCREMENT_LARGE;
                 GainGSlider.Value += COLOR_INCREMENT_LARGE;
                 GainBSlider.Value += COLOR_INCREMENT_LARGE;
+                GainSlider.Value += COLOR_INCREMENT_LARGE;
             }
             else
             {
-                GainSlider.Value += COLOR_INCREMENT_SMALL;
                 GainRSlider.Value += COLOR_INCREMENT_SMALL;
                 GainGSlider.Value += COLOR_INCREMENT_SMALL;
                 GainBSlider.Value += COLOR_INCREMENT_SMALL;
+                GainSlider.Value += COLOR_INCREMENT_SMALL;
             }
             updateInhibit--;
             UpdateMetadata();
@@ -336,20 +336,20 @@ namespace GarmeNia
             updateInhibit++;
             if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
             {
-                // Holding Shift selects the large step. The master is set first, and that
-                // assignment alone fires GammaSlider_ValueChanged before the channel lines below
-                // run.
-                GammaSlider.Value -= COLOR_INCREMENT_LARGE;
+                // Holding Shift selects the large step. The channels are stepped first and the
+                // master last, so GammaSlider_ValueChanged finds a zero delta and does not step
+                // them again.
                 GammaRSlider.Value -= COLOR_INCREMENT_LARGE;
                 GammaGSlider.Value -= COLOR_INCREMENT_LARGE;
                 GammaBSlider.Value -= COLOR_INCREMENT_LARGE;
+                GammaSlider.Value -= COLOR_INCREMENT_LARGE;
             }
             else
             {
-                GammaSlider.Value -= COLOR_INCREMENT_SMALL;
                 GammaRSlider.Value -= COLOR_INCREMENT_SMALL;
                 GammaGSlider.Value -= COLOR_INCREMENT_SMALL;
                 GammaBSlider.Value -= COLOR_INCREMENT_SMALL;
+                GammaSlider.Value -= COLOR_INCREMENT_SMALL;
             }
             updateInhibit--;
             UpdateMetadata();
@@ -361,17 +361,17 @@ namespace GarmeNia
             updateInhibit++;
             if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
             {
-                GammaSlider.Value += COLOR_INCREMENT_LARGE;
                 GammaRSlider.Value += COLOR_INCREMENT_LARGE;
                 GammaGSlider.Value += COLOR_INCREMENT_LARGE;
                 GammaBSlider.Value += COLOR_INCREMENT_LARGE;
+                GammaSlider.Value += COLOR_INCREMENT_LARGE;
             }
             else
             {
-                GammaSlider.Value += COLOR_INCREMENT_SMALL;
                 GammaRSlider.Value += COLOR_INCREMENT_SMALL;
                 GammaGSlider.Value += COLOR_INCREMENT_SMALL;
                 GammaBSlider.Value += COLOR_INCREMENT_SMALL;
+                GammaSlider.Value += COLOR_INCREMENT_SMALL;
             }
             updateInhibit--;
             UpdateMetadata();
@@ -632,17 +632,17 @@ namespace GarmeNia
             {
                 // Lift steps are a quarter of the shared colour increment, giving finer control
                 // than gain and gamma.
-                LiftSlider.Value -= COLOR_INCREMENT_LARGE / 4.0;
                 LiftRSlider.Value -= COLOR_INCREMENT_LARGE / 4.0;
                 LiftGSlider.Value -= COLOR_INCREMENT_LARGE / 4.0;
                 LiftBSlider.Value -= COLOR_INCREMENT_LARGE / 4.0;
+                LiftSlider.Value -= COLOR_INCREMENT_LARGE / 4.0;
             }
             else
             {
-                LiftSlider.Value -= COLOR_INCREMENT_SMALL / 4.0;
                 LiftRSlider.Value -= COLOR_INCREMENT_SMALL / 4.0;
                 LiftGSlider.Value -= COLOR_INCREMENT_SMALL / 4.0;
                 LiftBSlider.Value -= COLOR_INCREMENT_SMALL / 4.0;
+                LiftSlider.Value -= COLOR_INCREMENT_SMALL / 4.0;
             }
             updateInhibit--;
             UpdateMetadata();
@@ -653,17 +653,17 @@ namespace GarmeNia
             updateInhibit++;
             if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
             {
-                LiftSlider.Value += COLOR_INCREMENT_LARGE / 4.0;
                 LiftRSlider.Value += COLOR_INCREMENT_LARGE / 4.0;
                 LiftGSlider.Value += COLOR_INCREMENT_LARGE / 4.0;
                 LiftBSlider.Value += COLOR_INCREMENT_LARGE / 4.0;
+                LiftSlider.Value += COLOR_INCREMENT_LARGE / 4.0;
             }
             else
             {
-                LiftSlider.Value += COLOR_INCREMENT_SMALL / 4.0;
                 LiftRSlider.Value += COLOR_INCREMENT_SMALL / 4.0;
                 LiftGSlider.Value += COLOR_INCREMENT_SMALL / 4.0;
                 LiftBSlider.Value += COLOR_INCREMENT_SMALL / 4.0;
+                LiftSlider.Value += COLOR_INCREMENT_SMALL / 4.0;
             }
             updateInhibit--;
             UpdateMetadata();

@@ -29,8 +29,8 @@ namespace GarmeNia
         // 4. Other - names ending in L / R, starting with L / R or 3D_L / 3D_R, or matched by FileMatcher.
         private void AutoMuxImport(string leftName, string rightName)
         {
-            // The progress window is shown for the whole pairing pass and closed only at the end;
-            // an early return in the .mxf or .mts branches leaves it open.
+            // The progress window is shown for the whole pairing pass and closed at the end, or
+            // before an early return in the .mxf or .mts branches.
             LoadingProgressWindow loadingWindow = new LoadingProgressWindow();
             loadingWindow.Show();
             string leftDirectory = Path.GetDirectoryName(leftName);
@@ -57,7 +57,10 @@ namespace GarmeNia
                 // Both names must start with a digit, otherwise nothing is paired and the method
                 // returns.
                 if (!Char.IsDigit(leftLastPartChar) || !Char.IsDigit(rightLastPartChar))
+                {
+                    loadingWindow.Close();
                     return;
+                }
 
                 double leftIndex = Char.GetNumericValue(leftLastPartChar);
                 rightIndexStart = (int)Char.GetNumericValue(rightLastPartChar);
@@ -195,6 +198,7 @@ namespace GarmeNia
                 bool success = Int32.TryParse(tmpLeftNumberStr, out leftFrameNumber) && Int32.TryParse(tmpRightNumberStr, out rightFrameNumber);
                 if (!success)
                 {
+                    loadingWindow.Close();
                     return;
                 }
 

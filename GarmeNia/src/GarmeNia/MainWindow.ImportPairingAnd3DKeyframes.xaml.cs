@@ -675,9 +675,9 @@ namespace GarmeNia
         private void EditClearAllButton_Click(object sender, RoutedEventArgs e)
         {
             StopPlay();
-            // If any selected clip is the playlist being edited, the player detaches and goes back
-            // to the source bin before the list is cleared.
-            foreach (EditItem selItem in EditListBox.SelectedItems)
+            // If any clip is the playlist being edited, the player detaches and goes back to the
+            // source bin before the list is cleared.
+            foreach (EditItem selItem in editList)
             {
                 if (sourceTemporalControl.IsEditingPlayList(selItem.assetEditingPlaylist))
                 {

@@ -391,6 +391,7 @@ namespace GarmeNia
 				catch( System.Exception e )
 				{
 					System.Console.WriteLine( e.ToString() );
+					MessageBox.Show(this, "An error occurred during export - " + e.Message, "Export Error", MessageBoxButton.OK);
 				}
 
 				bmp.Dispose();

@@ -46,7 +46,7 @@ namespace WellaRen
 
         private void LaunchImporter()
         {
-            System.Diagnostics.Process.Start("C:\\git-repos\\sonoma\\Apps\\BixbyImporter\\WellaRen\\bin\\x86\\Debug\\JalteTor Importer.exe");
+            System.Diagnostics.Process.Start(typeof(App).Assembly.Location);
         }
 
         #region IHWEventHandler Methods
@@ -87,7 +87,7 @@ namespace WellaRen
 
         int IDropTarget.Drop(IntPtr pDataObj, UInt64 grfKeyState, POINTL pt, ref UInt64 pdwEffect)
         {
-            System.Diagnostics.Process.Start("C:\\git-repos\\sonoma\\Apps\\BixbyImporter\\WellaRen\\bin\\x86\\Debug\\JalteTor Importer.exe");
+            System.Diagnostics.Process.Start(typeof(App).Assembly.Location);
 
             return 0;
         }

@@ -87,7 +87,7 @@ namespace WellaRen
 
         int IDropTarget.Drop(IntPtr pDataObj, UInt64 grfKeyState, POINTL pt, ref UInt64 pdwEffect)
         {
-            System.Diagnostics.Process.Start(typeof(App).Assembly.Location);
+            LaunchImporter();
 
             return 0;
         }
